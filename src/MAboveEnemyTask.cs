@@ -1,0 +1,59 @@
+using UnityEngine;
+using System.Collections.Generic;
+
+/// <summary>
+/// Counts opponents below the local player during a jump: 0.3 to 3.2 units lower and within 2.5
+/// units horizontally.
+/// </summary>
+public class MAboveEnemyTask : MTask {
+
+	List<int> collectedStats = new List<int>();
+
+	public override void Delete ()
+	{
+		base.Delete ();
+		collectedStats.Clear();
+	}
+	
+	public override void TaskUpdate()
+	{
+		if (Singleton<PhotonController>.Instance.myAvatar &&
+		    Singleton<PhotonController>.Instance.myAvatar.IsJumpingUp() )
+		{
+			bool dataadded = false;
+			foreach(var opponent in Singleton<PhotonController>.Instance.players )
+			{
+				if (opponent.Value && opponent.Value != Singleton<PhotonController>.Instance.myAvatar)
+				{
+					if (opponent.Value.transform.position.y < Singleton<PhotonController>.Instance.myAvatar.transform.position.y - 0.3f )
+					{
+						if (opponent.Value.transform.position.y > Singleton<PhotonController>.Instance.myAvatar.transform.position.y - 3.2f )
+						{
+							if (opponent.Value.transform.position.x > Singleton<PhotonController>.Instance.myAvatar.transform.position.x - 2.5f)
+							{
+								if (opponent.Value.transform.position.x < Singleton<PhotonController>.Instance.myAvatar.transform.position.x + 2.5f)
+								{
+									// Once an opponent has been counted in this jump, the whole
+									// update stops, so other new opponents in the same frame are
+									// not counted until the next frame.
+									for(int i = 0; i < collectedStats.Count; i++ )
+									{
+										if (collectedStats[i] == opponent.Value.photonID)
+											return;
+
+									}
+									dataadded = true;
+									collectedStats.Add(opponent.Value.photonID);
+								}
+							}
+						}
+					}
+				}
+			}
+			if (dataadded)
+				Singleton<MTaskController>.Instance.AddMData(new MParameter(mparram, 1));
+		}
+		else
+			collectedStats.Clear();
+	}
+}

@@ -1,0 +1,7 @@
+namespace Pools
+{
+	/// <summary>
+	/// Pool of Ability objects.
+	/// </summary>
+	public class AbilityPool : PoolObject<Ability> {}
+}

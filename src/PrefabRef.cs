@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class PrefabRef : MonoBehaviour
+{
+    public Component prefab;
+}

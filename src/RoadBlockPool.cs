@@ -1,0 +1,7 @@
+using UnityEngine;
+
+/// <summary>
+/// Pool typed for road blocks.
+/// </summary>
+public class RoadBlockPool : Pools.PoolObject<RoadBlock> {		
+}

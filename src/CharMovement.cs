@@ -101,7 +101,7 @@ public class CharMovement : MonoBehaviour {
 		if (!charAvatar.isBot) {            
 			// While a soul resurrection plays, the camera follows the soul instead of the runner;
 			// bots never move the camera.
-			if (charAvatar.soulResurect && charAvatar.soulResurect.playMode != CharSoulResurect.PlaymodeSoulResurect.STOP)
+			if (charAvatar.soulResurect && charAvatar.soulResurect.playMode != SoulResurect.PlayMode.FADE)
             {
                 float posFromSoulX = charAvatar.soulResurect.transform.position.x;
                 Singleton<GameController>.Instance.GetMainCamera().SetCameraPosX(posFromSoulX);

@@ -180,6 +180,10 @@ public partial class Level : MonoBehaviour {
         return _BuildViewRect(ref lowViewPoint, ref topViewPoint);
     }
 
+    protected Rect _BuildViewRect(ref Vector2 low, ref Vector2 top) {
+        return new Rect(low.x, low.y, top.x - low.x, top.y - low.y);
+    }
+
     public void ActivateFinishTimer() {
         // Repeat calls do not restart a running countdown.
         if (!this.isFinishTimer) {

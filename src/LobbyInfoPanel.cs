@@ -94,7 +94,7 @@ public class LobbyInfoPanel : Photon.MonoBehaviour
 			{
 				for (int i = 0; i < photonLobbyData.skinParts.Length; i++)
 				{
-					Singleton<SkinController>.Instance.LoadSkinPartOnCharacter(charMesh.skinCharacterID, charMesh, photonLobbyData.skinParts[i], null, SkinQuality.Bones4, true);
+					Singleton<SkinController>.Instance.LoadSkinPartOnCharacter(charMesh.skinCharacterID, charMesh, photonLobbyData.skinParts[i], null, SkinQuality.Bone4, true);
 				}
 			}
 			// Moved to the UI layer so the model is drawn with the lobby interface.

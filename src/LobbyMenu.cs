@@ -586,7 +586,7 @@ public class LobbyMenu : AbstractMenu {
 		#endregion
 
 		BoostsForLevel.Clear ();
-		for (int i = 0; i < Singleton<PhotonController>.Instance.photonLobbyData.boostsForLevel.Length; i ++) {
+		for (int i = 0; i < Singleton<PhotonController>.Instance.photonLobbyData.boostsForLevel.Count; i ++) {
 			Singleton<PhotonController>.Instance.photonLobbyData.boostsForLevel [i].Integrate ();
 		}
 

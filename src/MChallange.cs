@@ -96,6 +96,10 @@ public class MChallange : IMChallange
         value = 0;
 
     }
+    public MChallange(int level, MTask taskRef, MSubTask mSubTask, bool isPerRound, int stars, int limmit)
+        : this(level, taskRef, mSubTask, isPerRound, stars, limmit, 0)
+    {
+    }
     public MChallange(int level, MTask taskRef, MSubTask mSubTask, bool isPerRound, int stars, int limmit, int secondParram)
     {
         this.seccondParram = secondParram;

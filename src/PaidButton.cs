@@ -439,13 +439,13 @@ public class PaidButton : MonoBehaviour
                 if (shopInfo.linkedParts != null)
                 {
                     // Hair and hat share statuses[1]. The first unowned part (INAPP) wins and is
-                    // never overwritten, so the slot reads PURCHASED only when every hair or hat
+                    // never overwritten, so the slot reads OWNED only when every hair or hat
                     // part is owned.
                     var hairShopStatus = PaidStatusBar.Status.LOCKED;
                     foreach (var s in shopInfo.linkedParts)
                     {
                         var cStatus = s.Value
-                            ? PaidStatusBar.Status.PURCHASED
+                            ? PaidStatusBar.Status.OWNED
                             : PaidStatusBar.Status.INAPP;
 
                         switch (s.Key)

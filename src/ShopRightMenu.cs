@@ -177,7 +177,7 @@ public class ShopRightMenu : SlideMainMenu
                 foreach (KeyValuePair<SkinController.SkinPartType, IntEnc> pair in Singleton<PlayerInfo>.Instance.skinParts)
                 {
                     Singleton<SkinController>.Instance.LoadSkinPartOnCharacter(
-                        Singleton<PlayerInfo>.Instance.currentCharacter, mainMenu.charMesh, pair.Value, null, SkinQuality.Bones4);
+                        Singleton<PlayerInfo>.Instance.currentCharacter, mainMenu.charMesh, pair.Value, null, SkinQuality.Bone4);
                 }
 
                 activePanel.previewCharacterID = avatarID = Singleton<PlayerInfo>.Instance.currentCharacter;
@@ -261,7 +261,7 @@ public class ShopRightMenu : SlideMainMenu
         // Wear new skins
         foreach (KeyValuePair<SkinController.SkinPartType, IntEnc> pair in nextParts)
         {
-            Singleton<SkinController>.Instance.LoadSkinPartOnCharacter(avatarID, mainMenu.charMesh, pair.Value, null, SkinQuality.Bones4);
+            Singleton<SkinController>.Instance.LoadSkinPartOnCharacter(avatarID, mainMenu.charMesh, pair.Value, null, SkinQuality.Bone4);
         }
         // Parts must be moved to the UI layer after loading or the shop camera will not render
         // them.
@@ -329,7 +329,7 @@ public class ShopRightMenu : SlideMainMenu
                     }
 
                     // needed is the shortfall, e.g. price 500 with 200 gems gives 300.
-                    int value = shopInfo.salePrice;
+                    int value = (int)shopInfo.salePrice;
                     MReward.Type type = MReward.Type.SOUL;
                     int needed = 0;
                     if (shopInfo.gemsBoost > 0)
@@ -460,7 +460,7 @@ public class ShopRightMenu : SlideMainMenu
         foreach (KeyValuePair<SkinController.SkinPartType, IntEnc> pair in Singleton<PlayerInfo>.Instance.skinParts)
         {
             Singleton<SkinController>.Instance.LoadSkinPartOnCharacter(
-                Singleton<PlayerInfo>.Instance.currentCharacter, mainMenu.charMesh, pair.Value, null, SkinQuality.Bones4);
+                Singleton<PlayerInfo>.Instance.currentCharacter, mainMenu.charMesh, pair.Value, null, SkinQuality.Bone4);
         }
         mainMenu.charMesh.MovePartsOnLayer("UICharacter");
     }

@@ -1196,7 +1196,8 @@ public class SkinController : Singleton<SkinController>
         BODY = 1 << 2,
         FOOT = 1 << 3,
         SKIN = 1 << 4,
-        CHARACTER = 1 << 5
+        CHARACTER = 1 << 5,
+        SHOP_BASIC = 1 << 6
     }
 
     [Serializable]

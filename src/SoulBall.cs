@@ -204,7 +204,7 @@ public class SoulBall:Ability
 						// Disabling the collider stops the same contact reporting again before the
 						// RPC comes back.
 						GetComponent<Collider2D>().enabled = false;
-						abilitySync.photonView.RPC( "SyncEnd", PhotonTargets.All, transform.position, charSupp.myCharAvatar.photonID , ReciveHitState.DO_HIT);
+						abilitySync.photonView.RPC( "SyncEnd", PhotonTargets.All, transform.position, charSupp.myCharAvatar.photonID , (int)ReciveHitState.DO_HIT);
 						PhotonNetwork.SendOutgoingCommands();
 					}
 				}

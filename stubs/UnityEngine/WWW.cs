@@ -1,0 +1,78 @@
+// Stand-in for the Unity engine's WWW (UnityEngine): file:// URLs are read from disk at once; http(s) requests
+// go to WWW.redirectHost (this machine) on a background task.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Text;
+using System.Threading.Tasks;
+
+namespace UnityEngine
+{
+    public sealed class WWW : IDisposable
+    {
+        public static string redirectHost = "127.0.0.1";
+        static readonly HttpClient client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }) { Timeout = TimeSpan.FromSeconds(2) };
+
+        volatile bool done;
+        byte[] m_Bytes = new byte[0];
+        string m_Error;
+        readonly Dictionary<string, string> headers = new Dictionary<string, string>();
+
+        public WWW(string url)
+        {
+            this.url = url;
+            if (url.StartsWith("file://", StringComparison.OrdinalIgnoreCase))
+            {
+                string path = Uri.UnescapeDataString(url.Substring(7));
+                if (File.Exists(path)) m_Bytes = File.ReadAllBytes(path);
+                else m_Error = "Couldn't open file " + path;
+                done = true;
+            }
+            else if (url.StartsWith("http://", StringComparison.OrdinalIgnoreCase) || url.StartsWith("https://", StringComparison.OrdinalIgnoreCase))
+            {
+                Uri uri = new UriBuilder(url) { Host = redirectHost }.Uri;
+                Task.Run(() => Fetch(uri));
+            }
+            else
+            {
+                m_Error = "Unsupported URL " + url;
+                done = true;
+            }
+        }
+
+        void Fetch(Uri uri)
+        {
+            try
+            {
+                using (HttpResponseMessage r = client.GetAsync(uri).GetAwaiter().GetResult())
+                {
+                    m_Bytes = r.Content.ReadAsByteArrayAsync().GetAwaiter().GetResult();
+                    headers["STATUS"] = "HTTP/" + r.Version + " " + (int)r.StatusCode + " " + r.ReasonPhrase;
+                    foreach (var h in r.Headers.Concat(r.Content.Headers)) headers[h.Key.ToUpperInvariant()] = string.Join(", ", h.Value);
+                    if ((int)r.StatusCode >= 400) m_Error = (int)r.StatusCode + " " + r.ReasonPhrase;
+                }
+            }
+            catch (Exception e) { m_Error = e.GetBaseException().Message; }
+            finally { done = true; }
+        }
+
+        public string url { get; }
+        public bool isDone { get { return done; } }
+        public string error { get { return done ? m_Error : null; } }
+        public byte[] bytes { get { return done ? m_Bytes : new byte[0]; } }
+        public Dictionary<string, string> responseHeaders { get { return headers; } }
+
+        public string text
+        {
+            get
+            {
+                if (!done) return "";
+                using (var reader = new StreamReader(new MemoryStream(m_Bytes), Encoding.UTF8, true)) return reader.ReadToEnd();
+            }
+        }
+
+        public void Dispose() { }
+    }
+}

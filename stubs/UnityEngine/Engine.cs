@@ -26,6 +26,9 @@ namespace UnityEngine
 
         public static void Reset()
         {
+            // Live objects go as in a scene unload (OnDisable, OnDestroy), so the game's static registries let go of them.
+            foreach (GameObject go in objects.ToArray())
+                if (!go.destroyed && go.transform.parent == null && !go.IsAsset) DestroyNow(go);
             foreach (GameObject go in objects) Kill(go);
             objects.Clear(); behaviours.Clear(); invokes.Clear(); routines.Clear(); loads.Clear(); destroyQueue.Clear();
             Resources.Clear();

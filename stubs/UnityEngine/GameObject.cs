@@ -76,6 +76,7 @@ namespace UnityEngine
                 return transform = rt;
             }
             var c = (Component)Activator.CreateInstance(type, true);
+            Cloner.Defaults(c);
             Attach(c);
             c.Refresh();
             return c;

@@ -75,6 +75,25 @@ namespace UnityEngine
                     if (Serialized(f)) f.SetValue(dst, CloneValue(f.GetValue(src), map, depth));
         }
 
+        // What Unity's serializer gives a new script: no serialized string, array, list or [Serializable] class is null.
+        internal static void Defaults(object target, int depth = 0)
+        {
+            for (Type t = target.GetType(); t != null && t.Assembly != engine && t != typeof(object); t = t.BaseType)
+                foreach (FieldInfo f in t.GetFields(Fields))
+                {
+                    Type ft = f.FieldType;
+                    if (f.DeclaringType != t || !Serialized(f) || typeof(Object).IsAssignableFrom(ft) || ft.IsValueType || f.GetValue(target) != null) continue;
+                    if (ft == typeof(string)) f.SetValue(target, "");
+                    else if (ft.IsArray) f.SetValue(target, Array.CreateInstance(ft.GetElementType(), 0));
+                    else if (depth < 5 && ft.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
+                    {
+                        object v = Activator.CreateInstance(ft, true);
+                        f.SetValue(target, v);
+                        if (!ft.IsGenericType) Defaults(v, depth + 1);
+                    }
+                }
+        }
+
         // Unity's rule for game scripts: public or [SerializeField], not static/readonly/[NonSerialized], of a serializable
         // type. Fields of the engine stand-in's own types are all copied.
         static bool Serialized(FieldInfo f)

@@ -182,7 +182,7 @@ public class DataSender : MonoBehaviour
 
 	public string ScreenShotName ()
 	{
-		return Application.persistentDataPath + "screen.png";
+		return Path.Combine (Application.persistentDataPath, "screen.png");
 	}
 
 	public Texture2D GetScreenshot (bool newScreenTex)

@@ -94,7 +94,7 @@ public class InApp : Singleton<InApp> {
 						{
 							priceStr = priceStr.Replace(',', '.');
 							priceStr = priceStr.Remove(priceStr.IndexOf('.') + 3);
-							skin.shopInfo.money = (int)(float.Parse(priceStr) * 100);
+							skin.shopInfo.money = Mathf.Round(float.Parse(priceStr) * 100);
 						}
 						else Debug.Log("cannot find skin: " + skinID);
 					}
@@ -106,7 +106,7 @@ public class InApp : Singleton<InApp> {
 							if (avatarInfo.name.ToLower ().Replace (' ', '.') == avatarID) {
 								priceStr = priceStr.Replace(',', '.');
 								priceStr = priceStr.Remove(priceStr.IndexOf('.') + 3);
-								avatarInfo.money = (int)(float.Parse(priceStr) * 100);
+								avatarInfo.money = Mathf.Round(float.Parse(priceStr) * 100);
 							}
 						}
 					}
@@ -146,7 +146,7 @@ public class InApp : Singleton<InApp> {
 				if (int.TryParse(p.description.Split(' ')[0], out productVal))
 				{
 					int diff = Mathf.Abs(compareValue - productVal);
-					if (productVal > compareValue && productVal < bestValBigger)
+					if (productVal >= compareValue && productVal < bestValBigger)
 					{
 						bestValBigger = productVal;
 						bestIDBigger = p.productId;
@@ -185,7 +185,7 @@ public class InApp : Singleton<InApp> {
 				if (int.TryParse(p.description.Split(' ')[0], out productVal))
 				{
 					int diff = Mathf.Abs(compareValue - productVal);
-					if (productVal > compareValue && productVal < bestValBigger)
+					if (productVal >= compareValue && productVal < bestValBigger)
 					{
 						bestValBigger = productVal;
 						bestIDBigger = p.productId;

@@ -181,7 +181,10 @@ public partial class Level : MonoBehaviour {
     }
 
     protected Rect _BuildViewRect(ref Vector2 low, ref Vector2 top) {
-        return new Rect(low.x, low.y, top.x - low.x, top.y - low.y);
+        // The runners' box grown by the road's rectExpand on each side: the road is laid ahead of
+        // the view and recycled behind it.
+        float e = roadGenerator.RectExpand;
+        return new Rect(low.x - e, low.y - e, top.x - low.x + 2 * e, top.y - low.y + 2 * e);
     }
 
     public void ActivateFinishTimer() {

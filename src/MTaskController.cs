@@ -205,7 +205,7 @@ public class MTaskController : Singleton<MTaskController>
         {
             //predefine levelRewards
 
-            MReward SRwd31 = new MReward(MReward.Type.SOUL, 100 * rewardLevel);
+            MReward SRwd31 = new MReward(MReward.Type.SOUL, 100 * 2);
             MReward SRwd32 = new MReward(MReward.Type.TROPHY, 5);
             MReward SRwd34 = new MReward(MReward.Type.GEMS, 1);
             predefineRewards[2] = new MReward[] { SRwd31, SRwd32, SRwd34 };
@@ -515,7 +515,7 @@ public class MTaskController : Singleton<MTaskController>
             bool ok = false;
             foreach (var challange in currentChallanges)
             {
-                if (child == challange.taskRef.transform)
+                if (child == challange.taskRef.transform || (challange.subTaskRef && child == challange.subTaskRef.transform))
                 {
                     ok = true;
                     break;

@@ -121,13 +121,13 @@ public class PlayerInfo : Singleton<PlayerInfo> {
     public void SetLevel(int nextLevel) {
         if (_level < nextLevel) {
             for (int i = (int)_level; i < nextLevel; i++) {
-                // The "reward" + level flag keeps a level's rewards from being picked more than
-                // once.
-                if (SPlayerPrefs.GetInt("reward" + _level, 0) == 0) {
-                    foreach (var reward in MTaskController.Instance.GetRewards(_level)) {
+                // Each level reached pays its own rewards (the ones PopUpLvlCompleted shows); the
+                // "reward" + level flag keeps them from being picked more than once.
+                if (SPlayerPrefs.GetInt("reward" + (i + 1), 0) == 0) {
+                    foreach (var reward in MTaskController.Instance.GetRewards(i + 1)) {
                         reward.PickReward();
                     }
-                    SPlayerPrefs.SetInt("reward" + _level, 1);
+                    SPlayerPrefs.SetInt("reward" + (i + 1), 1);
                 }
             }
         }
@@ -194,7 +194,8 @@ public class PlayerInfo : Singleton<PlayerInfo> {
             souls = IntEnc.DeSerializeFromStr("souls", boostSouls);
             gems = IntEnc.DeSerializeFromStr("gems", boostGems);
             trophy = IntEnc.DeSerializeFromStr("trophy", 100);
-            AntiCheatCheck();
+            // No save here: level and star cost are not loaded yet, a save would store them as 0.
+            AntiCheatCheck(false);
             stars = SPlayerPrefs.GetFloat("stars", 0f);
             levelStarCost = SPlayerPrefs.GetInt("levelStarCost", 3);
             _level = IntEnc.DeSerializeFromStr("level", 1);

@@ -133,7 +133,7 @@ public class RailCoin : RailAbstract
         while (x <= duration)
         {
             pos.x = x + railPos.x;
-            pos.y = lastY = Mathf.Lerp(firstY, endY, -x / railDst);
+            pos.y = lastY = Mathf.Lerp(endY, firstY, -x / railDst);
             if (coinPatern.YShift(ref pos, paternFactor))
             {
                 SpawnCoin(pos);

@@ -37,7 +37,8 @@ public static class PhotonNetwork
     public static bool isMasterClient { get { return room != null; } }
     public static string playerName { get { return player.name; } set { player.name = value; } }
 
-    static int lastViewID;
+    // View ids as PUN hands them to the room's first player: 1001 on.
+    static int lastViewID = 1000;
     static readonly Dictionary<int, object[]> instantiationData = new Dictionary<int, object[]>();
 
     public static bool ConnectUsingSettings(string gameVersion)

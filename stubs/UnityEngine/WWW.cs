@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine's WWW (UnityEngine): file:// URLs are read from disk at once; http(s) requests
-// go to WWW.redirectHost (this machine) on a background task.
+// go to WWW.redirectHost (this machine; "host" or "host:port") on a background task.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -32,8 +32,10 @@ namespace UnityEngine
             }
             else if (url.StartsWith("http://", StringComparison.OrdinalIgnoreCase) || url.StartsWith("https://", StringComparison.OrdinalIgnoreCase))
             {
-                Uri uri = new UriBuilder(url) { Host = redirectHost }.Uri;
-                Task.Run(() => Fetch(uri));
+                string[] hostPort = redirectHost.Split(':');
+                UriBuilder target = new UriBuilder(url) { Host = hostPort[0] };
+                if (hostPort.Length > 1) target.Port = int.Parse(hostPort[1]);
+                Task.Run(() => Fetch(target.Uri));
             }
             else
             {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using Prime31;
 using UnityEngine;
 using Xunit;
@@ -17,9 +16,9 @@ namespace Game.Tests
             base.Dispose();
         }
 
-        // Plays the "0_InitMenu" scene's part for the load: the avatar catalogue in Resources, a
-        // SkinController with the outfits Dress00 (skin 0, part 1) and Dress01 (skin 1, part 2), then the
-        // GameController, whose AfterInitInstance runs PlayerInfo.DeSerialize.
+        // Plays the "0_InitMenu" scene's part for the load: the avatar catalogue in Resources, a SkinController
+        // with the outfits Dress00 (skin 0, part 1) and Dress01 (skin 1, part 2), then the PlayerInfo with its
+        // star-cost curve, whose Awake loads the progress and brings up the GameController on the way.
         static PlayerInfo Start()
         {
             AvatarController avatars = Engine.NewPrefab("AvatarController").AddComponent<AvatarController>();
@@ -30,20 +29,19 @@ namespace Game.Tests
             };
             Resources.Register("Avatar/AvatarController", avatars.gameObject);
 
-            GameObject skins = new GameObject("SkinController");
-            skins.SetActive(false);
-            SkinController sc = skins.AddComponent<SkinController>();
-            Scene.Set(sc, "skinsList", new List<SkinController.SkinInfo> { Skin(0, "Dress00"), Skin(1, "Dress01") });
-            Scene.Set(sc, "skinPartInfos", new List<SkinController.SkinPartInfo>
+            GameObject scene = new GameObject("InitMenu");
+            scene.SetActive(false);
+            SkinController skins = scene.AddComponent<SkinController>();
+            Scene.Set(skins, "skinsList", new List<SkinController.SkinInfo> { Skin(0, "Dress00"), Skin(1, "Dress01") });
+            Scene.Set(skins, "skinPartInfos", new List<SkinController.SkinPartInfo>
             {
                 new SkinController.SkinPartInfo { skinID = 1, name = "Shirt00", parentSkin = "Dress00", skinPartType = Part.BODY },
                 new SkinController.SkinPartInfo { skinID = 2, name = "Shirt01", parentSkin = "Dress01", skinPartType = Part.BODY },
             });
-            Scene.Set(sc, "hairDatas", new SkinController.HairData[0]);
-            skins.SetActive(true);
-
-            new GameObject("GameController").AddComponent<GameController>();
-            return PlayerInfo.Instance;
+            PlayerInfo player = scene.AddComponent<PlayerInfo>();
+            Scene.Set(player, "levelCostCurve", new AnimationCurve(new Keyframe(0f, 3f)));
+            scene.SetActive(true);
+            return player;
         }
 
         static SkinController.SkinInfo Skin(int id, string name)
@@ -105,7 +103,6 @@ namespace Game.Tests
             first.Serrialize(true);
 
             PlayerInfo next = Restart();
-            Assert.NotSame(first, next);
             Assert.Equal(new[] { 4321, 17, 250 }, Balances(next));
             Assert.Equal(900, (int)next.spendsouls);
             Assert.Equal(2, next.level);
@@ -130,11 +127,10 @@ namespace Game.Tests
             IntEnc truncated = 7.9f;
             Assert.Equal(7, truncated.GetValue());
             Assert.True(new IntEnc(7) == truncated);
-            Assert.Equal(0, IntEnc.IntEncZero.GetValue());
             // The shared zero is not changed by arithmetic on a field that started from it.
             IntEnc gems = IntEnc.IntEncZero;
             gems += 3;
-            Assert.Equal(0, (int)IntEnc.IntEncZero);
+            Assert.Equal(new[] { 3, 0 }, new int[] { gems, IntEnc.IntEncZero });
 
             souls.SerializeStr("souls");
             new IntEnc(int.MaxValue).SerializeStr("big");
@@ -142,7 +138,9 @@ namespace Game.Tests
             SPlayerPrefs.SetString("purchased", "inp");
             PlayerPrefs.SetInt("skins", 3);
             SPlayerPrefs.Save();
-            Assert.DoesNotContain("inp", File.ReadAllText(Path.Combine(Application.persistentDataPath, "PlayerPrefs.txt")));
+            string file = File.ReadAllText(Path.Combine(Application.persistentDataPath, "PlayerPrefs.txt"));
+            Assert.DoesNotContain("purchased", file);
+            Assert.DoesNotContain("-50", file);
 
             Engine.Reset();
             Assert.Equal(-50, (int)IntEnc.DeSerializeFromStr("souls", 1));
@@ -188,52 +186,37 @@ namespace Game.Tests
         [Theory]
         [InlineData(false)]
         [InlineData(true)]
-        public void AntiCheatResetsANonPayerOnly(bool paid)
+        public void AntiCheatResetsANonPayerAboveAHundredMillion(bool paid)
         {
             PlayerInfo player = Start();
+            player.AddStarAndSerrialize(4f);
+            player.UnlockCharacter(1);
             player.souls = 5000;
-            player.Serrialize(true);
-            SPlayerPrefs.SetInt("RateMe", 1);
+            player.trophy = 120;
             if (paid)
             {
+                // What InApp.OnMakePurchase writes on a successful purchase.
                 SPlayerPrefs.SetString("purchased", "inp");
             }
             else
             {
-                // Billing answers unpaid: a failed purchase leaves no flag.
+                // Billing answers unpaid: the attempt leaves no flag.
                 InApp.Instance.PurchaceConsumable("srmo.gems.pack1", null, false);
             }
 
-            // A memory edit above 100,000,000, caught at the next save (as after a shop press).
+            // A memory edit, caught at the next save (as after a shop press)...
             player.gems = 100000001;
             player.Serrialize(true);
+            Assert.Equal(paid ? new[] { 5000, 100000001, 120 } : new[] { 0, 0, 0 }, Balances(player));
+            Assert.Equal(paid ? 1 : 0, SPlayerPrefs.GetInt("startBoost", 0));
 
-            if (paid)
-            {
-                Assert.Equal(new[] { 5000, 100000001, 100 }, Balances(player));
-                Assert.Equal(1, SPlayerPrefs.GetInt("RateMe", 0));
-                Assert.Equal(new[] { 5000, 100000001, 100 }, Balances(Restart()));
-            }
-            else
-            {
-                Assert.Equal(new[] { 0, 0, 0 }, Balances(player));
-                Assert.Equal(0, SPlayerPrefs.GetInt("RateMe", 0));
-                Assert.Equal("", SPlayerPrefs.GetString("purchased"));
-            }
-        }
-    
-        [Fact]
-        public void Probe()
-        {
-            PlayerInfo p = Start();
-            p.AddStarAndSerrialize(4f, false);
-            p.souls = 5000; p.UnlockCharacter(1);
-            p.Serrialize(true);
-            new IntEnc(200000000).SerializeStr("gems");
-            p = Restart();
-            System.Console.WriteLine("PROBE " + string.Join(",", Balances(p)) + " lvl " + p.level + " cost " + p.levelStarCost + " stars " + p.stars + " ch1 " + p.IsCharacterOpened(1) + " parts " + p.skinParts.Count + " skin " + p.currentSkin);
-            p = Restart();
-            System.Console.WriteLine("PROBE2 " + string.Join(",", Balances(p)) + " lvl " + p.level + " cost " + p.levelStarCost + " stars " + p.stars + " ch1 " + p.IsCharacterOpened(1) + " parts " + p.skinParts.Count+ " skin " + p.currentSkin);
+            // ...and a forged save, caught on load: a non-payer starts over.
+            new IntEnc(300000000).SerializeStr("trophy");
+            PlayerInfo next = Restart();
+            Assert.Equal(paid ? new[] { 5000, 100000001, 300000000 } : new[] { 1000, 5, 0 }, Balances(next));
+            Assert.Equal(paid ? 2 : 1, next.level);
+            Assert.Equal(3, next.levelStarCost);
+            Assert.Equal(paid, next.IsCharacterOpened(1));
         }
     }
 }

@@ -359,7 +359,7 @@ public class CharAvatar : Photon.MonoBehaviour
                     bot.charPanel.CancelInvoke();
                     bot.charPanel.transform.localScale = Vector3.one;
                     bot.charPanel.SetAlpha(1);
-                    bot.charPanel.SetFinishData(photonLobbyData.trophy, Singleton<GameController>.Instance.GetTropy(bot.finishPlace), Souls, Gemss, charStatistic.totalKills.GetValue(), charStatistic.totalDeath.GetValue(), levelTime, this.isLocalPlayer, finishPlace);
+                    bot.charPanel.SetFinishData(photonLobbyData.trophy, Singleton<GameController>.Instance.GetTropy(bot.finishPlace), Souls, Gemss, charStatistic.totalDeath.GetValue(), charStatistic.totalKills.GetValue(), levelTime, this.isLocalPlayer, finishPlace - 1);
 
                     bot.isShowEnded = true;
                     bot.isResurecting = false;

@@ -13,6 +13,9 @@ public static class Program
         Scenes.Register();
         Scenes.BuildBoot();
         Engine.Run(seconds);
+        PlayerInfo player = PlayerInfo.Instance;
+        Debug.Log("Player: progress: level " + player.level + ", stars " + player.stars + ", souls " + player.souls
+            + ", gems " + player.gems + ", trophies " + player.trophy);
         Debug.Log("Player: stopped after " + seconds + " s of game time");
     }
 }

@@ -10,6 +10,7 @@ using UnityEngine;
 using UnityEngine.Audio;
 using UnityEngine.UI;
 using Xunit;
+using State = GameController.GameState;
 
 namespace Game.Tests
 {
@@ -31,7 +32,7 @@ namespace Game.Tests
         {
             Console.SetOut(log);
             PhotonNetwork.Disconnect();
-            Static(typeof(AbstractMenu), "menuByIDs").Clear();
+            ((System.Collections.IDictionary)typeof(AbstractMenu).GetField("menuByIDs", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
             WWW.redirectHost = "127.0.0.1";
             BoostsForLevel.Clear();
             UnityEngine.Random.InitState(5);
@@ -42,7 +43,6 @@ namespace Game.Tests
         public override void Dispose()
         {
             Console.SetOut(console);
-            File.WriteAllText("/tmp/lobby-log.txt", log.ToString());
             base.Dispose();
             PhotonNetwork.Disconnect();
             WWW.redirectHost = "127.0.0.1";
@@ -50,11 +50,6 @@ namespace Game.Tests
         }
 
         // ---- the scene's part -------------------------------------------------------------
-
-        static dynamic Static(Type type, string field)
-        {
-            return type.GetField(field, BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).GetValue(null);
-        }
 
         static T Add<T>(GameObject parent, string name = null) where T : Component
         {
@@ -71,7 +66,7 @@ namespace Game.Tests
         }
 
         /// <summary>Blank art and UI: each unset serialized engine-type field gets an empty object (a child for
-        /// components), an empty array five of them; the holder gets a RectTransform.</summary>
+        /// components), an empty array five; the holder gets a RectTransform.</summary>
         static T Blank<T>(T c) where T : Component
         {
             if (!c.GetComponent<RectTransform>()) c.gameObject.AddComponent<RectTransform>();
@@ -84,13 +79,13 @@ namespace Game.Tests
                     if (!f.FieldType.IsArray)
                     {
                         if (f.GetValue(c) == null) f.SetValue(c, Make(c, ft, f.Name));
+                        continue;
                     }
-                    else if (f.GetValue(c) == null || ((Array)f.GetValue(c)).Length == 0)
-                    {
-                        Array a = Array.CreateInstance(ft, 5);
-                        for (int i = 0; i < 5; i++) a.SetValue(Make(c, ft, f.Name + i), i);
-                        f.SetValue(c, a);
-                    }
+                    Array a = (Array)f.GetValue(c);
+                    if (a != null && a.Length > 0) continue;
+                    a = Array.CreateInstance(ft, 5);
+                    for (int i = 0; i < 5; i++) a.SetValue(Make(c, ft, f.Name + i), i);
+                    f.SetValue(c, a);
                 }
             return c;
         }
@@ -137,9 +132,7 @@ namespace Game.Tests
             AvatarController avatars = Prefab<AvatarController>("AvatarController", "Avatar/AvatarController");
             avatars.charAvatars = new[] { new AvatarController.CharShopInfo(true) { defaultViewCharacter = "Runner" } };
 
-            CharPanel panel = Blank(Prefab<CharPanel>("CharPanel", "CharPanel"));
-            panel.gameObject.AddComponent<RectTransform>();
-            panel.gameObject.AddComponent<CanvasGroup>();
+            Blank(Prefab<CharPanel>("CharPanel", "CharPanel")).gameObject.AddComponent<CanvasGroup>();
 
             GameObject runner = Engine.NewPrefab("Runner");
             runner.AddComponent<PhotonView>();
@@ -191,28 +184,25 @@ namespace Game.Tests
             SkinController skins = Add<SkinController>(root);
             Set(skins, "skinsList", new List<SkinController.SkinInfo> { new SkinController.SkinInfo { skinParts = new List<SkinController.SkinPartInfo>(), shopInfo = new AvatarController.ShopInfo { name = "Dress00" } } });
             Set(skins, "skinPartInfos", new List<SkinController.SkinPartInfo> { Part(1, SkinController.SkinPartType.HAIR), Part(2, SkinController.SkinPartType.BODY), Part(3, SkinController.SkinPartType.FOOT) });
-            Set(skins, "hairDatas", new SkinController.HairData[0]);
 
             game = Add<GameController>(root);
             Set(game, "mainCamera", Add<Camera>(root).gameObject.AddComponent<MainCamera>());
             Set(game, "backGroundCamera", Add<Camera>(root).gameObject.AddComponent<BackGroundCamera>());
-            Set(game, "levels", new[] { LevelPrefab("Meadow", 0), LevelPrefab("Forest", 1), LevelPrefab("Caves", 2) });
+            Set(game, "levels", new[] { LevelPrefab("Meadow"), LevelPrefab("Forest") });
             game.lobbyColors = new[] { Color.red, Color.green, Color.blue };
             photon = Add<PhotonController>(root);
             photon.networkTest = Add<NetworkTest>(root);
 
             lobby = Menu<LobbyMenu>(root, AbstractMenu.MenuListID.LOBBY);
-            LobbyInfoPanel card = Blank(Prefab<LobbyInfoPanel>("LobbyCard"));
-            card.gameObject.AddComponent<RectTransform>();
-            lobby.lobbyInfoPanelPrefab = card;
+            lobby.lobbyInfoPanelPrefab = Blank(Prefab<LobbyInfoPanel>("LobbyCard"));
             Set(lobby, "difficultColors", new[] { Color.green, Color.yellow, Color.red });
             Set(lobby, "messprefab", Blank(Prefab<TopPopChallangeMess>("ChallangeMess")));
             ((TopPopChallangeMess)Get(lobby, "messprefab")).gameObject.AddComponent<Animator>();
 
             gameMenu = Menu<GameMenu>(root, AbstractMenu.MenuListID.GAME);
             ((Image)Get(gameMenu, "avatarImg")).gameObject.AddComponent<Button>();
-            Set(gameMenu, "jumps", new Sprite[2]);
             Set(gameMenu, "finishPanel", Blank(Add<FinishPanel>(root)));
+            Set(gameMenu, "animCountPanels", Enumerable.Range(0, 3).Select(i => Blank(Add<AnimCount>(root))).ToArray());
             foreach (string f in new[] { "startCountdown", "endLevelCountdown" })
             {
                 StartCountdown countdown = Blank(Add<StartCountdown>(root, f));
@@ -220,10 +210,6 @@ namespace Game.Tests
                 Set(gameMenu, f, countdown);
             }
             gameMenu.statFinPanel = Blank(Prefab<StatFinPanel>("StatFin"));
-            gameMenu.statFinPanel.gameObject.AddComponent<RectTransform>();
-            Set(gameMenu.statFinPanel, "texts", new Text[0]);
-            gameMenu.killingStatusPanel = Add<KillingStatusPanel>(root);
-            Set(gameMenu.killingStatusPanel, "textPrefab", Blank(Prefab<KillingStatusText>("KillLine")));
 
             AbilitiesController abilities = Add<AbilitiesController>(root);
             Set(abilities, "AbilityPickTrailPrefab", Prefab<AbilityPickTrail>("PickTrail"));
@@ -258,7 +244,7 @@ namespace Game.Tests
             return menu;
         }
 
-        static Level LevelPrefab(string name, int difficult)
+        static Level LevelPrefab(string name)
         {
             RoadBlock block = Prefab<RoadBlock>(name + "Block");
             Set(block, "chained", new RoadBlock.ChainInfo[0]);
@@ -274,7 +260,6 @@ namespace Game.Tests
 
             Level lv = Prefab<Level>(name);
             Set(lv, "sceneName", name);
-            Set(lv, "_difficult", difficult);
             RoadGenerator road = lv.GetComponent<RoadGenerator>();
             Set(road, "roadBlocksPrefabs", new[] { block });
             Set(road, "roadPreloadPrefabs", new RoadBlock[0]);
@@ -304,21 +289,19 @@ namespace Game.Tests
 
         // ---- the jobs ---------------------------------------------------------------------
 
-        /// <summary>Serves the page NetworkTest looks for on 127.0.0.1 and points WWW there.</summary>
+        /// <summary>Serves the page NetworkTest looks for on 127.0.0.1 (until web is closed) and points WWW there.</summary>
         void ServePage()
         {
             var probe = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
             probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            WWW.redirectHost = "127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
-            web = new HttpListener();
-            web.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            HttpListener listener = web = new HttpListener();
+            web.Prefixes.Add("http://" + WWW.redirectHost + "/");
             web.Start();
-            WWW.redirectHost = "127.0.0.1:" + port;
-            HttpListener listener = web;
+            byte[] page = Encoding.UTF8.GetBytes("<!doctype html><html itemscope=\"\" itemtype=\"http://schema.org/WebPage\" lang=\"en\"><head></head></html>");
             Task.Run(() =>
             {
-                byte[] page = Encoding.UTF8.GetBytes("<!doctype html><html itemscope=\"\" itemtype=\"http://schema.org/WebPage\" lang=\"en\"><head></head></html>");
                 try { while (true) { HttpListenerContext c = listener.GetContext(); c.Response.OutputStream.Write(page, 0, page.Length); c.Response.Close(); } }
                 catch (Exception) { }
             });
@@ -355,6 +338,8 @@ namespace Game.Tests
 
         bool Logged(string text) { return log.ToString().Contains(text); }
 
+        static string Label(object menu, string field) { return ((Text)Get(menu, field)).text; }
+
         // ---- the jobs ---------------------------------------------------------------------
 
         [Fact]
@@ -370,19 +355,19 @@ namespace Game.Tests
             CharAvatar me = photon.players.Values.Single();
             Assert.True(me == photon.myAvatar && me.isLocalPlayer && !me.isBot);
             Assert.Equal(0, PhotonNetwork.room.customProperties["C0"]);
-            Assert.Equal("Meadow", ((Text)Get(lobby, "levelName")).text);
+            Assert.Equal("Meadow", Label(lobby, "levelName"));
 
             RunUntil(() => Bots().Length > 0, 5f);
             Engine.Step();
             CharAvatar bot = Bots()[0];
             Assert.NotNull(bot.GetComponent<CharBot>());
             Assert.NotEmpty(bot.photonLobbyData.userNameText);
-            Assert.Equal(photon.players.Count + "/4", ((Text)Get(lobby, "connectedCounterText")).text);
+            Assert.Equal(photon.players.Count + "/4", Label(lobby, "connectedCounterText"));
             Assert.Equal(4, ((Dictionary<int, LobbyInfoPanel>)Get(lobby, "panels")).Count);
 
             // The fourth seat taken starts the race before the countdown ends.
-            RunUntil(() => game.gameState != GameController.GameState.GAME_LOBBY, 12f);
-            Assert.Equal(GameController.GameState.GAME_PLAY, game.gameState);
+            RunUntil(() => game.gameState != State.GAME_LOBBY, 12f);
+            Assert.Equal(State.GAME_PLAY, game.gameState);
             Assert.Equal(4, photon.roomSizeAtStart);
             Assert.True((float)Get(lobby, "time") < 12f);
             NoErrors();
@@ -397,7 +382,7 @@ namespace Game.Tests
             Lobby(2);
             lobby.RunWithBots();
             Assert.True(PhotonNetwork.offlineMode);
-            Assert.Equal(GameController.GameState.GAME_PLAY, game.gameState);
+            Assert.Equal(State.GAME_PLAY, game.gameState);
             Assert.Equal("Forest", game.level.SceneName);
             Assert.True(gameMenu.isShow);
             Assert.Equal(CharAvatar.CharacterState.IDLE, photon.myAvatar.characterState);
@@ -435,12 +420,30 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void A_finished_runner_who_leaves_is_replaced_by_a_bot_showing_its_results_in_its_finish_place()
+        {
+            RaceWithBots();
+            RunUntil(() => Bots().Any(a => a.isFinished), 10f);
+            CharAvatar gone = Bots().First(a => a.isFinished);
+            gone.charStatistic.totalKills = 2;
+            gone.charStatistic.totalDeath = 1;
+            UnityEngine.Object.Destroy(gone.gameObject);
+            Engine.Step();
+            CharAvatar stand = Bots().Single(a => a.photonLobbyData == gone.photonLobbyData);
+            Assert.Equal(gone.finishPlace, stand.finishPlace);
+            StatFinPanel stats = stand.charPanel.GetComponentInChildren<StatFinPanel>();
+            Assert.Equal("2", Label(stats, "kills"));
+            Assert.Equal("1", Label(stats, "death"));
+            Assert.Equal(gone.finishPlace.ToString(), Label(stats, "placeNumber"));
+        }
+
+        [Fact]
         public void J20_the_finish_ranks_the_runners_rewards_the_player_and_the_results_lead_back_to_the_lobby()
         {
             ServePage();
             PlayerInfo.Instance.trophy = 50;
             Lobby();
-            RunUntil(() => game.gameState == GameController.GameState.GAME_PLAY, 13f);
+            RunUntil(() => game.gameState == State.GAME_PLAY, 13f);
             CharAvatar me = photon.myAvatar;
             me.charStatistic.totalKills = 3;
             me.charStatistic.totalDeath = 1;
@@ -451,13 +454,13 @@ namespace Game.Tests
             Assert.Equal(new[] { 1, 2, 3, 4 }, photon.players.Values.Select(a => a.finishPlace).OrderBy(p => p));
             Assert.Equal(50 + game.GetTropy(me.finishPlace), (int)PlayerInfo.Instance.trophy);
             StatFinPanel stats = me.charPanel.GetComponentInChildren<StatFinPanel>();
-            Assert.Equal("3", ((Text)Get(stats, "kills")).text);
-            Assert.Equal("1", ((Text)Get(stats, "death")).text);
+            Assert.Equal("3", Label(stats, "kills"));
+            Assert.Equal("1", Label(stats, "death"));
 
             gameMenu.ToFinishMenu();
             Engine.Run(0.1f);
             Assert.True(endMenu.isShow);
-            Assert.Equal(GameController.GameState.GAME_MAIN_MENU, game.gameState);
+            Assert.Equal(State.GAME_MAIN_MENU, game.gameState);
             Assert.True(game.level == null && photon.players.Count == 0);
             Assert.Equal(ClientState.PeerCreated, PhotonNetwork.connectionStateDetailed);
 
@@ -492,13 +495,13 @@ namespace Game.Tests
             Engine.Step();
             play.OnPlayPress();
             photon.CheckIfWeCanStartLevel(true);
-            Assert.Equal(GameController.GameState.GAME_LOBBY, game.gameState);
+            Assert.Equal(State.GAME_LOBBY, game.gameState);
             Engine.Run(0.5f);
             photon.CheckIfWeCanStartLevel(false);
-            Assert.Equal(GameController.GameState.GAME_LOBBY, game.gameState);
+            Assert.Equal(State.GAME_LOBBY, game.gameState);
 
             lobby.PlayWithNoChecking();
-            Assert.Equal(GameController.GameState.GAME_PLAY, game.gameState);
+            Assert.Equal(State.GAME_PLAY, game.gameState);
             Assert.Equal(1, photon.roomSizeAtStart);
             // Trophies count the runners at the start: 5 for each behind, less 5 for each below 3rd past 4; 0 gives 2.
             Assert.Equal(-5, game.GetTropy(1));
@@ -522,7 +525,7 @@ namespace Game.Tests
             Engine.Step();
             Assert.Same(photon.myAvatar, photon.players.Values.Single());
 
-            RunUntil(() => game.gameState == GameController.GameState.GAME_PLAY, 14f);
+            RunUntil(() => game.gameState == State.GAME_PLAY, 14f);
             Assert.True((float)Get(lobby, "time") >= 12f);
             Assert.InRange(photon.roomSizeAtStart, 1, 3);
         }
@@ -533,10 +536,10 @@ namespace Game.Tests
             ServePage();
             photon.ccuMode = true;
             Lobby();
-            RunUntil(() => game.gameState == GameController.GameState.GAME_PLAY, 13f);
+            RunUntil(() => game.gameState == State.GAME_PLAY, 13f);
             web.Close();
-            RunUntil(() => game.gameState != GameController.GameState.GAME_PLAY, 8f);
-            Assert.Equal(GameController.GameState.GAME_MAIN_MENU, game.gameState);
+            RunUntil(() => game.gameState != State.GAME_PLAY, 8f);
+            Assert.Equal(State.GAME_MAIN_MENU, game.gameState);
             Assert.True(photon.offlineMode);
             Assert.Empty(photon.players);
             Assert.Equal(ClientState.PeerCreated, PhotonNetwork.connectionStateDetailed);

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 
 namespace Prime31
 {
-    public enum GooglePurchaseState { Purchased, Canceled, Refunded }
+    public enum GooglePurchaseState { Purchased }
 
     public class GooglePurchase
     {

@@ -39,7 +39,6 @@ namespace UnityEngine
         public void SetTrigger(string name) { bools[name] = true; }
         public void ResetTrigger(string name) { bools[name] = false; }
         public void SetBool(string name, bool value) { bools[name] = value; }
-        public bool GetBool(string name) => bools.TryGetValue(name, out bool v) && v;
 
         public void Play(string stateName) { state = stateName; }
         public void Update(float deltaTime) { }

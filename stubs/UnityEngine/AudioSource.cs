@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's audio (UnityEngine: AudioClip, AudioBehaviour, AudioSource, AudioRolloffMode;
+// Stand-in for the Unity engine's audio (UnityEngine: AudioClip, AudioSource, AudioRolloffMode;
 // UnityEngine.Audio: AudioMixer, AudioMixerGroup), for running the game's scripts off-engine. Nothing is heard; values are kept.
 using System;
 using System.Collections.Generic;
@@ -12,11 +12,9 @@ namespace UnityEngine
         public float length { get; set; }
     }
 
-    public enum AudioRolloffMode { Logarithmic, Linear, Custom }
+    public enum AudioRolloffMode { }
 
-    public class AudioBehaviour : Behaviour { }
-
-    public sealed class AudioSource : AudioBehaviour
+    public sealed class AudioSource : Behaviour
     {
         public AudioClip clip { get; set; }
         [field: NonSerialized] public bool isPlaying { get; private set; }

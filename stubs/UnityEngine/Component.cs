@@ -25,6 +25,5 @@ namespace UnityEngine
             set { if (m_Enabled == value) return; m_Enabled = value; Refresh(); }
         }
 
-        public bool isActiveAndEnabled { get { return m_Enabled && gameObject.activeInHierarchy; } }
     }
 }

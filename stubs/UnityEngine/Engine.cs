@@ -188,7 +188,7 @@ namespace UnityEngine
             routines.RemoveAll(c => c.done);
         }
 
-        // A scene load takes a few frames; then the old scene goes (except DontDestroyOnLoad roots) and the new one is built.
+        // A scene load takes a few frames; then the old scene goes and the new one is built.
         static void RunLoads()
         {
             foreach (var load in loads.ToArray())
@@ -197,7 +197,7 @@ namespace UnityEngine
                 if (op.progress < 0.85f) { op.progress += 0.3f; continue; }
                 loads.Remove(load);
                 foreach (GameObject go in objects.ToArray())
-                    if (!go.destroyed && go.transform.parent == null && !go.persistent && !go.IsAsset) DestroyNow(go);
+                    if (!go.destroyed && go.transform.parent == null && !go.IsAsset) DestroyNow(go);
                 try { load.Value(); }
                 catch (Exception e) { Debug.LogException(e); }
                 op.progress = 1f;

@@ -9,7 +9,6 @@ namespace UnityEngine
 
         public static Vector3 mousePosition { get; set; }
         public static Touch[] touches { get; set; } = new Touch[0];
-        public static int touchCount { get { return touches.Length; } }
         public static bool GetKeyDown(KeyCode key) { return down.Contains(key); }
 
         // Marks GetKeyDown(key) for the next frame.
@@ -32,7 +31,7 @@ namespace UnityEngine
         public Vector2 position { get; set; }
     }
 
-    public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
+    public enum TouchPhase { Began, Ended, Canceled }
 
-    public enum KeyCode { None = 0, Escape = 27 }
+    public enum KeyCode { Escape = 27 }
 }

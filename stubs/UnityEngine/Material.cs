@@ -27,7 +27,6 @@ namespace UnityEngine
         public Vector2 mainTextureOffset { get; set; }
 
         public void SetFloat(string propertyName, float value) { floats[propertyName] = value; }
-        public float GetFloat(string propertyName) => floats.TryGetValue(propertyName, out var v) ? v : 0f;
         public void SetColor(string propertyName, Color color) { colors[propertyName] = color; }
         public Color GetColor(string propertyName) => colors.TryGetValue(propertyName, out var c) ? c : Color.white;
         public void SetTexture(string propertyName, Texture texture) { textures[propertyName] = texture; }

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's MonoBehaviour, YieldInstruction, Coroutine and WaitForSeconds (UnityEngine).
+// Stand-in for the Unity engine's MonoBehaviour, Coroutine and WaitForSeconds (UnityEngine).
 using System.Collections;
 
 namespace UnityEngine
@@ -65,9 +65,7 @@ namespace UnityEngine
         public static void print(object message) { Debug.Log(message); }
     }
 
-    public class YieldInstruction { }
-
-    public sealed class Coroutine : YieldInstruction
+    public sealed class Coroutine
     {
         internal MonoBehaviour owner;
         internal IEnumerator routine;
@@ -78,7 +76,7 @@ namespace UnityEngine
         internal bool done;
     }
 
-    public sealed class WaitForSeconds : YieldInstruction
+    public sealed class WaitForSeconds
     {
         internal readonly float seconds;
         public WaitForSeconds(float seconds) { this.seconds = seconds; }

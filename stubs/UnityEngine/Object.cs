@@ -29,11 +29,6 @@ namespace UnityEngine
 
         public static void Destroy(Object obj) { Engine.QueueDestroy(obj); }
 
-        public static void DontDestroyOnLoad(Object target)
-        {
-            GameObject go = target as GameObject ?? (target as Component)?.gameObject;
-            if (!ReferenceEquals(go, null)) go.persistent = true;
-        }
 
         public static T FindObjectOfType<T>() where T : Object
         {

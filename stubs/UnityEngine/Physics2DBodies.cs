@@ -8,7 +8,7 @@ namespace UnityEngine
     public enum ForceMode2D { Force = 0, Impulse = 1 }
 
     [Flags]
-    public enum RigidbodyConstraints2D { None = 0, FreezePositionX = 1, FreezePositionY = 2, FreezePosition = 3, FreezeRotation = 4, FreezeAll = 7 }
+    public enum RigidbodyConstraints2D { FreezeRotation = 4 }
 
     public sealed class Rigidbody2D : Component
     {

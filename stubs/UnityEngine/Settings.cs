@@ -2,7 +2,7 @@
 // LightmapSettings, LightmapsMode, QualitySettings, BlendWeights, Gizmos), for running the game's scripts off-engine.
 namespace UnityEngine
 {
-    public enum RenderMode { ScreenSpaceOverlay = 0, ScreenSpaceCamera = 1, WorldSpace = 2 }
+    public enum RenderMode { ScreenSpaceCamera = 1 }
 
     [RequireComponent(typeof(RectTransform))]
     public sealed class Canvas : Behaviour
@@ -21,7 +21,7 @@ namespace UnityEngine
         public Texture2D lightmapFar { get; set; }
     }
 
-    public enum LightmapsMode { NonDirectional = 0, CombinedDirectional = 1 }
+    public enum LightmapsMode { NonDirectional = 0 }
 
     public sealed class LightmapSettings : Object
     {
@@ -29,7 +29,7 @@ namespace UnityEngine
         public static LightmapsMode lightmapsMode { get; set; }
     }
 
-    public enum BlendWeights { OneBone = 1, TwoBones = 2, FourBones = 4 }
+    public enum BlendWeights { FourBones = 4 }
 
     public sealed class QualitySettings : Object
     {

@@ -63,7 +63,6 @@ namespace UnityEngine
         public string url { get; }
         public bool isDone { get { return done; } }
         public string error { get { return done ? m_Error : null; } }
-        public byte[] bytes { get { return done ? m_Bytes : new byte[0]; } }
         public Dictionary<string, string> responseHeaders { get { return headers; } }
 
         public string text

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's event system (UnityEngine.EventSystems: UIBehaviour, EventSystem, AbstractEventData,
+// Stand-in for the Unity engine's event system (UnityEngine.EventSystems: EventSystem,
 // BaseEventData, PointerEventData, EventTrigger, the pointer handler interfaces), for running the game's scripts off-engine.
 using System;
 using System.Collections.Generic;
@@ -6,9 +6,7 @@ using UnityEngine.Events;
 
 namespace UnityEngine.EventSystems
 {
-    public abstract class UIBehaviour : MonoBehaviour { }
-
-    public class EventSystem : UIBehaviour
+    public class EventSystem : MonoBehaviour
     {
         static readonly List<EventSystem> systems = new List<EventSystem>();
 
@@ -34,9 +32,7 @@ namespace UnityEngine.EventSystems
         void OnDisable() { systems.Remove(this); }
     }
 
-    public abstract class AbstractEventData { }
-
-    public class BaseEventData : AbstractEventData
+    public class BaseEventData
     {
         public BaseEventData(EventSystem eventSystem) { this.eventSystem = eventSystem; }
         public EventSystem eventSystem { get; }
@@ -45,16 +41,11 @@ namespace UnityEngine.EventSystems
     public class PointerEventData : BaseEventData
     {
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
-        public Vector2 position { get; set; }
-        public int pointerId { get; set; }
     }
 
-    public interface IEventSystemHandler { }
-    public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
-    public interface IPointerDownHandler : IEventSystemHandler { void OnPointerDown(PointerEventData eventData); }
-    public interface IPointerUpHandler : IEventSystemHandler { void OnPointerUp(PointerEventData eventData); }
-    public interface IPointerEnterHandler : IEventSystemHandler { void OnPointerEnter(PointerEventData eventData); }
-    public interface IPointerExitHandler : IEventSystemHandler { void OnPointerExit(PointerEventData eventData); }
+    public interface IPointerClickHandler { }
+    public interface IPointerDownHandler { }
+    public interface IPointerUpHandler { }
 
     public class EventTrigger : MonoBehaviour
     {

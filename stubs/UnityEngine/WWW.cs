@@ -44,13 +44,14 @@ namespace UnityEngine
             }
         }
 
-        void Fetch(Uri uri)
+        // Awaits rather than blocks, so requests never hold the thread pool's few threads.
+        async Task Fetch(Uri uri)
         {
             try
             {
-                using (HttpResponseMessage r = client.GetAsync(uri).GetAwaiter().GetResult())
+                using (HttpResponseMessage r = await client.GetAsync(uri))
                 {
-                    m_Bytes = r.Content.ReadAsByteArrayAsync().GetAwaiter().GetResult();
+                    m_Bytes = await r.Content.ReadAsByteArrayAsync();
                     headers["STATUS"] = "HTTP/" + r.Version + " " + (int)r.StatusCode + " " + r.ReasonPhrase;
                     foreach (var h in r.Headers.Concat(r.Content.Headers)) headers[h.Key.ToUpperInvariant()] = string.Join(", ", h.Value);
                     if ((int)r.StatusCode >= 400) m_Error = (int)r.StatusCode + " " + r.ReasonPhrase;

@@ -35,7 +35,7 @@ namespace Game.Tests
             AndroidJavaObject.calls.Clear();
             Statics();
             IAP.AddTestProduct("srmo.souls.1", "Souls", "0.99", "5000 souls");
-            IAP.AddTestProduct("srmo.gems.1", "Gems (Spirit Run)", "0.99", "10 gems");
+            IAP.AddTestProduct("srmo.gems.1", "Gems", "0.99", "10 gems");
             IAP.AddTestProduct("srmo.gems.2", "Gems", "3.99", "50 gems");
             IAP.AddTestProduct("srmo.gems.3", "Gems", "6.99", "100 gems");
             IAP.AddTestProduct("srmo.starter.1", "Starter pack", "2.99", "1000 souls 20 gems Fox");

@@ -2,7 +2,8 @@ using UnityEngine;
 
 /// <summary>
 /// Base of the game's managers. Instance is the object that called InitInstance (from its Awake);
-/// read before any did, it makes a GameObject named after T with a T on it, whose Awake registers it.
+/// read before any did, it is the scene's T, set up at once, else a new GameObject named after T
+/// with a T on it, whose Awake registers it.
 /// </summary>
 public abstract class Singleton<T> : MonoBehaviour where T : MonoBehaviour
 {
@@ -15,7 +16,16 @@ public abstract class Singleton<T> : MonoBehaviour where T : MonoBehaviour
         {
             if (instance == null)
             {
-                new GameObject(typeof(T).Name).AddComponent<T>();
+                // The scene's own object is set up here if it is asked for before its Awake ran.
+                Singleton<T> found = FindObjectOfType<T>() as Singleton<T>;
+                if (found != null)
+                {
+                    found.InitInstance();
+                }
+                else
+                {
+                    new GameObject(typeof(T).Name).AddComponent<T>();
+                }
             }
             return instance;
         }

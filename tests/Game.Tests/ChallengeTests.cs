@@ -124,13 +124,6 @@ namespace Game.Tests
             Resources.Register("PopUps/DailyPopUp", daily);
         }
 
-        static T Add<T>(GameObject parent, string name = null) where T : Component
-        {
-            GameObject go = new GameObject(name ?? typeof(T).Name);
-            go.transform.SetParent(parent.transform, false);
-            return go.AddComponent<T>();
-        }
-
         // Blank placeholders for the missing art and UI: each unset serialized field of an engine type gets an
         // empty object (a UI child for components and GameObjects; five of them for an empty array). A pop-up's own
         // PopUp fields stay unset, so it opens and closes without animation.

@@ -51,20 +51,6 @@ namespace Game.Tests
 
         // ---- the scene's part -------------------------------------------------------------
 
-        static T Add<T>(GameObject parent, string name = null) where T : Component
-        {
-            GameObject go = new GameObject(name ?? typeof(T).Name);
-            go.transform.SetParent(parent.transform, false);
-            return go.AddComponent<T>();
-        }
-
-        static T Prefab<T>(string name, string path = null) where T : Component
-        {
-            T c = Engine.NewPrefab(name).AddComponent<T>();
-            if (path != null) Resources.Register(path, c.gameObject);
-            return c;
-        }
-
         /// <summary>Blank art and UI: each unset serialized engine-type field gets an empty object (a child for
         /// components), an empty array five; the holder gets a RectTransform.</summary>
         static T Blank<T>(T c) where T : Component

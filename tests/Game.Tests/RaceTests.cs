@@ -54,20 +54,6 @@ namespace Game.Tests
 
         // ---- the scene's part -------------------------------------------------------------
 
-        static T Add<T>(GameObject parent, string name = null) where T : Component
-        {
-            GameObject go = new GameObject(name ?? typeof(T).Name);
-            go.transform.SetParent(parent.transform, false);
-            return go.AddComponent<T>();
-        }
-
-        static T Prefab<T>(string name, string path = null) where T : Component
-        {
-            T c = Engine.NewPrefab(name).AddComponent<T>();
-            if (path != null) Resources.Register(path, c.gameObject);
-            return c;
-        }
-
         static T Live<T>(Vector3 pos, Action<T> setup = null) where T : Component
         {
             GameObject go = new GameObject(typeof(T).Name);

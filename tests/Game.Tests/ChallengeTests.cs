@@ -72,7 +72,6 @@ namespace Game.Tests
         void Boot()
         {
             typeof(MReward).GetField("prefabs", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-            ((IDictionary)typeof(AbstractMenu).GetField("menuByIDs", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
             AvatarController avatars = Engine.NewPrefab("AvatarController").AddComponent<AvatarController>();
             avatars.charAvatars = new[] { new AvatarController.CharShopInfo(true) { defaultViewCharacter = "Runner" } };
             Resources.Register("Avatar/AvatarController", avatars);

@@ -33,8 +33,6 @@ namespace Game.Tests
         public LobbyTests()
         {
             Console.SetOut(log);
-            PhotonNetwork.Disconnect();
-            ((System.Collections.IDictionary)typeof(AbstractMenu).GetField("menuByIDs", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
             BoostsForLevel.Clear();
             UnityEngine.Random.InitState(5);
             Assets();
@@ -45,7 +43,6 @@ namespace Game.Tests
         {
             Console.SetOut(console);
             base.Dispose();
-            PhotonNetwork.Disconnect();
             if (web != null) web.Close();
         }
 

@@ -23,8 +23,6 @@ namespace Game.Tests
             IAP.ResetTest();
             Advertisement.SetTestAdReady(false);
             AndroidJavaObject.calls.Clear();
-            // AbstractMenu's registry outlives Engine.Reset for menus that never woke (other tests' scenes).
-            ((IDictionary)typeof(AbstractMenu).GetField("menuByIDs", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
         }
 
         public override void Dispose()

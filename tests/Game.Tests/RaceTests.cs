@@ -41,9 +41,7 @@ namespace Game.Tests
 
         static void Clean()
         {
-            PhotonNetwork.Disconnect();
             BoostsForLevel.Clear();
-            ((System.Collections.IDictionary)Static(typeof(AbstractMenu), "menuByIDs").GetValue(null)).Clear();
             Static(typeof(SoulResurect), "prefab").SetValue(null, null);
             Static(typeof(PseodoRandom), "seeds").SetValue(null, new[] { 164, 5773, 5462, 9237, 3659, 2347, 134 });
             Static(typeof(PseodoRandom), "upperSeed").SetValue(null, 0L);

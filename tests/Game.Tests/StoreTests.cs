@@ -58,7 +58,6 @@ namespace Game.Tests
             foreach (Type t in new[] { typeof(Chartboost), typeof(AdMob) })
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.NonPublic))
                     if (typeof(Delegate).IsAssignableFrom(f.FieldType)) f.SetValue(null, null);
-            ((IDictionary)typeof(AbstractMenu).GetField("menuByIDs", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
         }
 
         static T Add<T>(GameObject parent, string name) where T : Component

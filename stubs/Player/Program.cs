@@ -10,6 +10,7 @@ public static class Program
     {
         float seconds = args.Length > 0 ? float.Parse(args[0], CultureInfo.InvariantCulture) : 5f;
         Debug.Log("Player: saved progress in " + Application.persistentDataPath);
+        WWW.redirectHost = WebHosts.Start();
         Scenes.Register();
         Scenes.BuildBoot();
         Engine.Run(seconds);

@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine's WWW (UnityEngine): file:// URLs are read from disk at once; http(s) requests
-// go to WWW.redirectHost (this machine; "host" or "host:port") on a background task.
+// go to WWW.redirectHost (this machine; "host" or "host:port") as plain http on a background task.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -33,7 +33,7 @@ namespace UnityEngine
             else if (url.StartsWith("http://", StringComparison.OrdinalIgnoreCase) || url.StartsWith("https://", StringComparison.OrdinalIgnoreCase))
             {
                 string[] hostPort = redirectHost.Split(':');
-                UriBuilder target = new UriBuilder(url) { Host = hostPort[0] };
+                UriBuilder target = new UriBuilder(url) { Scheme = "http", Host = hostPort[0], Port = 80 };
                 if (hostPort.Length > 1) target.Port = int.Parse(hostPort[1]);
                 Task.Run(() => Fetch(target.Uri));
             }

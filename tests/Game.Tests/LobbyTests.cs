@@ -459,6 +459,7 @@ namespace Game.Tests
         public void A_room_short_of_runners_waits_for_the_countdown_end_and_trophies_count_the_runners_at_the_start()
         {
             // No page answers, so the lobby seats no bot.
+            NothingAnswers();
             Engine.Step();
             play.OnPlayPress();
             photon.CheckIfWeCanStartLevel(true);

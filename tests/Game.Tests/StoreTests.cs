@@ -281,11 +281,23 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void J25_FailedTimeCheckReportsTheErrorAndTheClockKeepsRunning()
+        public void J25_time_check_reads_the_servers_time_and_with_nothing_answering_goes_on_offline()
         {
-            ServerTiming timing = Add<ServerTiming>(null, "ServerTiming");
-            DateTime start = new DateTime(2024, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-            timing.utcDateTime = start;
+            StartGame();
+            ServerTiming timing = ServerTiming.Instance;
+            Assert.True(TimeCheck(timing));
+            Assert.False(timing.isError);
+            Assert.InRange((int)timing._timer - DateTimeOffset.UtcNow.ToUnixTimeSeconds(), -5, 0);
+
+            NothingAnswers();
+            DateTime before = timing.utcDateTime;
+            Assert.False(TimeCheck(timing));
+            Assert.True(timing.isError);
+            Assert.True(timing.utcDateTime > before, "the clock keeps running offline");
+        }
+
+        static bool TimeCheck(ServerTiming timing)
+        {
             bool? answer = null;
             timing.CheckTime(ok => answer = ok);
             for (int i = 0; i < 300 && answer == null; i++)
@@ -293,10 +305,7 @@ namespace Game.Tests
                 Engine.Step(0.01f);
                 Thread.Sleep(10);
             }
-            Assert.False(answer);
-            Assert.True(timing.isError);
-            Assert.True(timing.utcDateTime > start);
-            Assert.True(timing.utcDateTime < start.AddMinutes(1));
+            return answer.Value;
         }
 
         [Fact]

@@ -180,13 +180,6 @@ public partial class Level : MonoBehaviour {
         return _BuildViewRect(ref lowViewPoint, ref topViewPoint);
     }
 
-    protected Rect _BuildViewRect(ref Vector2 low, ref Vector2 top) {
-        // The runners' box grown by the road's rectExpand on each side: the road is laid ahead of
-        // the view and recycled behind it.
-        float e = roadGenerator.RectExpand;
-        return new Rect(low.x - e, low.y - e, top.x - low.x + 2 * e, top.y - low.y + 2 * e);
-    }
-
     public void ActivateFinishTimer() {
         // Repeat calls do not restart a running countdown.
         if (!this.isFinishTimer) {

@@ -96,11 +96,7 @@ public class MChallange : IMChallange
         value = 0;
 
     }
-    public MChallange(int level, MTask taskRef, MSubTask mSubTask, bool isPerRound, int stars, int limmit)
-        : this(level, taskRef, mSubTask, isPerRound, stars, limmit, 0)
-    {
-    }
-    public MChallange(int level, MTask taskRef, MSubTask mSubTask, bool isPerRound, int stars, int limmit, int secondParram)
+    public MChallange(int level, MTask taskRef, MSubTask mSubTask, bool isPerRound, int stars, int limmit, int secondParram = 0)
     {
         this.seccondParram = secondParram;
         AttachTaskSubTask(taskRef, mSubTask);

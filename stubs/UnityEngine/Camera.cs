@@ -1,13 +1,11 @@
 // Stand-in for the Unity engine's Camera (UnityEngine): no rendering; screen points map through the
-// transform with an orthographic or perspective view.
+// transform with a perspective view.
 using System;
 
 namespace UnityEngine
 {
     public sealed class Camera : Behaviour
     {
-        public bool orthographic { get; set; }
-        public float orthographicSize { get; set; } = 5f;
         public float fieldOfView { get; set; } = 60f;
         public float nearClipPlane { get; set; } = 0.3f;
         public RenderTexture targetTexture { get; set; }
@@ -34,7 +32,7 @@ namespace UnityEngine
         // A point at the given depth in front of the camera, in camera space.
         Vector3 ViewPoint(float sx, float sy, float depth)
         {
-            float half = orthographic ? orthographicSize : depth * (float)Math.Tan(fieldOfView * Mathf.Deg2Rad / 2f);
+            float half = depth * (float)Math.Tan(fieldOfView * Mathf.Deg2Rad / 2f);
             return new Vector3((sx / Screen.width * 2f - 1f) * half * aspect, (sy / Screen.height * 2f - 1f) * half, depth);
         }
 
@@ -46,7 +44,7 @@ namespace UnityEngine
         public Ray ScreenPointToRay(Vector3 position)
         {
             Vector3 near = transform.position + transform.rotation * ViewPoint(position.x, position.y, nearClipPlane);
-            Vector3 dir = orthographic ? transform.rotation * Vector3.forward : near - transform.position;
+            Vector3 dir = near - transform.position;
             return new Ray(near, dir);
         }
 

@@ -14,7 +14,6 @@ namespace UnityEngine
     {
         public Vector2 velocity { get; set; }
         public float gravityScale { get; set; } = 1f;
-        public float mass { get; set; } = 1f;
         public bool isKinematic { get; set; }
         public RigidbodyConstraints2D constraints { get; set; }
 
@@ -23,7 +22,7 @@ namespace UnityEngine
         {
             if (isKinematic) return;
             float k = mode == ForceMode2D.Impulse ? 1f : Time.fixedDeltaTime;
-            velocity += force * (k / mass);
+            velocity += force * k;
         }
     }
 

@@ -18,11 +18,8 @@ namespace UnityEngine
 
         public Texture2D(int width, int height, TextureFormat format, bool mipmap)
         {
-            this.format = format;
             Resize(width, height);
         }
-
-        public TextureFormat format { get; private set; }
 
         public bool Resize(int width, int height)
         {

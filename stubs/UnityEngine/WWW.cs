@@ -22,7 +22,6 @@ namespace UnityEngine
 
         public WWW(string url)
         {
-            this.url = url;
             if (url.StartsWith("file://", StringComparison.OrdinalIgnoreCase))
             {
                 string path = Uri.UnescapeDataString(url.Substring(7));
@@ -61,7 +60,6 @@ namespace UnityEngine
             finally { done = true; }
         }
 
-        public string url { get; }
         public bool isDone { get { return done; } }
         public string error { get { return done ? m_Error : null; } }
         public Dictionary<string, string> responseHeaders { get { return headers; } }

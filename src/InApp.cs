@@ -146,7 +146,7 @@ public class InApp : Singleton<InApp> {
 				if (int.TryParse(p.description.Split(' ')[0], out productVal))
 				{
 					int diff = Mathf.Abs(compareValue - productVal);
-					if (productVal >= compareValue && productVal < bestValBigger)
+					if (productVal > compareValue && productVal < bestValBigger)
 					{
 						bestValBigger = productVal;
 						bestIDBigger = p.productId;
@@ -185,7 +185,7 @@ public class InApp : Singleton<InApp> {
 				if (int.TryParse(p.description.Split(' ')[0], out productVal))
 				{
 					int diff = Mathf.Abs(compareValue - productVal);
-					if (productVal >= compareValue && productVal < bestValBigger)
+					if (productVal > compareValue && productVal < bestValBigger)
 					{
 						bestValBigger = productVal;
 						bestIDBigger = p.productId;

@@ -402,12 +402,12 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void CloseOfferPicksTheCheapestGemPackCoveringTheShortfall()
+        public void CloseOfferPicksTheNextBiggerGemPackElseTheNearest()
         {
             World();
             InApp inApp = Singleton<InApp>.Instance;
             Assert.Equal("srmo.gems.2", inApp.CloseOffer(30, inappPanel.PurchaseType.GEMS));
-            Assert.Equal("srmo.gems.2", inApp.CloseOffer(50, inappPanel.PurchaseType.GEMS));
+            Assert.Equal("srmo.gems.3", inApp.CloseOffer(50, inappPanel.PurchaseType.GEMS));
             Assert.Equal("srmo.gems.3", inApp.CloseOffer(30, inappPanel.PurchaseType.GEMS, "srmo.gems.2"));
             Assert.Equal("srmo.gems.3", inApp.CloseOffer(500, inappPanel.PurchaseType.GEMS));
             Assert.Null(inApp.CloseOffer(30, inappPanel.PurchaseType.SOULS));

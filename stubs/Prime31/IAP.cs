@@ -1,5 +1,6 @@
 // Stand-in for the Prime31 in-app billing plugin (Prime31 IAP combo over Google Play Billing), for running the game's scripts off-engine.
-// Billing answers unpaid: only a test's own call may register products, owned items or a succeeding purchase.
+// Billing answers product requests from the store console's listing (the start gives it) and purchases unpaid:
+// only a test's own call may register owned items or a succeeding purchase.
 using System;
 using System.Collections.Generic;
 
@@ -64,26 +65,26 @@ namespace Prime31
 
     public static class IAP
     {
-        public const string UnpaidError = "billing unavailable: no store on this machine";
+        const string UnpaidError = "billing unavailable: no store on this machine";
 
         // Items the store reports as owned: empty unless a test fills it.
         public static readonly List<GooglePurchase> androidPurchasedItems = new List<GooglePurchase>();
 
-        static readonly Dictionary<string, IAPProduct> testProducts = new Dictionary<string, IAPProduct>();
+        static readonly Dictionary<string, IAPProduct> listing = new Dictionary<string, IAPProduct>();
         static readonly Dictionary<string, KeyValuePair<bool, string>> testPurchaseResults = new Dictionary<string, KeyValuePair<bool, string>>();
 
         public static void init(string androidPublicKey)
         {
         }
 
-        // Answers with the test-registered products among the ids asked for (else an empty list).
+        // Answers with the listed products among the ids asked for (else an empty list).
         public static void requestProductData(string[] iosProductIdentifiers, string[] androidSkus, Action<List<IAPProduct>> completionHandler)
         {
             var list = new List<IAPProduct>();
             foreach (var id in androidSkus ?? new string[0])
             {
                 IAPProduct p;
-                if (id != null && testProducts.TryGetValue(id, out p))
+                if (id != null && listing.TryGetValue(id, out p))
                     list.Add(p);
             }
             completionHandler?.Invoke(list);
@@ -117,11 +118,11 @@ namespace Prime31
             }
         }
 
-        // Test-only: registers a product the store lists.
-        public static void AddTestProduct(string productId, string title, string price, string description, string currencyCode = "USD")
+        // A product of the store console's listing (the start lists the catalogue; a test may add to it).
+        public static void AddProduct(string productId, string title, string price, string description, string currencyCode = "USD")
         {
             var d = new Dictionary<string, object> { { "productId", productId }, { "title", title }, { "price", price }, { "description", description }, { "price_currency_code", currencyCode } };
-            testProducts[productId] = new IAPProduct(new GoogleSkuInfo(d));
+            listing[productId] = new IAPProduct(new GoogleSkuInfo(d));
         }
 
         // Test-only: how a purchase of productId answers (error defaults to none on success, else UnpaidError).
@@ -133,7 +134,7 @@ namespace Prime31
         // Test-only: back to an empty, unpaid store.
         public static void ResetTest()
         {
-            testProducts.Clear();
+            listing.Clear();
             testPurchaseResults.Clear();
             androidPurchasedItems.Clear();
         }

@@ -1,11 +1,5 @@
-using System;
-using System.Collections;
 using System.Collections.Generic;
-using System.IO;
-using System.Reflection;
-using Prime31;
 using UnityEngine;
-using UnityEngine.Advertisements;
 using UnityEngine.UI;
 using Xunit;
 using PartType = SkinController.SkinPartType;
@@ -18,44 +12,30 @@ namespace Game.Tests
         MainMenu main;
         static PlayerInfo Player => PlayerInfo.Instance;
 
-        public MenuTests()
-        {
-            IAP.ResetTest();
-            Advertisement.SetTestAdReady(false);
-            AndroidJavaObject.calls.Clear();
-        }
-
-        public override void Dispose()
-        {
-            IAP.ResetTest();
-            base.Dispose();
-        }
-
-        // Starts "0_InitMenu" with the Player's catalogue (Runner in Dress00: Shirt 1, Trousers 2; Cap 3 for 300
+        // Starts the game with the start's catalogue (Runner in Dress00: Shirt 1, Trousers 2; Cap 3 for 300
         // souls). The shop adds Ninja (500 souls) with his NinjaSuit (Mask 4 for 200, Gi 5 for 300), Ghost
-        // (1.99 real money), a Crown (0.99) and the Sport outfit (Jersey 7 for 2 gems) before the scene wakes. The player starts with 1000 souls, 5 gems.
+        // (1.99 real money), a Crown (0.99) and the Sport outfit (Jersey 7 for 2 gems). The player starts with 1000 souls, 5 gems.
         void Start(bool shop = false)
         {
-            Scenes.Register();
-            if (shop)
-            {
-                AvatarController avatars = Resources.Load<AvatarController>("Avatar/AvatarController");
-                AvatarController.CharShopInfo ninja = Scenes.Character("Ninja", "NinjaSuit", false), ghost = Scenes.Character("Ghost", "", false);
-                ninja.souls = 500;
-                ghost.money = 199;
-                avatars.charAvatars = new[] { avatars.charAvatars[0], ninja, ghost };
-                Scenes.skins.Add(Scenes.Skin(1, "NinjaSuit"));
-                Scenes.parts.Add(Scenes.Part(4, "Mask", "NinjaSuit", PartType.HAT, 200, 0, "Ninja"));
-                Scenes.parts.Add(Scenes.Part(5, "Gi", "NinjaSuit", PartType.BODY, 300, 0, "Ninja"));
-                SkinController.SkinPartInfo crown = Scenes.Part(6, "Crown", "", PartType.HAT, 0, 0, "Runner");
-                crown.shopInfo.money = 99;
-                Scenes.parts.Add(crown);
-                Scenes.skins.Add(Scenes.Skin(2, "Sport"));
-                Scenes.parts.Add(Scenes.Part(7, "Jersey", "Sport", PartType.BODY, 0, 2, "Runner"));
-            }
-            Scenes.BuildInitMenu();
-            Engine.Step();
+            StartGame(shop ? Shop : null);
             main = AbstractMenu.GetMainMenu();
+        }
+
+        static void Shop()
+        {
+            AvatarController avatars = Resources.Load<AvatarController>("Avatar/AvatarController");
+            AvatarController.CharShopInfo ninja = Scenes.Character("Ninja", "NinjaSuit", false), ghost = Scenes.Character("Ghost", "", false);
+            ninja.souls = 500;
+            ghost.money = 199;
+            avatars.charAvatars = new[] { avatars.charAvatars[0], ninja, ghost };
+            Scenes.skins.Add(Scenes.Skin(1, "NinjaSuit"));
+            Scenes.parts.Add(Scenes.Part(4, "Mask", "NinjaSuit", PartType.HAT, 200, 0, "Ninja"));
+            Scenes.parts.Add(Scenes.Part(5, "Gi", "NinjaSuit", PartType.BODY, 300, 0, "Ninja"));
+            SkinController.SkinPartInfo crown = Scenes.Part(6, "Crown", "", PartType.HAT, 0, 0, "Runner");
+            crown.shopInfo.money = 99;
+            Scenes.parts.Add(crown);
+            Scenes.skins.Add(Scenes.Skin(2, "Sport"));
+            Scenes.parts.Add(Scenes.Part(7, "Jersey", "Sport", PartType.BODY, 0, 2, "Runner"));
         }
 
         T Screen<T>() where T : SlideMainMenu => main.GetComponentsInChildren<T>(true)[0];
@@ -341,10 +321,7 @@ namespace Game.Tests
         public void Real_money_items_start_a_purchase_that_billing_answers_unpaid()
         {
             Start(shop: true);
-            TextWriter console = Console.Out;
-            var log = new StringWriter();
-            Console.SetOut(log);
-            try
+            string log = Logged(() =>
             {
                 Tap(1, main.shopLeftMenu.charPanel, 2);
                 main.shopLeftMenu.OnSellectPress();
@@ -353,14 +330,11 @@ namespace Game.Tests
                 main.shopRightMenu.charPanels[1].GetCard(6).OnPress();
                 main.shopRightMenu.OnSellectPress();
                 Engine.Step();
-            }
-            finally
-            {
-                Console.SetOut(console);
-            }
+            });
 
-            Assert.Contains("purchasing product srmo.character.ghost result: False", log.ToString());
-            Assert.Contains("purchasing product srmo.skinpart1.crown result: False", log.ToString());
+            Assert.Contains("purchasing product srmo.character.ghost result: False", log);
+            Assert.Contains("purchasing product srmo.skinpart1.crown result: False", log);
+            Assert.DoesNotContain("Exception", log);
             Assert.False(Player.IsCharacterOpened(2));
             Assert.False(Part(6).shopInfo.isOpened);
             Assert.Equal(0, PopUpController.Instance.Count);

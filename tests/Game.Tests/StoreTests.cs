@@ -104,9 +104,7 @@ namespace Game.Tests
         [Fact]
         public void J21_rewarded_video_grants_gems_and_moves_the_cooldown()
         {
-            StartGame();
-            Chartboost.SetTestAds(false, true);
-            CommercialController.Instance.CacheRewardVideo();
+            StartGame(() => Chartboost.SetTestAds(false, true));
             PopUpMoreGems offer = (PopUpMoreGems)PopUpController.Instance.ShowPopUp("MoreGems");
             ((System.Collections.Generic.List<QuickOffer>)Get(offer, "quickOffers"))[0].OnClickVideo();
             Assert.Equal(7, (int)Player.gems);

@@ -8,7 +8,7 @@ using UnityEngine;
 /// PlayerPrefs for the data a cheater would edit (currencies, progress, purchases). Each value is
 /// encrypted with its type and key through IEncryption and kept in PlayerPrefs under a hashed,
 /// prefixed key, so a value that doesn't decrypt, was moved from another key or has another type
-/// reads as the default. The stored keys are listed in PlayerPrefs so DeleteAll drops only them.
+/// reads as the default. The stored keys are listed in PlayerPrefs.
 /// </summary>
 public static class SPlayerPrefs
 {
@@ -65,15 +65,11 @@ public static class SPlayerPrefs
     }
 
     /// <summary>
-    /// Deletes every secured key; plain PlayerPrefs keys stay.
+    /// Deletes every stored key, the plain PlayerPrefs keys too, as PlayerPrefs.DeleteAll does.
     /// </summary>
     public static void DeleteAll()
     {
-        foreach (string stored in PlayerPrefs.GetString(keyListKey, string.Empty).Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
-        {
-            PlayerPrefs.DeleteKey(stored);
-        }
-        PlayerPrefs.DeleteKey(keyListKey);
+        PlayerPrefs.DeleteAll();
     }
 
     private static string Read(string key, string type)

@@ -63,6 +63,7 @@ namespace UnityEngine
         public static void SetInt(string key, int value) { Set(key, value); }
         public static void SetString(string key, string value) { Set(key, value ?? ""); }
         public static void DeleteKey(string key) { if (Data.Remove(key)) Save(); }
+        public static void DeleteAll() { Data.Clear(); Save(); }
 
         static string Escape(string s)
         {

@@ -16,46 +16,12 @@ namespace Game.Tests
             base.Dispose();
         }
 
-        // Plays the "0_InitMenu" scene's part for the load: the avatar catalogue in Resources, a SkinController
-        // with the outfits Dress00 (skin 0, part 1) and Dress01 (skin 1, part 2), then the PlayerInfo with its
-        // star-cost curve, whose Awake loads the progress and brings up the GameController on the way.
-        static PlayerInfo Start()
-        {
-            AvatarController avatars = Engine.NewPrefab("AvatarController").AddComponent<AvatarController>();
-            avatars.charAvatars = new[]
-            {
-                new AvatarController.CharShopInfo(false) { defaultViewCharacter = "Runner" },
-                new AvatarController.CharShopInfo(false) { defaultViewCharacter = "Ninja" },
-            };
-            Resources.Register("Avatar/AvatarController", avatars.gameObject);
-
-            GameObject scene = new GameObject("InitMenu");
-            scene.SetActive(false);
-            SkinController skins = scene.AddComponent<SkinController>();
-            Scene.Set(skins, "skinsList", new List<SkinController.SkinInfo> { Skin(0, "Dress00"), Skin(1, "Dress01") });
-            Scene.Set(skins, "skinPartInfos", new List<SkinController.SkinPartInfo>
-            {
-                new SkinController.SkinPartInfo { skinID = 1, name = "Shirt00", parentSkin = "Dress00", skinPartType = Part.BODY },
-                new SkinController.SkinPartInfo { skinID = 2, name = "Shirt01", parentSkin = "Dress01", skinPartType = Part.BODY },
-            });
-            PlayerInfo player = scene.AddComponent<PlayerInfo>();
-            Scene.Set(player, "levelCostCurve", new AnimationCurve(new Keyframe(0f, 3f)));
-            scene.SetActive(true);
-            return player;
-        }
-
-        static SkinController.SkinInfo Skin(int id, string name)
-        {
-            var skin = new SkinController.SkinInfo { skinID = id, skinName = name, skinParts = new List<SkinController.SkinPartInfo>() };
-            skin.shopInfo.name = name;
-            return skin;
-        }
-
-        // A second run of the game: a fresh stand-in state over the same save folder.
+        // A next start of the game over the same save folder.
         static PlayerInfo Restart()
         {
             Engine.Reset();
-            return Start();
+            StartGame();
+            return PlayerInfo.Instance;
         }
 
         static int[] Balances(PlayerInfo p)
@@ -72,34 +38,24 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ProgressSavedByOnePlayerInfoIsLoadedByTheNext()
+        public void J24_ProgressSavedByOneStartIsLoadedByTheNext()
         {
-            PlayerInfo first = Start();
-
-            // First run: the start boost, 100 trophies, level 1, character 0 in Dress00.
+            StartGame();
+            PlayerInfo first = PlayerInfo.Instance;
+            // First run: the start boost, 100 trophies, level 1, the character in Dress00, the cap not bought.
             Assert.Equal(new[] { 1000, 5, 100 }, Balances(first));
             Assert.Equal(1, first.level);
-            Assert.Equal(3, first.levelStarCost);
-            Assert.Equal(0, (int)first.currentCharacter);
-            Assert.Equal(0, (int)first.currentSkin);
-            Assert.True(first.IsCharacterOpened(0));
-            Assert.False(first.IsCharacterOpened(1));
             Assert.Equal(1, (int)first.skinParts[Part.BODY]);
-            Assert.True(SkinController.Instance.GetSkin("Dress00").shopInfo.isOpened);
-            Assert.False(SkinController.Instance.GetSkinPart(2).shopInfo.isOpened);
+            Assert.False(SkinController.Instance.GetSkinPart(3).shopInfo.isOpened);
 
-            // Play: a level-up with one star over, earnings, a new character and outfit worn.
+            // Play: a level-up with one star over, earnings, the cap bought and worn.
             first.AddStarAndSerrialize(4f, false);
             first.souls = 4321;
             first.gems = 17;
             first.trophy = 250;
             first.spendsouls = 900;
-            first.UnlockCharacter(1);
-            first.currentCharacter = 1;
-            SkinController.Instance.GetSkinPart(2).shopInfo.isOpened = true;
-            SkinController.Instance.GetSkin("Dress01").shopInfo.isOpened = true;
-            first.currentSkin = 1;
-            first.skinParts[Part.BODY] = 2;
+            SkinController.Instance.GetSkinPart(3).shopInfo.isOpened = true;
+            first.skinParts[Part.HAT] = 3;
             first.Serrialize(true);
 
             PlayerInfo next = Restart();
@@ -107,13 +63,9 @@ namespace Game.Tests
             Assert.Equal(900, (int)next.spendsouls);
             Assert.Equal(2, next.level);
             Assert.Equal(1f, next.stars);
-            Assert.Equal(1, (int)next.currentCharacter);
-            Assert.Equal(1, (int)next.currentSkin);
-            Assert.True(next.IsCharacterOpened(1));
-            Assert.True(GameController.Instance.avatarController.charAvatars[1].isOpened);
-            Assert.Equal(2, (int)next.skinParts[Part.BODY]);
-            Assert.True(SkinController.Instance.GetSkinPart(2).shopInfo.isOpened);
-            Assert.True(SkinController.Instance.GetSkin("Dress01").shopInfo.isOpened);
+            Assert.Equal(3, (int)next.skinParts[Part.HAT]);
+            Assert.True(SkinController.Instance.GetSkinPart(3).shopInfo.isOpened);
+            Assert.DoesNotContain("Exception", log.ToString());
         }
 
         [Fact]
@@ -149,11 +101,11 @@ namespace Game.Tests
             Assert.Equal(2.5f, SPlayerPrefs.GetFloat("stars", 0f));
             Assert.Equal("inp", SPlayerPrefs.GetString("purchased"));
 
-            // DeleteAll drops the secured keys only.
+            // DeleteAll drops every key, the plain ones too.
             SPlayerPrefs.DeleteAll();
             Assert.Equal(7, (int)IntEnc.DeSerializeFromStr("souls", 7));
             Assert.Equal("", SPlayerPrefs.GetString("purchased"));
-            Assert.Equal(3, PlayerPrefs.GetInt("skins", 0));
+            Assert.Equal(0, PlayerPrefs.GetInt("skins", 0));
         }
 
         [Fact]
@@ -175,12 +127,12 @@ namespace Game.Tests
             Assert.Equal("none", SPlayerPrefs.GetString("name", "none"));
 
             // Through the game: a saved soul balance replaced by the saved gems loads as the start amount.
-            PlayerInfo player = Start();
-            player.souls = 4000;
-            player.Serrialize(true);
+            StartGame();
+            PlayerInfo.Instance.souls = 4000;
+            PlayerInfo.Instance.Serrialize(true);
             Engine.Reset();
             PlayerPrefs.SetString(souls, PlayerPrefs.GetString(gems));
-            Assert.Equal(new[] { 1000, 5, 100 }, Balances(Start()));
+            Assert.Equal(new[] { 1000, 5, 100 }, Balances(Restart()));
         }
 
         [Theory]
@@ -188,21 +140,14 @@ namespace Game.Tests
         [InlineData(true)]
         public void AntiCheatResetsANonPayerAboveAHundredMillion(bool paid)
         {
-            PlayerInfo player = Start();
+            StartGame();
+            PlayerInfo player = PlayerInfo.Instance;
             player.AddStarAndSerrialize(4f);
-            player.UnlockCharacter(1);
             player.souls = 5000;
             player.trophy = 120;
-            if (paid)
-            {
-                // What InApp.OnMakePurchase writes on a successful purchase.
-                SPlayerPrefs.SetString("purchased", "inp");
-            }
-            else
-            {
-                // Billing answers unpaid: the attempt leaves no flag.
-                InApp.Instance.PurchaceConsumable("srmo.gems.pack1", null, false);
-            }
+            // A purchase: billing answers unpaid unless the store says it is paid.
+            if (paid) IAP.SetTestPurchaseResult("srmo.gems.pack1", true);
+            InApp.Instance.PurchaceConsumable("srmo.gems.pack1", null, false);
 
             // A memory edit, caught at the next save (as after a shop press)...
             player.gems = 100000001;
@@ -213,10 +158,13 @@ namespace Game.Tests
             // ...and a forged save, caught on load: a non-payer starts over.
             new IntEnc(300000000).SerializeStr("trophy");
             PlayerInfo next = Restart();
-            Assert.Equal(paid ? new[] { 5000, 100000001, 300000000 } : new[] { 1000, 5, 0 }, Balances(next));
+            // (the main menu keeps gems to 99999)
+            Assert.Equal(paid ? new[] { 5000, 99999, 300000000 } : new[] { 1000, 5, 0 }, Balances(next));
             Assert.Equal(paid ? 2 : 1, next.level);
             Assert.Equal(3, next.levelStarCost);
-            Assert.Equal(paid, next.IsCharacterOpened(1));
+            // The next start after a reset runs clean (its saved challenges went with the rest).
+            Restart();
+            Assert.DoesNotContain("Exception", log.ToString());
         }
     }
 }

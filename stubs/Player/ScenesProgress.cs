@@ -49,31 +49,24 @@ public static partial class Scenes
         Set(killWith, "messPerSecondParram", new[] { "Kill {0} enemies with a trap" });
 
         // The level-up pop-up with an icon for each reward type the level table pays.
-        Resources.Register("PopUps/PopUpLvlCompleted", Blank(UIPrefab<PopUpLvlCompleted>("PopUpLvlCompleted"), "myAnimation"));
+        Resources.Register("PopUps/PopUpLvlCompleted", Blank(UI<PopUpLvlCompleted>(Engine.NewPrefab("PopUpLvlCompleted"), "PopUpLvlCompleted"), "myAnimation"));
         foreach (MReward.Type type in new[] { MReward.Type.SOUL, MReward.Type.GEMS, MReward.Type.TROPHY })
         {
-            RewardPanel icon = Blank(UIPrefab<RewardPanel>("Reward" + type));
+            RewardPanel icon = Blank(UI<RewardPanel>(Engine.NewPrefab("Reward" + type), "Reward" + type));
             icon.type = type;
             Resources.Register("Rewards/" + type, icon);
         }
 
         // The daily rewards pop-up: a day panel (its two completed marks) copied for each day, the
         // collect button with its image; the warning it shows when a collect is out of its window.
-        DailyPanel day = UIPrefab<DailyPanel>("DailyPanel");
+        DailyPanel day = UI<DailyPanel>(Engine.NewPrefab("DailyPanel"), "DailyPanel");
         Set(day, "completed", Many(2, i => Child(day, "Completed" + i)));
-        DailyPopUp daily = UIPrefab<DailyPopUp>("DailyPopUp");
+        DailyPopUp daily = UI<DailyPopUp>(Engine.NewPrefab("DailyPopUp"), "DailyPopUp");
         Button collect = UI<Button>(daily.gameObject, "CollectBtn");
         collect.image = collect.gameObject.AddComponent<Image>();
         Set(daily, "collectBtn", collect);
         Set(daily, "dailyPanel", Blank(day));
         Resources.Register("PopUps/DailyPopUp", Blank(daily, "myAnimation"));
         Resources.Register("PopUps/Warning3", Engine.NewPrefab("Warning3").AddComponent<PopUp>());
-    }
-
-    static T UIPrefab<T>(string name) where T : Component
-    {
-        GameObject go = Engine.NewPrefab(name);
-        go.AddComponent<RectTransform>();
-        return go.AddComponent<T>();
     }
 }

@@ -321,20 +321,17 @@ namespace Game.Tests
         public void Real_money_items_start_a_purchase_that_billing_answers_unpaid()
         {
             Start(shop: true);
-            string log = Logged(() =>
-            {
-                Tap(1, main.shopLeftMenu.charPanel, 2);
-                main.shopLeftMenu.OnSellectPress();
-                main.SellectScreen(-1);
-                main.shopRightMenu.SellectMenu(1);
-                main.shopRightMenu.charPanels[1].GetCard(6).OnPress();
-                main.shopRightMenu.OnSellectPress();
-                Engine.Step();
-            });
+            Tap(1, main.shopLeftMenu.charPanel, 2);
+            main.shopLeftMenu.OnSellectPress();
+            main.SellectScreen(-1);
+            main.shopRightMenu.SellectMenu(1);
+            main.shopRightMenu.charPanels[1].GetCard(6).OnPress();
+            main.shopRightMenu.OnSellectPress();
+            Engine.Step();
 
-            Assert.Contains("purchasing product srmo.character.ghost result: False", log);
-            Assert.Contains("purchasing product srmo.skinpart1.crown result: False", log);
-            Assert.DoesNotContain("Exception", log);
+            Assert.Contains("purchasing product srmo.character.ghost result: False", log.ToString());
+            Assert.Contains("purchasing product srmo.skinpart1.crown result: False", log.ToString());
+            Assert.DoesNotContain("Exception", log.ToString());
             Assert.False(Player.IsCharacterOpened(2));
             Assert.False(Part(6).shopInfo.isOpened);
             Assert.Equal(0, PopUpController.Instance.Count);

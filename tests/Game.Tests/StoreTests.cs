@@ -79,14 +79,10 @@ namespace Game.Tests
         public void J8_store_tab_lists_the_bundles_with_their_prices_and_an_unpaid_purchase_grants_nothing()
         {
             StartGame();
-            PurchaseHolder store = null;
-            string log = Logged(() =>
-            {
-                store = OpenStore();
-                Row(store, "srmo.gems.2").OnClick();
-                Row(store, "srmo.starter.1").OnClick();
-                Engine.Run(2f);
-            });
+            PurchaseHolder store = OpenStore();
+            Row(store, "srmo.gems.2").OnClick();
+            Row(store, "srmo.starter.1").OnClick();
+            Engine.Run(2f);
 
             inappPanel[] rows = store.GetComponentsInChildren<inappPanel>();
             Assert.Equal(new[] { "srmo.gems.1", "srmo.gems.2", "srmo.gems.3", "srmo.starter.1" }, rows.Select(r => r.inappProduct.productId).OrderBy(s => s));
@@ -94,8 +90,8 @@ namespace Game.Tests
             Assert.Equal("70", ((Text)Get(Row(store, "srmo.gems.2"), "inappPurchaseText")).text);
             Assert.Equal("2.99", ((Text)Get(Row(store, "srmo.starter.1"), "inappPriceText")).text);
             Assert.Equal(new[] { "1000", "20", "Runner " }, Row(store, "srmo.starter.1").GetComponentsInChildren<MyPurchaseInfo>().Take(3).Select(i => ((Text)Get(i, "valueText")).text));
-            Assert.Contains("purchasing product srmo.gems.2 result: False", log);
-            Assert.DoesNotContain("Exception", log);
+            Assert.Contains("purchasing product srmo.gems.2 result: False", log.ToString());
+            Assert.DoesNotContain("Exception", log.ToString());
             Assert.Equal((1000, 5), ((int)Player.souls, (int)Player.gems));
             Assert.Equal("", SPlayerPrefs.GetString("purchased"));
             Assert.False(PopUpController.Instance.IsPopUpActive("Purchasing"));
@@ -200,22 +196,19 @@ namespace Game.Tests
             PopUpController popUps = PopUpController.Instance;
             PopUp settings = popUps.ShowPopUp("Settings");
             PopUp player = popUps.ShowPopUp("PlayerSetting");
-            string log = Logged(() =>
+            foreach (int press in new[] { 1, 2, 3 })
             {
-                foreach (int press in new[] { 1, 2, 3 })
-                {
-                    Input.SetKey(KeyCode.Escape, true);
-                    Engine.Step();
-                    Assert.Equal(press == 1, settings.IsShowed);
-                }
-                Assert.True(player == null);
-                Assert.True(popUps.IsPopUpActive("DefaultPopUp"));
-                Assert.Equal("Are You shure you\nwhant to quit?", ((Text)Get(popUps.GetComponentInChildren<DefaultPopUp>(), "contentText")).text);
-                popUps.GetComponentInChildren<DefaultPopUp>().OkBtnPress();
+                Input.SetKey(KeyCode.Escape, true);
                 Engine.Step();
-            });
-            Assert.Contains("Application.Quit()", log);
-            Assert.DoesNotContain("Exception", log);
+                Assert.Equal(press == 1, settings.IsShowed);
+            }
+            Assert.True(player == null);
+            Assert.True(popUps.IsPopUpActive("DefaultPopUp"));
+            Assert.Equal("Are You shure you\nwhant to quit?", ((Text)Get(popUps.GetComponentInChildren<DefaultPopUp>(), "contentText")).text);
+            popUps.GetComponentInChildren<DefaultPopUp>().OkBtnPress();
+            Engine.Step();
+            Assert.Contains("Application.Quit()", log.ToString());
+            Assert.DoesNotContain("Exception", log.ToString());
             Assert.Equal(0, popUps.Count);
         }
 

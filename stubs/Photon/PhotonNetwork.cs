@@ -129,7 +129,10 @@ public static class PhotonNetwork
         }
         PhotonView[] views = prefab.GetComponentsInChildren<PhotonView>();
         if (views.Length == 0)
-            views = new PhotonView[] { prefab.AddComponent<PhotonView>() };
+        {
+            Debug.LogError("Failed to Instantiate prefab: " + prefabName + ". Prefab must have a PhotonView component.");
+            return null;
+        }
         // The clone's Awake already reads its ids, so they are set on the prefab for the copy, then cleared.
         foreach (PhotonView view in views)
         {

@@ -207,7 +207,7 @@ namespace Game.Tests
             Assert.True(Part(3).shopInfo.isOpened);
             Assert.Equal(3, (int)Player.skinParts[PartType.HAT]);
             Assert.Equal(3, (int)main.charMesh.skinIdParts[PartType.HAT]);
-            Assert.Equal((4, 2), (SPlayerPrefs.GetInt("spid_c", 0), SPlayerPrefs.GetInt("sfid_c", 0)));
+            Assert.Equal((5, 2), (SPlayerPrefs.GetInt("spid_c", 0), SPlayerPrefs.GetInt("sfid_c", 0)));
 
             shop.charPanels[1].GetCard(10001).OnPress();
             shop.OnSellectPress();

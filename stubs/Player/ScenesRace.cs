@@ -121,13 +121,16 @@ public static partial class Scenes
         Obstacles spikes = Add<Obstacles>(block.gameObject, "Spikes");
         spikes.transform.localPosition = new Vector3(7, 0, 0);
         Set(spikes, "obstacleName", "Spikes");
-        Set(Add<ObstacleHit>(spikes.gameObject, "Hit"), "obstacle", spikes);
+        ObstacleHit hit = Add<ObstacleHit>(spikes.gameObject, "Hit");
+        hit.gameObject.AddComponent<BoxCollider2D>().isTrigger = true;
+        Set(hit, "obstacle", spikes);
         foreach (EnvObject e in new EnvObject[] { rail, box, spikes }) Set(e, "spawnChance", 1f);
         Set(block, "envObjects", new EnvObject[] { rail, box, spikes });
         Gems gem = Add<Gems>(block.gameObject, "Gem");
         gem.transform.localPosition = new Vector3(4, 1, 0);
         gem.cost = 1;
         FallDownArea pit = Add<FallDownArea>(block.gameObject, "Pit");
+        pit.gameObject.AddComponent<BoxCollider2D>().isTrigger = true;
         pit.transform.localPosition = new Vector3(9, -3, 0);
         Set(pit, "obstacleName", "Pit");
         Set(pit, "respawnPoint", Child(block.transform, "Respawn"));

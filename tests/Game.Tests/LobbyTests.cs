@@ -89,11 +89,11 @@ namespace Game.Tests
             Assert.Equal(photon.players.Count + "/4", Label(lobby, "connectedCounterText"));
             Assert.Equal(4, ((Dictionary<int, LobbyInfoPanel>)Get(lobby, "panels")).Count);
 
-            // The seeded run: the seats are not all taken, so the race starts at the countdown's end.
+            // The seeded run: three of the four seats are taken, so the race starts at the countdown's end.
             RunUntil(() => game.gameState != State.GAME_LOBBY, 13f);
             Assert.Equal(State.GAME_PLAY, game.gameState);
             Assert.True((float)Get(lobby, "time") >= 12f);
-            Assert.InRange(photon.roomSizeAtStart, 2, 3);
+            Assert.Equal(3, photon.roomSizeAtStart);
             NoErrors();
         }
 

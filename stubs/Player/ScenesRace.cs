@@ -103,37 +103,14 @@ public static partial class Scenes
         return a;
     }
 
-    /// <summary>A level: its road of plain blocks (the ground and a platform) carrying coins, a gem, an ability box, spikes and a pit,
-    /// and the finish block (the Finish with four place rails and the finish line).</summary>
+    /// <summary>A level: its road of three block kinds chained to each other by chance (each with the ground, a platform, coins, a gem,
+    /// an ability box, spikes and a pit; the second's coins blend on from the rail before and its pit has respawn points, the third
+    /// has a climbable wall), and the finish block (the Finish with four place rails and the finish line).</summary>
     static Level LevelPrefab(string name)
     {
-        RoadBlock block = Block<RoadBlock>(name + "Block");
-        Add<BoxCollider2D>(block.gameObject, "Ground");
-        BoxCollider2D platform = Add<BoxCollider2D>(block.gameObject, "Platform");
-        platform.transform.localPosition = new Vector3(6, 2, 0);
-        platform.gameObject.layer = LayerMask.NameToLayer("BackGroundPlate");
-        RailCoin rail = Add<RailCoin>(block.gameObject, "Coins");
-        rail.transform.localPosition = new Vector3(2, 1, 0);
-        rail.animCurve = new AnimationCurve(new Keyframe(0, 0), new Keyframe(2, 0));
-        Set(rail, "linePaternOnly", true);
-        AbilitySpawner box = Add<AbilitySpawner>(block.gameObject, "AbilityBox");
-        box.transform.localPosition = new Vector3(5, 1, 0);
-        Obstacles spikes = Add<Obstacles>(block.gameObject, "Spikes");
-        spikes.transform.localPosition = new Vector3(7, 0, 0);
-        Set(spikes, "obstacleName", "Spikes");
-        ObstacleHit hit = Add<ObstacleHit>(spikes.gameObject, "Hit");
-        hit.gameObject.AddComponent<BoxCollider2D>().isTrigger = true;
-        Set(hit, "obstacle", spikes);
-        foreach (EnvObject e in new EnvObject[] { rail, box, spikes }) Set(e, "spawnChance", 1f);
-        Set(block, "envObjects", new EnvObject[] { rail, box, spikes });
-        Gems gem = Add<Gems>(block.gameObject, "Gem");
-        gem.transform.localPosition = new Vector3(4, 1, 0);
-        gem.cost = 1;
-        FallDownArea pit = Add<FallDownArea>(block.gameObject, "Pit");
-        pit.gameObject.AddComponent<BoxCollider2D>().isTrigger = true;
-        pit.transform.localPosition = new Vector3(9, -3, 0);
-        Set(pit, "obstacleName", "Pit");
-        Set(pit, "respawnPoint", Child(block.transform, "Respawn"));
+        RoadBlock[] blocks = Many(3, kind => Road(name + new[] { "Block", "Rise", "Wall" }[kind], kind));
+        for (int i = 0; i < 3; i++)
+            Set(blocks[i], "chained", Many(2, j => new RoadBlock.ChainInfo(blocks[j < i ? j : j + 1], j + 1)));
 
         FinishBlock finishBlock = Block<FinishBlock>(name + "Finish");
         finishBlock.finish = Add<Finish>(finishBlock.gameObject, "Finish");
@@ -149,16 +126,60 @@ public static partial class Scenes
         Level level = Engine.NewPrefab(name).AddComponent<Level>();
         Set(level, "sceneName", name);
         RoadGenerator road = level.GetComponent<RoadGenerator>();
-        Set(road, "roadBlocksPrefabs", new[] { block });
+        Set(road, "roadBlocksPrefabs", blocks);
         Set(road, "roadPreloadPrefabs", new RoadBlock[0]);
         Set(road, "startPrefab", Block<RoadBlock>(name + "Start"));
         Set(road, "finishPrefab", finishBlock);
-        Set(road, "defaultPrefab", block);
+        Set(road, "defaultPrefab", blocks[0]);
         Set(road, "roadCellFlow", level.gameObject.AddComponent<RoadCellFlow>());
         road.defaultRoadSize = 40;
         Set(level.GetComponent<BackEnvPool>(), "backEnvObjects", new BackEnvObject[0]);
         Set(level.GetComponent<BackEnvPool>(), "backEnvSets", new BackEnvSet[0]);
         return level;
+    }
+
+    static RoadBlock Road(string name, int kind)
+    {
+        RoadBlock block = Block<RoadBlock>(name);
+        Add<BoxCollider2D>(block.gameObject, "Ground");
+        BoxCollider2D platform = Add<BoxCollider2D>(block.gameObject, "Platform");
+        platform.transform.localPosition = new Vector3(6, 2, 0);
+        platform.gameObject.layer = LayerMask.NameToLayer("BackGroundPlate");
+        RailCoin rail = Add<RailCoin>(block.gameObject, "Coins");
+        rail.transform.localPosition = new Vector3(2, kind == 0 ? 1 : 2, 0);
+        rail.animCurve = new AnimationCurve(new Keyframe(0, 0), new Keyframe(5.5f, 0));
+        Set(rail, "linePaternOnly", kind == 0);
+        AbilitySpawner box = Add<AbilitySpawner>(block.gameObject, "AbilityBox");
+        box.transform.localPosition = new Vector3(5, 1, 0);
+        Obstacles spikes = Add<Obstacles>(block.gameObject, "Spikes");
+        spikes.transform.localPosition = new Vector3(7, 0, 0);
+        Set(spikes, "obstacleName", "Spikes");
+        ObstacleHit hit = Add<ObstacleHit>(spikes.gameObject, "Hit");
+        hit.gameObject.AddComponent<BoxCollider2D>().isTrigger = true;
+        Set(hit, "obstacle", spikes);
+        foreach (EnvObject e in new EnvObject[] { rail, box, spikes }) Set(e, "spawnChance", 1f);
+        Set(block, "envObjects", new EnvObject[] { rail, box, spikes });
+        Gems gem = Add<Gems>(block.gameObject, "Gem");
+        gem.transform.localPosition = new Vector3(4, 1, 0);
+        gem.cost = 1;
+        FallDownArea pit = kind == 1 ? Add<FallDownAreaResArray>(block.gameObject, "Pit") : Add<FallDownArea>(block.gameObject, "Pit");
+        pit.gameObject.AddComponent<BoxCollider2D>().isTrigger = true;
+        pit.transform.localPosition = new Vector3(9, -3, 0);
+        Set(pit, "obstacleName", "Pit");
+        Set(pit, "respawnPoint", Child(block.transform, "Respawn"));
+        if (kind == 1) Set(pit, "respawnPointArray", Many(2, i => { GameObject p = Child(block.transform, "Respawn" + i); p.transform.localPosition = new Vector3(6 + 2 * i, 3 - i, 0); return p; }));
+        if (kind == 2)
+        {
+            VerticalBlock wall = Add<VerticalBlock>(block.gameObject, "Wall");
+            wall.transform.localPosition = new Vector3(8, 0, 0);
+            wall.gameObject.layer = LayerMask.NameToLayer("Effectors");
+            BoxCollider2D side = wall.gameObject.AddComponent<BoxCollider2D>();
+            side.size = new Vector2(2, 4);
+            side.isTrigger = true;
+            Set(wall, "borderEnd", new Vector2(0, 3));
+            Set(wall, "climbCurve", new AnimationCurve(new Keyframe(0, 0), new Keyframe(0.25f, 1)));
+        }
+        return block;
     }
 
     static T Block<T>(string name) where T : RoadBlock

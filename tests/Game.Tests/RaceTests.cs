@@ -72,7 +72,7 @@ namespace Game.Tests
             Vector3 at = last.transform.position;
             Assert.True(at.x + last.BlockEndPoint.x > x + 5, "blocks are laid ahead of the runner");
             Assert.All(chain.Zip(chain.Skip(1)), p => Assert.Equal(p.First.transform.position.x + p.First.BlockEndPoint.x, p.Second.transform.position.x + p.Second.BlockStartPoint.x, 0));
-            Assert.Contains(ActiveCoins(), c => c == at + new Vector3(2, 1, 0));
+            Assert.Contains(ActiveCoins(), c => c == last.GetComponentInChildren<RailCoin>().transform.position);
             Assert.True(Ahead<AbilitySpawner>().gameObject.activeSelf);
 
             Engine.Run(7f);

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -21,6 +22,16 @@ namespace Game.Tests
             UnityEngine.Random.InitState(3);
             StartGame();
             game = GameController.Instance;
+        }
+
+        // The seeds as the game keeps them (it never calls SetSeed), back after a test that sets its own.
+        static readonly FieldInfo[] seedFields = new[] { "seeds", "upperSeed", "downSeed" }.Select(f => typeof(PseodoRandom).GetField(f, BindingFlags.Static | BindingFlags.NonPublic)).ToArray();
+        static readonly object[] gameSeeds = seedFields.Select(f => f.GetValue(null)).ToArray();
+
+        public override void Dispose()
+        {
+            for (int i = 0; i < seedFields.Length; i++) seedFields[i].SetValue(null, gameSeeds[i]);
+            base.Dispose();
         }
 
         /// <summary>Play with room for four, "run with bots" once a bot is seated, until the race runs.</summary>
@@ -46,7 +57,14 @@ namespace Game.Tests
 
         static Collider2D Body(CharAvatar avatar) => avatar.GetComponentInChildren<CharSuppColliderData>().GetComponent<Collider2D>();
 
-        static Vector3[] ActiveCoins() => CoinController.Instance.GetComponentsInChildren<Coin>().Select(c => c.transform.position).ToArray();
+        static Vector3[] ActiveCoins() => CoinController.Instance.GetComponentsInChildren<Coin>().Select(c => c.transform.position).OrderBy(p => p.x).ToArray();
+
+        /// <summary>The first block of a kind ("Block", "Rise", "Wall") on the road, once laid.</summary>
+        RoadBlock Laid(string kind)
+        {
+            RunUntil(() => chain.Any(b => b.name.Contains(kind)), 6f);
+            return chain.First(b => b.name.Contains(kind));
+        }
 
         /// <summary>A tap through the Input stand-in: the touch begins, then ends.</summary>
         static void Tap()
@@ -84,9 +102,21 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void J15_TheRunnerJumpsOnTapsLandsAndFallsOffAPlatform()
+        public void J15_TheRunnerClimbsAWallJumpsOnTapsLandsAndFallsOffAPlatform()
         {
             Race();
+            // Run into the wall: held at its face, the runner climbs step by step to its top (3 above it).
+            VerticalBlock wall = Laid("Wall").GetComponentInChildren<VerticalBlock>();
+            RunUntil(() => me.transform.position.x >= wall.transform.position.x, 6f);
+            Collider2D col = me.GetComponent<Collider2D>();
+            Call(wall, "OnTriggerEnter2D", col);
+            for (int i = 0; i < 90 && me.isClimb; i++)
+            {
+                Call(wall, "OnTriggerStay2D", col);
+                Engine.Step();
+            }
+            Assert.Equal(wall.transform.position + new Vector3(0, 3, 0), me.transform.position);
+
             CharMovement move = me.GetComponent<CharMovement>();
             var ground = new Collision2D(Ahead<Collider2D>("Ground"));
             Call(move, "OnCollisionEnter2D", ground);
@@ -216,6 +246,41 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TheSameSeedLaysTheSameTrackAndAnotherSeedAnother()
+        {
+            Race();
+            Level prefab = ((Level[])Get(game, "levels")).First(l => game.level.name.StartsWith(l.name));
+            // A client's load of the level, its road laid to the finish.
+            Func<string[]> track = () =>
+            {
+                RoadGenerator road = UnityEngine.Object.Instantiate(prefab).GetComponent<RoadGenerator>();
+                Engine.Step();
+                road.BuildFinish();
+                return ((LinkedList<RoadBlock>)Get(road, "roadChain")).Select(b => b.name).ToArray();
+            };
+            string[] first = track();
+            Assert.Equal(5, first.Distinct().Count()); // the start, the three kinds and the finish
+            Assert.Equal(first, track());
+            PseodoRandom.SetSeed(new[] { 50, 7, 7, 7, 7, 7, 7 });
+            Assert.NotEqual(first, track());
+        }
+
+        [Fact]
+        public void CoinRailsLayCoinsAlongTheirCurveAndAJoinedRailFillsTheGapFromThePreviousOne()
+        {
+            Race();
+            Vector3 line = Laid("Block").GetComponentInChildren<RailCoin>().transform.position;
+            Vector3 joined = Laid("Rise").GetComponentInChildren<RailCoin>().transform.position;
+            Vector3[] coins = ActiveCoins();
+            // The line rail: a coin each half unit along its flat curve, 5.5 long; its end is a step past its last coin.
+            Assert.Equal(Enumerable.Range(0, 12).Select(i => line + new Vector3(i * 0.5f, 0, 0)), coins.Where(c => c.x >= line.x && c.x < line.x + 6));
+            // The rail after it, a unit higher and 4 on, joins it: the gap is filled rising from the line's end to its own start, then it runs flat.
+            Vector3 end = line + new Vector3(6, 0, 0);
+            Assert.Equal(Enumerable.Range(0, 9).Select(i => Vector3.Lerp(end, joined, i / 8f)), coins.Where(c => c.x >= end.x && c.x <= joined.x));
+            Assert.Equal(Enumerable.Range(1, 11).Select(i => joined + new Vector3(i * 0.5f, 0, 0)), coins.Where(c => c.x > joined.x && c.x <= joined.x + 5.5f));
+        }
+
+        [Fact]
         public void DeathIsRefusedWhileShieldedOrResurrectingButAFallStillKills()
         {
             Race();
@@ -237,6 +302,23 @@ namespace Game.Tests
             Assert.False(me.IsShielded());
             Call(spikes, "OnTriggerEnter2D", Body(me));
             Assert.Equal(CS.DIE, me.characterState);
+            NoErrors();
+        }
+
+        [Fact]
+        public void AFallAreaWithSeveralRespawnPointsUsesThemInTurnThenItsOwnPoint()
+        {
+            Race();
+            FallDownArea pit = Laid("Rise").GetComponentInChildren<FallDownArea>();
+            GameObject[] points = ((GameObject[])Get(pit, "respawnPointArray")).Append((GameObject)Get(pit, "respawnPoint")).ToArray();
+            var respawns = new List<Vector3>();
+            me.onResurectEvent += id => respawns.Add(me.transform.position);
+            for (int i = 0; i < 4; i++)
+            {
+                Call(pit, "OnTriggerEnter2D", Body(me));
+                Engine.Run(1.6f);
+            }
+            Assert.Equal(new[] { 0, 1, 2, 2 }.Select(i => points[i].transform.position), respawns);
             NoErrors();
         }
     }

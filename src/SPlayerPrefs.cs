@@ -8,12 +8,11 @@ using UnityEngine;
 /// PlayerPrefs for the data a cheater would edit (currencies, progress, purchases). Each value is
 /// encrypted with its type and key through IEncryption and kept in PlayerPrefs under a hashed,
 /// prefixed key, so a value that doesn't decrypt, was moved from another key or has another type
-/// reads as the default. The stored keys are listed in PlayerPrefs.
+/// reads as the default.
 /// </summary>
 public static class SPlayerPrefs
 {
     private const string prefix = "sp_";
-    private const string keyListKey = "sp_keys";
     private const string password = "srmo.prefs";
     private static readonly IEncryption encryption = new DESEncryptionWithGenIV();
 
@@ -85,13 +84,7 @@ public static class SPlayerPrefs
 
     private static void Write(string key, string type, string value)
     {
-        string stored = StoredKey(key);
-        string list = PlayerPrefs.GetString(keyListKey, string.Empty);
-        if (!(";" + list + ";").Contains(";" + stored + ";"))
-        {
-            PlayerPrefs.SetString(keyListKey, list + ";" + stored);
-        }
-        PlayerPrefs.SetString(stored, encryption.Encrypt(type + "|" + key + "|" + value, password));
+        PlayerPrefs.SetString(StoredKey(key), encryption.Encrypt(type + "|" + key + "|" + value, password));
     }
 
     private static string StoredKey(string key)

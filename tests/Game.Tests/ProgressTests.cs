@@ -22,12 +22,10 @@ namespace Game.Tests
             return new int[] { p.souls, p.gems, p.trophy };
         }
 
-        // The PlayerPrefs key SPlayerPrefs stored its value under: the entry its write added to its key list.
-        static string StoredKey(System.Action write)
+        // The PlayerPrefs key SPlayerPrefs stores a key's value under.
+        static string StoredKey(string key)
         {
-            string before = PlayerPrefs.GetString("sp_keys", "");
-            write();
-            return PlayerPrefs.GetString("sp_keys", "").Substring(before.Length).TrimStart(';');
+            return (string)typeof(SPlayerPrefs).GetMethod("StoredKey", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke(null, new object[] { key });
         }
 
         [Fact]
@@ -104,9 +102,10 @@ namespace Game.Tests
         [Fact]
         public void TamperedOrForeignStoredValueReadsAsTheDefault()
         {
-            string souls = StoredKey(() => SPlayerPrefs.SetInt("souls", 50));
-            string gems = StoredKey(() => SPlayerPrefs.SetInt("gems", 9));
-            string name = StoredKey(() => SPlayerPrefs.SetString("name", "12"));
+            SPlayerPrefs.SetInt("souls", 50);
+            SPlayerPrefs.SetInt("gems", 9);
+            SPlayerPrefs.SetString("name", "12");
+            string souls = StoredKey("souls"), gems = StoredKey("gems"), name = StoredKey("name");
             Assert.Equal(50, SPlayerPrefs.GetInt("souls", -1));
 
             // Another key's value copied over, a value of another type, a plain number, a flipped byte.

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -46,16 +47,25 @@ namespace Game.Tests
         public void J10_JumpsAndAbilitiesInARaceAdvanceTheirChallengesAndPayStars()
         {
             Assert.Equal("MakeJumpsTask0/20,UseAbilityTask0/5,CollectSoulTask0/600", Names());
-            RaceStarts();
-            Race(20, 2, 250);
-            Assert.Equal("MakeJumpsTask20/20,UseAbilityTask2/5,CollectSoulTask250/600", Names());
+            CharAvatar me = RaceWithBots();
+            Collision2D ground = new Collision2D(GameController.Instance.level.GetComponentsInChildren<Collider2D>().First(c => c.name == "Ground"));
+            for (int i = 0; i < 20; i++)
+            {
+                Tap();
+                Engine.Run(0.3f);
+                Call(me.GetComponent<CharMovement>(), "OnCollisionEnter2D", ground);
+            }
+            Call(GameController.Instance.level.GetComponentsInChildren<AbilitySpawner>().First(), "OnTriggerEnter2D", me.GetComponentInChildren<CharSuppColliderData>().GetComponent<Collider2D>());
+            Engine.Run(3f);
+            ((GameMenu)AbstractMenu.GetMenu(AbstractMenu.MenuListID.GAME)).UseAbility();
+            Assert.StartsWith("MakeJumpsTask20/20,UseAbilityTask1/5,CollectSoulTask", Names());
             Assert.Equal(1f, Player.stars);
-            Race(0, 3, 0);
-            Assert.Equal(2f, Player.stars);
             // A challenge's first progress in a race shows in its toast.
             var toasts = (List<TopPopMess>)Get(TopPopMessGenerator.Instance, "messStack");
             Assert.Contains(toasts, t => t.textLabel.text == "Make 20 jumps " && t.textLabel2.text == "1 / 20");
             Assert.Contains(toasts, t => t.textLabel.text == "Use 5 abilities " && t.textLabel2.text == "1 / 5");
+            Race(0, 4, 250);
+            Assert.Equal(2f, Player.stars);
             Tasks.OnEndRound(); // EndMenu
 
             // The next start brings the saved challenge back as the same task, the completed ones replaced by the chain's next.

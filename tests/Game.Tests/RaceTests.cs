@@ -34,22 +34,12 @@ namespace Game.Tests
             base.Dispose();
         }
 
-        /// <summary>Play with room for four, "run with bots" once a bot is seated, until the race runs.</summary>
         void Race()
         {
-            CharacterMenu play = UnityEngine.Object.FindObjectOfType<CharacterMenu>();
-            for (int i = 0; i < 3; i++) play.SetRoomSize();
-            play.OnPlayPress();
-            PhotonController photon = PhotonController.Instance;
-            RunUntil(() => photon.players.Count >= 2 && photon.myAvatar, 8f);
-            ((LobbyMenu)AbstractMenu.GetMenu(AbstractMenu.MenuListID.LOBBY)).RunWithBots();
-            RunUntil(() => photon.myAvatar.characterState == CS.RUN, 8f);
-            me = photon.myAvatar;
-            bot = photon.players.Values.First(a => a.isBot);
+            me = RaceWithBots();
+            bot = PhotonController.Instance.players.Values.First(a => a.isBot);
             menu = (GameMenu)AbstractMenu.GetMenu(AbstractMenu.MenuListID.GAME);
             chain = (LinkedList<RoadBlock>)Get(game.level.GetComponent<RoadGenerator>(), "roadChain");
-            // Past the start's immortality, with the road laid ahead.
-            Engine.Run(1.6f);
         }
 
         /// <summary>The level's first object of type T on the road (by name when given).</summary>
@@ -64,16 +54,6 @@ namespace Game.Tests
         {
             RunUntil(() => chain.Any(b => b.name.Contains(kind)), 6f);
             return chain.First(b => b.name.Contains(kind));
-        }
-
-        /// <summary>A tap through the Input stand-in: the touch begins, then ends.</summary>
-        static void Tap()
-        {
-            Input.touches = new[] { new Touch() { fingerId = 0, phase = TouchPhase.Began } };
-            Engine.Step();
-            Input.touches = new[] { new Touch() { fingerId = 0, phase = TouchPhase.Ended } };
-            Engine.Step();
-            Input.touches = new Touch[0];
         }
 
         // ---- the jobs ---------------------------------------------------------------------

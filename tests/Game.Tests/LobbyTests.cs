@@ -40,14 +40,6 @@ namespace Game.Tests
             RunUntil(() => photon.players.Count >= n && photon.myAvatar, 8f);
         }
 
-        /// <summary>The lobby's "run with bots" button once a bot is seated; the race runs from the countdown's end.</summary>
-        void RaceWithBots()
-        {
-            Lobby(2);
-            lobby.RunWithBots();
-            Engine.Run(6f);
-        }
-
         CharAvatar[] Bots() { return photon.players.Values.Where(a => a.isBot).ToArray(); }
 
         int Checks() { return log.ToString().Split("isNetworkAwailable :").Length; }
@@ -153,14 +145,14 @@ namespace Game.Tests
         {
             PlayerInfo.Instance.trophy = 50;
             RaceWithBots();
-            CharAvatar me = photon.myAvatar, bot = Bots()[0];
+            CharAvatar me = photon.myAvatar;
             Collider2D body = me.GetComponentInChildren<CharSuppColliderData>().GetComponent<Collider2D>();
-            Engine.Run(1f);
             Call(CoinController.Instance.GetComponentsInChildren<Coin>().First(), "OnTriggerEnter2D", body);
             Call(game.level.GetComponentsInChildren<Gems>().First(), "OnTriggerEnter2D", body);
             Call(game.level.GetComponentsInChildren<AbilitySpawner>().First(), "OnTriggerEnter2D", body);
             Engine.Run(3f);
-            Ability trap = me.myAbility;
+            Ability trap = Assert.IsType<Trap>(me.myAbility);
+            CharAvatar bot = Bots()[0];
             gameMenu.UseAbility();
             Call(trap, "OnTriggerEnter2D", bot.GetComponentInChildren<CharSuppColliderData>().GetComponent<Collider2D>());
             Call(game.level.GetComponentsInChildren<ObstacleHit>().First(), "OnTriggerEnter2D", body);

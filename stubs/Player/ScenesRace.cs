@@ -20,6 +20,7 @@ public static partial class Scenes
         SoulResurect soul = Engine.NewPrefab("Soul").AddComponent<SoulResurect>();
         Set(soul, "ps", new ParticleSystem[0]);
         SoulCore core = Add<SoulCore>(soul.gameObject, "Core");
+        core.gameObject.AddComponent<CircleCollider2D>().isTrigger = true;
         MeshRenderer coreRenderer = core.gameObject.AddComponent<MeshRenderer>();
         coreRenderer.sharedMaterial = new Material((Shader)null);
         Set(soul, "soulCore", core);
@@ -30,7 +31,9 @@ public static partial class Scenes
         stimuls.centerStimulator = Add<BotStimulator>(stimuls.gameObject, "Center");
         stimuls.bottomStimulator = Add<BotStimulator>(stimuls.gameObject, "Bottom");
         Resources.Register("StimulsHolder", stimuls);
-        Resources.Register("Coins/CoinsHolder/Coin", Engine.NewPrefab("Coin").AddComponent<Coin>());
+        Coin coin = Engine.NewPrefab("Coin").AddComponent<Coin>();
+        coin.gameObject.AddComponent<CircleCollider2D>().isTrigger = true;
+        Resources.Register("Coins/CoinsHolder/Coin", coin);
         Resources.Register("PopUps/Warning", Blank(Engine.NewPrefab("Warning").AddComponent<PopUp>(), "myAnimation"));
         Resources.Register("PopUps/Warning2", Blank(Engine.NewPrefab("Warning2").AddComponent<PopUp>(), "myAnimation"));
         Resources.Register("PopUps/RaceEndPopUp", Blank(Engine.NewPrefab("RaceEndPopUp").AddComponent<TimerPopUp>(), "myAnimation"));
@@ -162,6 +165,7 @@ public static partial class Scenes
         Gems gem = Add<Gems>(block.gameObject, "Gem");
         gem.transform.localPosition = new Vector3(4, 1, 0);
         gem.cost = 1;
+        gem.gameObject.AddComponent<CircleCollider2D>().isTrigger = true;
         FallDownArea pit = kind == 1 ? Add<FallDownAreaResArray>(block.gameObject, "Pit") : Add<FallDownArea>(block.gameObject, "Pit");
         pit.gameObject.AddComponent<BoxCollider2D>().isTrigger = true;
         pit.transform.localPosition = new Vector3(9, -3, 0);

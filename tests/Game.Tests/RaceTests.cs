@@ -183,6 +183,24 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void J17_AMagnetUsedPullsTheRailCoinItsFieldMeetsTowardsTheRunner()
+        {
+            Race();
+            UnityEngine.Random.InitState(3);
+            Call(Ahead<AbilitySpawner>(), "OnTriggerEnter2D", Body(me));
+            Engine.Run(3f);
+            Magnet magnet = Assert.IsType<Magnet>(me.myAbility);
+
+            menu.UseAbility();
+            Coin coin = CoinController.Instance.GetComponentsInChildren<Coin>().Where(c => c.transform.position.x > me.transform.position.x + 2).OrderBy(c => c.transform.position.x).First();
+            Assert.True(Vector3.Distance(coin.transform.position, me.transform.position) > 2);
+            Call(magnet, "OnTriggerEnter2D", coin.GetComponent<Collider2D>());
+            Engine.Run(0.5f);
+            Assert.True(Vector3.Distance(coin.transform.position, me.transform.position) < 0.5f);
+            NoErrors();
+        }
+
+        [Fact]
         public void J18_AnObstacleKillsTheRunnerWhoResurrectsWhereItDiedAndRunsAgain()
         {
             Race();

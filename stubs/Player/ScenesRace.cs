@@ -30,6 +30,7 @@ public static partial class Scenes
         stimuls.topStimulator = Add<BotStimulator>(stimuls.gameObject, "Top");
         stimuls.centerStimulator = Add<BotStimulator>(stimuls.gameObject, "Center");
         stimuls.bottomStimulator = Add<BotStimulator>(stimuls.gameObject, "Bottom");
+        foreach (BotStimulator sense in new[] { stimuls.topStimulator, stimuls.centerStimulator, stimuls.bottomStimulator }) sense.gameObject.AddComponent<BoxCollider2D>().isTrigger = true;
         Resources.Register("StimulsHolder", stimuls);
         Coin coin = Engine.NewPrefab("Coin").AddComponent<Coin>();
         coin.gameObject.AddComponent<CircleCollider2D>().isTrigger = true;
@@ -95,7 +96,7 @@ public static partial class Scenes
         GameObject go = Engine.NewPrefab(name);
         go.AddComponent<PhotonView>();
         go.AddComponent<AbilitySync>();
-        go.AddComponent<CircleCollider2D>();
+        go.AddComponent<CircleCollider2D>().isTrigger = true;
         go.AddComponent<Animator>();
         T a = go.AddComponent<T>();
         a.abilityInfo = new Ability.AbilityInfo { name = name, chance = chance, icon = new Sprite() };

@@ -193,7 +193,6 @@ namespace Game.Tests
 
             menu.UseAbility();
             Coin coin = CoinController.Instance.GetComponentsInChildren<Coin>().Where(c => c.transform.position.x > me.transform.position.x + 2).OrderBy(c => c.transform.position.x).First();
-            Assert.True(Vector3.Distance(coin.transform.position, me.transform.position) > 2);
             Call(magnet, "OnTriggerEnter2D", coin.GetComponent<Collider2D>());
             Engine.Run(0.5f);
             Assert.True(Vector3.Distance(coin.transform.position, me.transform.position) < 0.5f);

@@ -27,6 +27,8 @@ public class CountryTest : MonoBehaviour
         // otherwise the feature stays off.
         if (web.text.Length > 80 && web.text.Substring(0, 80).Contains(contain))
         {
+            // A repeat check with no matching redirect header turns the feature off again.
+            isCountryAwailable = false;
             string redirection = null;
             if (web.responseHeaders.TryGetValue("LOCATION", out redirection))
             {
@@ -44,6 +46,7 @@ public class CountryTest : MonoBehaviour
         }
         else
             isCountryAwailable = false;
+        web.Dispose();
         Debug.Log("isCountryAwailable : " + isCountryAwailable);
         // Clears any pending restart; a positive result schedules another check in 3 s, a negative
         // one stops.

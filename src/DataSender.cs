@@ -187,9 +187,14 @@ public class DataSender : MonoBehaviour
 
 	public Texture2D GetScreenshot (bool newScreenTex)
 	{
-		// A render made earlier by PreMakeScreenShoot is reused instead of the current frame.
+		// A render made earlier by PreMakeScreenShoot is reused; without one the camera draws the
+		// current frame into the render texture now.
 		if (lastPreMakeRenderTex != null) {
 			renderTexure = lastPreMakeRenderTex;
+		} else {
+			_camera.targetTexture = renderTexure;
+			_camera.Render ();
+			_camera.targetTexture = null;
 		}
 		// ReadPixels copies from the active render texture, so it must be set first. It is reset
 		// to null afterwards so later rendering goes to the screen again.

@@ -55,6 +55,7 @@ public class LocalizationController : Singleton<LocalizationController> {
 				Thread.Sleep(20);
 			}
 			res = www.text;
+			www.Dispose();
 		}
 		else
 		{
@@ -115,7 +116,7 @@ public class LocalizationController : Singleton<LocalizationController> {
 		foreach(string l in lines) {
 			try {
 				if (l.Length < 3) continue;
-				if (l.Length >= 2 && l [0] == '/' && l [0] == '/') continue;
+				if (l.Length >= 2 && l [0] == '/' && l [1] == '/') continue;
 				string[] subl = new string[2];
 				string remEqual = l.Replace(" = ", "=");
 				int roll = remEqual.IndexOf('=');

@@ -1031,7 +1031,7 @@ public class Names
         {
             // Lowercasing first means the substring checks below only need lowercase patterns.
             // StringBuilder lets a single character be changed in place.
-            var nameBuilder = new System.Text.StringBuilder(list[UnityEngine.Random.Range(0, list.Length - 1)].ToLower());
+            var nameBuilder = new System.Text.StringBuilder(list[UnityEngine.Random.Range(0, list.Length)].ToLower());
             // One surname in four gets its first letter back in upper case. Range(0, 4) gives 0 to
             // 3, and only 0 passes.
             if (UnityEngine.Random.Range(0, 4) == 0)
@@ -1087,7 +1087,7 @@ public class Names
         string name = "p";
         // Four passes, one digit each. ToString of a single-digit int adds exactly one character.
         for (int index = 0; index < 4; index++)
-            name += UnityEngine.Random.Range(0, 9).ToString();
+            name += UnityEngine.Random.Range(0, 10).ToString();
 
         return name;
     }

@@ -25,8 +25,8 @@ public class NetworkTest : MonoBehaviour
 
     IEnumerator GetHtmlFromUri(string resource, string contain)
     {
-        // A check started before EndNetworkCheck still runs its request but does nothing once
-        // checking is false.
+        // A check started before EndNetworkCheck does nothing, and one in flight when it runs
+        // drops its result.
         if (checking)
         {
             WWW web = new WWW(resource);
@@ -34,6 +34,11 @@ public class NetworkTest : MonoBehaviour
             while (!web.isDone)
             {
                 yield return null;
+            }
+            if (!checking)
+            {
+                web.Dispose();
+                yield break;
             }
 
             // Only the first 80 characters are searched, and a body of 80 characters or fewer
@@ -58,6 +63,7 @@ public class NetworkTest : MonoBehaviour
                     Singleton<GameController>.Instance.ToMainMenu();
                 }
             }
+            web.Dispose();
 
             Debug.Log("isNetworkAwailable : " + isNetworkAwailable);
             // Clears any pending restart so only one poll is ever scheduled at a time.

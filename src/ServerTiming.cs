@@ -70,10 +70,13 @@ public class ServerTiming : Singleton<ServerTiming> {
         {
             // The local clock is re-read here. The server value goes only into _timer.
             utcDateTime = DateTime.UtcNow;
-            // A non-numeric body makes int.Parse throw, which ends the coroutine before the
-            // callback runs.
-            _timer = (IntEnc)(int.Parse(posgetwww.text));
+            // A non-numeric body counts as an error and leaves _timer as it was.
+            int serverTime;
+            isError = !int.TryParse(posgetwww.text, out serverTime);
+            if (!isError)
+                _timer = (IntEnc)serverTime;
         }
+        posgetwww.Dispose();
 
         if (timeReciveCallback != null)
         {

@@ -139,9 +139,10 @@ public class TouchLocalController : MonoBehaviour
             {
                 foreach (Touch touch in Input.touches)
                 {
-                    // When menu taps are off, touches over UI are skipped, including their end, so
-                    // they stay in the list.
-                    if (!isMenuTapAllowed && UnityEngine.EventSystems.EventSystem.current.IsPointerOverGameObject(touch.fingerId))
+                    // When menu taps are off, touches over UI are skipped, except their end, so a
+                    // tracked touch still leaves the list.
+                    if (!isMenuTapAllowed && touch.phase != TouchPhase.Ended && touch.phase != TouchPhase.Canceled &&
+                        UnityEngine.EventSystems.EventSystem.current != null && UnityEngine.EventSystems.EventSystem.current.IsPointerOverGameObject(touch.fingerId))
                     {
                         continue;
                     }

@@ -162,6 +162,12 @@ namespace Game.Tests
             Assert.False(TimeCheck(timing));
             Assert.True(timing.isError);
             Assert.True(timing.utcDateTime > before, "the clock keeps running offline");
+
+            WWW.redirectHost = WebHosts.Start();
+            Assert.True(TimeCheck(timing), "an answer after an error is a success");
+            Assert.False(timing.isError);
+            Set(timing, "phpController", "https://time-server.example/");
+            Assert.False(TimeCheck(timing), "a page that is not a time still answers, as an error");
         }
 
         static bool TimeCheck(ServerTiming timing)

@@ -130,7 +130,8 @@ public class RailCoin : RailAbstract
         float railDst = -x;
         float firstY = prevRail.lastY;
         float endY = animCurve.Evaluate(0) + railPos.y;
-        while (x <= duration)
+        // The tail ends at this rail's start, where ComputePatern follows the curve on.
+        while (x < 0)
         {
             pos.x = x + railPos.x;
             pos.y = lastY = Mathf.Lerp(endY, firstY, -x / railDst);

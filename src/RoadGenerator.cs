@@ -64,6 +64,7 @@ public class RoadGenerator : MonoBehaviour
         foreach (var prefab in roadPreloadPrefabs)
         {
             roadPool.AddPool(prefab, roadPoolHolder, 4);
+            BuildBlockInfo(prefab);
         }
 
         foreach (var prefab in roadBlocksPrefabs)

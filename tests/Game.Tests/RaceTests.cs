@@ -263,6 +263,24 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ABlockAuthoredOnlyInThePreloadListChainsOnByItsOwnChains()
+        {
+            // The wall kind is preloaded only, the others chain to it; the wall chains on to the others alone.
+            foreach (Level l in (Level[])Get(game, "levels"))
+            {
+                RoadGenerator gen = l.GetComponent<RoadGenerator>();
+                RoadBlock[] kinds = (RoadBlock[])Get(gen, "roadBlocksPrefabs");
+                Set(gen, "roadBlocksPrefabs", kinds.Take(2).ToArray());
+                Set(gen, "roadPreloadPrefabs", kinds.Skip(2).ToArray());
+                gen.defaultRoadSize = 100;
+            }
+            Race();
+            game.level.GetComponent<RoadGenerator>().BuildFinish();
+            Assert.Contains(chain, b => b.name.Contains("Wall"));
+            Assert.DoesNotContain(chain.Zip(chain.Skip(1)), p => p.First.name.Contains("Wall") && p.Second.name.Contains("Wall"));
+        }
+
+        [Fact]
         public void CoinRailsLayCoinsAlongTheirCurveAndAJoinedRailFillsTheGapFromThePreviousOne()
         {
             Race();
@@ -277,6 +295,17 @@ namespace Game.Tests
             Assert.Equal(Enumerable.Range(1, 11).Select(i => joined + new Vector3(i * 0.5f, 0, 0)), coins.Where(c => c.x > joined.x && c.x <= joined.x + 5.5f));
         }
 
+
+        [Fact]
+        public void AJoinedRailFollowsItsOwnCurveFromItsStart()
+        {
+            foreach (Level l in (Level[])Get(game, "levels"))
+                ((RoadBlock[])Get(l.GetComponent<RoadGenerator>(), "roadBlocksPrefabs"))[1].GetComponentInChildren<RailCoin>().animCurve = new AnimationCurve(new Keyframe(0, 0), new Keyframe(5.5f, 1));
+            Race();
+            RailCoin rail = Laid("Rise").GetComponentInChildren<RailCoin>();
+            Vector3 joined = rail.transform.position;
+            Assert.Equal(Enumerable.Range(0, 12).Select(i => joined + new Vector3(i * 0.5f, rail.animCurve.Evaluate(i * 0.5f), 0)), ActiveCoins().Where(c => c.x >= joined.x && c.x <= joined.x + 5.5f));
+        }
         [Fact]
         public void DeathIsRefusedWhileShieldedOrResurrectingButAFallStillKills()
         {

@@ -24,8 +24,9 @@ public class BackEnvSpawner : EnvObject
 
             if (backEnvPrefabs.Length > 0)
             {
-                // The same seed gives the same choice on every client.
-                int index = seed % backEnvPrefabs.Length;
+                // The same seed gives the same choice on every client; left of the origin the seed
+                // is negative, so its magnitude picks.
+                int index = Mathf.Abs(seed) % backEnvPrefabs.Length;
                 backEnvObject = Singleton<GameController>.Instance.level.GetBackEnvFromPool(backEnvPrefabs[index]);
                 // When the prefab has no pool, a fresh instance is made, and it is destroyed
                 // rather than pooled later.
@@ -36,7 +37,7 @@ public class BackEnvSpawner : EnvObject
             }
             else
             {
-                backEnvObject = Singleton<GameController>.Instance.level.GetRndBackEnv(envSetID, seed);
+                backEnvObject = Singleton<GameController>.Instance.level.GetRndBackEnv(envSetID, Mathf.Abs(seed));
             }
 
             if (backEnvObject != null)

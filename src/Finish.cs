@@ -109,8 +109,8 @@ public class Finish : MonoBehaviour {
 
 		Vector3 modifiedpos = charAvatar.transform.position;
 		float ypos = modifiedpos.y;
-		// The returned position uses the rail's height at the rail origin, not at the racer's x.
-		rail.GetRoadY(rail.transform.position.x, out ypos);
+		// The returned position uses the rail's height at the racer's x.
+		rail.GetRoadY(modifiedpos.x, out ypos);
 		modifiedpos.y = ypos;
 
 		return modifiedpos;
@@ -134,7 +134,7 @@ public class Finish : MonoBehaviour {
 			}
 
 			data.currentSpeed = Mathf.Lerp (data.currentSpeed, data.charAvatar.speed, data.speedlerp);
-			float speed = data.charAvatar.speed;
+			float speed = data.currentSpeed;
 			charPosition.x += speed * Time.smoothDeltaTime;
 			charPosition.x = Mathf.Clamp (charPosition.x, data.beginPoint.x, data.endPoint.x);
 

@@ -19,8 +19,8 @@ public class Liana : RailAbstract {
 		CharAvatar charAvatar = charTransfrom.GetComponent<CharAvatar>();
 		if (charAvatar != null) {
 			bool wasOnLiana = charAvatar.isOnLiana;
-			// The flag is cleared every frame, so the animation check below runs again each frame
-			// the racer snaps to the liana.
+			// The flag is cleared every frame and set again while the racer snaps to the liana; the
+			// animation starts only on the frame it was not on it before.
 			charAvatar.isOnLiana = false;
 			if (charAvatar.characterState == CharAvatar.CharacterState.RUN  || charAvatar.characterState == CharAvatar.CharacterState.JUMP) {
 				Vector3 pos = transform.position;
@@ -40,8 +40,8 @@ public class Liana : RailAbstract {
 						charTransfrom.position = charpos;
 						charAvatar.SetGroundRiched();
 
-						if (charAvatar.isOnLiana == false) {
-							charAvatar.isOnLiana = true;
+						charAvatar.isOnLiana = true;
+						if (wasOnLiana == false) {
 							charAvatar.MakeRunAnim();
 						}
 					}

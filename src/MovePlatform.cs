@@ -35,9 +35,8 @@ public class MovePlatform : EnvSyncObject
             moveTo = (Vector3)customData[1];
             speed = (float)customData[2];
 
-            // Truncated x span becomes the initial state; a span under 1 gives zero and the
-            // platform never moves.
-            startDirect = (int)Mathf.Abs(moveTo.x - moveFrom.x);
+            // Truncated x span becomes the initial state, at least 1 so a span under 1 moves too.
+            startDirect = Mathf.Max(1, (int)Mathf.Abs(moveTo.x - moveFrom.x));
 
             // Swap so moveFrom is always the left end, which the x checks in Update rely on.
             if (moveTo.x < moveFrom.x)

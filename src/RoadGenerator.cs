@@ -95,6 +95,7 @@ public class RoadGenerator : MonoBehaviour
                 }
             }
 
+            roadCellFlow.Sort();
             // The size of the last flow's first prefab is added to totalSize. For example,
             // totalSize 500 with a block spanning x 0..20 gives roadSize 520.
             var firstFlow = roadCellFlow.cellFlows[roadCellFlow.cellFlows.Count - 1];
@@ -106,8 +107,6 @@ public class RoadGenerator : MonoBehaviour
         {
             roadSize = defaultRoadSize;
         }
-        // This runs even when roadCellFlow is null, so the field has to be assigned.
-        roadCellFlow.Sort();
     }
 
     private void BuildBlockInfo(RoadBlock roadBlock)

@@ -221,7 +221,7 @@ public class VerticalBlock : MonoBehaviour {
 
         // Removal is deferred because changing a Dictionary during foreach throws.
         for (int i = 0; i < trash.Length; i++) {
-            if (trash[i] != null) {
+            if ((object)trash[i] != null) {
                 trash[i].isClimb = false;
                 avatars.Remove(trash[i]);
                 trash[i] = null;

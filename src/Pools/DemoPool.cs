@@ -26,7 +26,7 @@ public class DemoPool : MonoBehaviour
 
         PoolList<AnyTypePool, AnyType> onePoolList = new PoolList<AnyTypePool, AnyType>(manyPrefabs[0], poolTempHolder, 10, 10);
 
-        AnyTypePool onepool = poolList.GetPool(); // get default pool
+        AnyTypePool onepool = onePoolList.GetPool(); // get default pool
         obj = onepool.GetObject(this.transform);
             AnyTypePool oneRevertPool = onePoolList.GetPoolByObject(obj);
         oneRevertPool.AddToPool(obj);

@@ -168,6 +168,7 @@ namespace Pools {
             {
                 T res = pool[0];
                 pool.RemoveAt(0);
+                res.transform.SetParent(parent);
                 FixBeforeGet(res);
                 return res;
             }

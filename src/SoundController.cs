@@ -226,7 +226,7 @@ public class SoundController : Singleton<SoundController> {
     }
     /// <summary>
     /// forceGet selects local playback at full volume on soundGroup; otherwise the clip plays at
-    /// networkVolume on the quieter network group.
+    /// networkVolume on the quieter network group. A clip listed in soundVolume is scaled by its entry.
     /// </summary>
     public void SetAudio(AudioSource audioSource, AudioClip clip, bool forceGet)
     {
@@ -245,9 +245,6 @@ public class SoundController : Singleton<SoundController> {
 		if  (soundsPower.TryGetValue (audioSource.clip.name, out mod)) {
 			audioSource.volume *= mod;
 		}
-		// Overwrites the volume scaled by soundsPower just above, so the clip volume table does
-		// not reach the played volume.
-		audioSource.volume = (forceGet ? 1f : networkVolume);
         audioSource.Play();
     }	
 
@@ -355,9 +352,8 @@ public class SoundController : Singleton<SoundController> {
         {
             case 0:
                 clips = absound.shootSound;
-                // An empty clip array still counts as accepted, and the index below then throws;
-                // the Length check does not guard it.
-                accepted = forceGet || !sortedLimitsGroups.ContainsKey(clips) || clips.Length == 0;
+                // An empty clip array is never accepted, so nothing is indexed and nothing plays.
+                accepted = (forceGet || !sortedLimitsGroups.ContainsKey(clips)) && clips.Length > 0;
                 if (accepted)
                 {
                     res = clips[Random.Range(0, clips.Length)];
@@ -367,7 +363,7 @@ public class SoundController : Singleton<SoundController> {
                 break;
             case 1:
                 clips = absound.runSound;
-                accepted = forceGet || !sortedLimitsGroups.ContainsKey(clips) || clips.Length == 0;
+                accepted = (forceGet || !sortedLimitsGroups.ContainsKey(clips)) && clips.Length > 0;
                 if (accepted)
                 {
                     res = clips[Random.Range(0, clips.Length)];
@@ -379,7 +375,7 @@ public class SoundController : Singleton<SoundController> {
                 break;
             case 2:
                 clips = absound.endSound;
-                accepted = forceGet || !sortedLimitsGroups.ContainsKey(clips) || clips.Length == 0;
+                accepted = (forceGet || !sortedLimitsGroups.ContainsKey(clips)) && clips.Length > 0;
                 if (accepted)
                 {
                     res = clips[Random.Range(0, clips.Length)];
@@ -389,7 +385,7 @@ public class SoundController : Singleton<SoundController> {
                 break;
             case 3:
                 clips = absound.bonusSound;
-                accepted = forceGet || !sortedLimitsGroups.ContainsKey(clips) || clips.Length == 0;
+                accepted = (forceGet || !sortedLimitsGroups.ContainsKey(clips)) && clips.Length > 0;
                 if (accepted)
                 {
                     res = clips[Random.Range(0, clips.Length)];

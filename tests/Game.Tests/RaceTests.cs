@@ -200,6 +200,26 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void J17_AMagnetWithoutARunSoundPlaysItsShootSoundAtTheClipsTableVolume()
+        {
+            Race();
+            SoundController sound = SoundController.Instance;
+            ((Dictionary<string, float>)Get(sound, "soundsPower"))["Clip"] = 0.5f;
+            var abilitySounds = (Dictionary<string, SoundController.AbilitySound>)Get(sound, "abilitySoundMap");
+            SoundController.AbilitySound magnetSounds = abilitySounds["Magnet"];
+            magnetSounds.runSound = new AudioClip[0];
+            abilitySounds["Magnet"] = magnetSounds;
+            UnityEngine.Random.InitState(3);
+            Call(Ahead<AbilitySpawner>(), "OnTriggerEnter2D", Body(me));
+            Engine.Run(3f);
+            Magnet magnet = Assert.IsType<Magnet>(me.myAbility);
+
+            menu.UseAbility();
+            Assert.Equal(0.5f, ((AudioSource)Get(magnet, "audioFX")).volume);
+            NoErrors();
+        }
+
+        [Fact]
         public void J18_AnObstacleKillsTheRunnerWhoResurrectsWhereItDiedAndRunsAgain()
         {
             Race();

@@ -1,6 +1,7 @@
 using UnityEngine;
 using Prime31;
 using System.Collections.Generic;
+using System.Text.RegularExpressions;
 
 public class InApp : Singleton<InApp> {
 
@@ -92,9 +93,9 @@ public class InApp : Singleton<InApp> {
 						SkinController.SkinInfo skin = Singleton<SkinController>.Instance.GetSkinToLowerCases(skinID);
 						if (skin != null)
 						{
-							priceStr = priceStr.Replace(',', '.');
-							priceStr = priceStr.Remove(priceStr.IndexOf('.') + 3);
-							skin.shopInfo.money = Mathf.Round(float.Parse(priceStr) * 100);
+							// In cents: one or two digits after the last ',' or '.' are the decimals; any other ',' or '.' groups thousands.
+							Match decimals = Regex.Match(priceStr, @"[.,](\d{1,2})\D*$");
+							skin.shopInfo.money = Mathf.Round(float.Parse(Regex.Replace(priceStr, @"\D", "")) * (float)System.Math.Pow(10, 2 - decimals.Groups[1].Length));
 						}
 						else Debug.Log("cannot find skin: " + skinID);
 					}
@@ -104,16 +105,16 @@ public class InApp : Singleton<InApp> {
 						string avatarID = p.productId.Substring (avatarPrefix.Length);
 						foreach (AvatarController.CharShopInfo avatarInfo in Singleton<GameController>.Instance.avatarController.charAvatars) {
 							if (avatarInfo.name.ToLower ().Replace (' ', '.') == avatarID) {
-								priceStr = priceStr.Replace(',', '.');
-								priceStr = priceStr.Remove(priceStr.IndexOf('.') + 3);
-								avatarInfo.money = Mathf.Round(float.Parse(priceStr) * 100);
+								Match decimals = Regex.Match(priceStr, @"[.,](\d{1,2})\D*$");
+								avatarInfo.money = Mathf.Round(float.Parse(Regex.Replace(priceStr, @"\D", "")) * (float)System.Math.Pow(10, 2 - decimals.Groups[1].Length));
 							}
 						}
 					}
 				}
 			}
-			catch (System.Exception)
+			catch (System.Exception e)
 			{
+				Debug.LogWarning("cannot read price of " + p.productId + ": " + e.Message);
 			}
         }
 

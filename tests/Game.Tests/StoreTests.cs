@@ -233,6 +233,20 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void Store_prices_without_decimals_or_with_a_thousands_mark_give_the_outfit_and_character_in_cents()
+        {
+            StartGame(() =>
+            {
+                FoxAndGold();
+                IAP.AddProduct("srmo.skin.gold", "Gold", "500", "Gold outfit");
+                IAP.AddProduct("srmo.character.fox", "Fox", "1,299.00", "Fox");
+                Scenes.productIds.Add("srmo.character.fox");
+            });
+            Assert.Equal(50000f, SkinController.Instance.GetSkin("Gold").shopInfo.money);
+            Assert.Equal(129900f, GameController.Instance.avatarController.charAvatars[1].money);
+        }
+
+        [Fact]
         public void Non_consumables_are_routed_by_product_id_prefix_and_owned_ones_restored_from_the_store()
         {
             IAP.androidPurchasedItems.Add(new GooglePurchase("srmo.skin.gold"));

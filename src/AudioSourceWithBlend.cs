@@ -61,10 +61,13 @@ public class AudioSourceWithBlend : MonoBehaviour
 		{
 			mainSource.clip = nextSound;
 			mainSource.loop = isLoop;
+			// Full volume, as a completed fade-out leaves mainSource at zero.
+			mainSource.volume = maxVolume;
 			mainSource.PlayDelayed(delay);
 			enabled = true;
 		}
-		blendOut = blend;
+		// A blend that is not positive fades out at the default rate; a negative one only selects the direct swap.
+		blendOut = blend > 0f ? blend : 1f;
 		blendFix = blendFactor * blendIn;
 	}
 	public void SetPointerOnTimeLine(float timePoint)

@@ -7,16 +7,17 @@ public class DESEncryption : IEncryption
 {
     private const int Iterations = 1000;
 
-    private static byte[] key = { 1, 2, 3, 4, 5, 6, 7, 8 };
-    private static byte[] iv = { 8, 7, 6, 5, 4, 3, 2, 1 };
+    // The salt for deriving the key and IV from the password.
+    private static byte[] salt = { 1, 2, 3, 4, 5, 6, 7, 8 };
     private static DESCryptoServiceProvider des = new DESCryptoServiceProvider();
 
     public string Encrypt(string plainText, string password)
     {
+        byte[] keyIV = Rfc2898DeriveBytes.Pbkdf2(password, salt, Iterations, HashAlgorithmName.SHA256, 16);
         using (MemoryStream ms = new MemoryStream())
         {
             using (CryptoStream cryptoStream = new CryptoStream(ms,
-                des.CreateEncryptor(key, iv), CryptoStreamMode.Write))
+                des.CreateEncryptor(keyIV[..8], keyIV[8..]), CryptoStreamMode.Write))
             {
                 byte[] input = Encoding.UTF8.GetBytes(plainText);
                 cryptoStream.Write(input, 0, input.Length);
@@ -31,10 +32,11 @@ public class DESEncryption : IEncryption
         try
         {
             byte[] cipherBytes = Convert.FromBase64String(cipherText);
+            byte[] keyIV = Rfc2898DeriveBytes.Pbkdf2(password, salt, Iterations, HashAlgorithmName.SHA256, 16);
             using (MemoryStream ms = new MemoryStream(cipherBytes))
             {
                 using (CryptoStream cryptoStream = new CryptoStream(ms,
-                    des.CreateDecryptor(key, iv), CryptoStreamMode.Read))
+                    des.CreateDecryptor(keyIV[..8], keyIV[8..]), CryptoStreamMode.Read))
                 {
                     using (var reader = new StreamReader(cryptoStream))
                     {

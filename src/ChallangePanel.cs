@@ -482,9 +482,9 @@ public class ChallangePanel : MonoBehaviour
 
 	public void SetAnchor(float anchor, float delay)
 	{
-		delayAnchor = anchoredY;
+		delayAnchor = anchor;
 		CancelInvoke("_delayedChangeAnchor");
-		Invoke("_delayedChangeAnchor", 2f);
+		Invoke("_delayedChangeAnchor", delay);
 	}
 
 	//by InvokeMethod

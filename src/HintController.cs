@@ -322,9 +322,9 @@ public class HintController : Singleton<HintController> {
         if (allertCharacters.ContainsKey(characterID)) {
             allertCharacters[characterID] = true;
         }
-        // charCount is only adjusted here. CharacterCalculate and DeleteCharactersHintAll recount
-        // it from the dictionary.
-        charCount--;
+        // charCount is recounted from the dictionary, so a hint already dismissed or without an
+        // entry does not lower it.
+        charCount = GetCharactersTabHints();
         SetDirty(UpdateMask.CHARACTER_TAB);
         SetDirty(UpdateMask.CHARACTER_CARDS);
     }
@@ -415,38 +415,38 @@ public class HintController : Singleton<HintController> {
         if (allertSkins.ContainsKey(pid)) {
             allertSkins[pid] = true;
         }
-        // partsCount and the subtab count drop together, so partsCount stays the sum of the four
-        // subtab counts.
-        partsCount--;
+        // partsCount and the subtab count are recounted together, so partsCount stays the sum of
+        // the four subtab counts.
+        partsCount = GetPartsTabHints();
         SetDirty(UpdateMask.PARTS_TAB);
         SetDirty(UpdateMask.SKIN_SUBTAB);
-        skinsCount--;
+        skinsCount = GetSkinTabHints();
     }
     public void DeleteHatHint(int pid) {
         if (allertHats.ContainsKey(pid)) {
             allertHats[pid] = true;
         }
-        partsCount--;
+        partsCount = GetPartsTabHints();
         SetDirty(UpdateMask.PARTS_TAB);
         SetDirty(UpdateMask.HAT_SUBTAB);
-        hatCount--;
+        hatCount = GetHatTabHints();
     }
     public void DeleteBodyHint(int pid) {
         if (allertBody.ContainsKey(pid)) {
             allertBody[pid] = true;
         }
-        partsCount--;
+        partsCount = GetPartsTabHints();
         SetDirty(UpdateMask.PARTS_TAB);
         SetDirty(UpdateMask.BODY_SUBTAB);
-        bodyCount--;
+        bodyCount = GetBodyTabHints();
     }
     public void DeleteLegsHint(int pid) {
         if (allertLegs.ContainsKey(pid)) {
             allertLegs[pid] = true;
         }
-        partsCount--;
+        partsCount = GetPartsTabHints();
         SetDirty(UpdateMask.PARTS_TAB);
         SetDirty(UpdateMask.LEGS_SUBTAB);
-        legsCount--;
+        legsCount = GetLegsTabHints();
     }
 }

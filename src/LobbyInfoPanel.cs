@@ -57,7 +57,7 @@ public class LobbyInfoPanel : Photon.MonoBehaviour
 		bool recreatemesh = cacheID != photonLobbyData.characterID;
 		// The mesh is rebuilt when the character or any skin part differs; skin parts are compared
 		// in the dictionary's iteration order.
-		if (charMesh != null && charMesh.skinIdParts.Count == photonLobbyData.skinParts.Length)
+		if (charMesh != null && photonLobbyData.skinParts != null && charMesh.skinIdParts.Count == photonLobbyData.skinParts.Length)
 		{
 			int g = 0;
 			foreach (var pair in charMesh.skinIdParts)
@@ -107,9 +107,10 @@ public class LobbyInfoPanel : Photon.MonoBehaviour
 		photonId = -1;
 		if (charMesh != null)
 		{
-			// charMesh is not set to null here, but SetData rebuilds it when the reference reads
-			// as destroyed.
+			// Destroy acts at the end of the frame, so charMesh is dropped here for a SetData in
+			// the same frame to rebuild it.
 			Destroy(charMesh.gameObject);
+			charMesh = null;
 		}
 	}
 }

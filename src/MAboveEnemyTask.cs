@@ -33,15 +33,10 @@ public class MAboveEnemyTask : MTask {
 							{
 								if (opponent.Value.transform.position.x < Singleton<PhotonController>.Instance.myAvatar.transform.position.x + 2.5f)
 								{
-									// Once an opponent has been counted in this jump, the whole
-									// update stops, so other new opponents in the same frame are
-									// not counted until the next frame.
-									for(int i = 0; i < collectedStats.Count; i++ )
-									{
-										if (collectedStats[i] == opponent.Value.photonID)
-											return;
-
-									}
+									// An opponent already counted in this jump is skipped, so
+									// other new opponents in the same frame are still counted.
+									if (collectedStats.Contains(opponent.Value.photonID))
+										continue;
 									dataadded = true;
 									collectedStats.Add(opponent.Value.photonID);
 								}

@@ -3,7 +3,8 @@ using UnityEngine;
 public class MRunWithDifferentHair : MTask 
 {
 	 /// <summary>
-	 /// Records the hair item id worn at creation so GetSecParram can detect a change later.
+	 /// Records the hair item id worn at creation, or -1 with no hair equipped, so GetSecParram can
+	 /// detect a change later.
 	 /// </summary>
 	 void Awake ()
 	{
@@ -13,6 +14,10 @@ public class MRunWithDifferentHair : MTask
 		if(Singleton<PlayerInfo>.Instance.skinParts.TryGetValue(SkinController.SkinPartType.HAIR, out hairID))
 		{
 			PlayerPrefs.SetInt("MRunWithDifferentHair", Singleton<SkinController>.Instance.GetSkinPart(hairID.GetValue()).shopInfo.itemID);
+		}
+		else
+		{
+			PlayerPrefs.SetInt("MRunWithDifferentHair", -1);
 		}
 	}
 

@@ -184,8 +184,11 @@ public class MTaskController : Singleton<MTaskController>
         {
             MChallange temp = _buildChallange(level);
             if (temp != null)
-                tempForSort.Add(temp);
+                currentChallanges.Add(temp);
         }
+        // Built into currentChallanges so each build sees the tasks already taken, then shuffled.
+        tempForSort.AddRange(currentChallanges);
+        currentChallanges.Clear();
         while (tempForSort.Count > 0)
         {
             int r = UnityEngine.Random.Range(0, tempForSort.Count);

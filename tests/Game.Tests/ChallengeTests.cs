@@ -80,6 +80,49 @@ namespace Game.Tests
             Assert.Equal(2, Player.level);
             Assert.DoesNotContain("Exception", log.ToString());
         }
+        // A save partway through the starter chain with no challenge left: the next start builds the chain's next three.
+        static void NextStartAtChain(int pointer)
+        {
+            SPlayerPrefs.SetInt("preDefTaskPointer", pointer);
+            PlayerPrefs.SetInt("chall", 0);
+            Engine.Reset();
+            StartGame();
+        }
+
+        [Fact]
+        public void JumpingOverASecondRunnerCountsWhileTheFirstIsStillBelow()
+        {
+            UnityEngine.Random.InitState(5);
+            NextStartAtChain(18);
+            CharAvatar me = RaceWithBots(3);
+            CharAvatar[] bots = PhotonController.Instance.players.Values.Where(a => a != me).ToArray();
+            // The player jumps: the first bot comes below, then the second while the first still is.
+            Tap();
+            foreach (CharAvatar bot in bots)
+            {
+                bot.transform.position = bots[0].transform.position = me.transform.position - new Vector3(0, 1.5f, 0);
+                Engine.Step();
+            }
+            Assert.Contains("JumpAboveEnemyTask2/100", Names());
+        }
+
+        [Fact]
+        public void PuttingOnHairCountsForAHaircutTaskMadeWithoutHair()
+        {
+            // An earlier session's haircut task was made with the Hair (40) on; this one starts without hair.
+            PlayerPrefs.SetInt("MRunWithDifferentHair", 40);
+            NextStartAtChain(6);
+            Assert.Contains("RunWithAnotherHaircut0/1", Names());
+            ShopRightMenu shop = AbstractMenu.GetMainMenu().shopRightMenu;
+            AbstractMenu.GetMainMenu().SellectScreen(-1);
+            shop.SellectMenu(1);
+            shop.charPanels[1].GetCard(40).OnPress();
+            shop.OnSellectPress();
+            RaceWithBots();
+            Assert.Equal(40, (int)Player.skinParts[SkinController.SkinPartType.HAIR]);
+            Assert.Contains("RunWithAnotherHaircut1/1", Names());
+        }
+
         [Fact]
         public void J11_ALevelUpShowsPopUpLvlCompletedWithItsRewards()
         {

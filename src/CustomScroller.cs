@@ -193,6 +193,7 @@ public class CustomScroller : MonoBehaviour, IPointerDownHandler,  IPointerUpHan
 	public void OnPointerDown(PointerEventData eventData)
 	{
 		this.isSliding = false;
+		this.isSlidingEnd = false;
 		this.totalChange = Vector2.zero;
 		this.pressTime = 0f;
 		this.slidingTime = 0f;

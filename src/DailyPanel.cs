@@ -73,7 +73,7 @@ public class DailyPanel : MonoBehaviour {
     {
         // Redraws the panel as collected and locked before the server time check confirms the
         // claim.
-        Set(dailyRewardType, (int)day, (int)count, true, new System.TimeSpan(0,0,0), true);
+        Set(dailyRewardType, (int)day, (int)count, false, new System.TimeSpan(0,0,0), true);
         startAnim();
         // The reward is granted only in endCheck, after server time is fetched, so the device
         // clock cannot be used to claim early.
@@ -94,7 +94,7 @@ public class DailyPanel : MonoBehaviour {
 
     void endAnim () {
         collectAnim = false;
-        Set(dailyRewardType, (int)day, (int)count, true, new System.TimeSpan(0,0,0), true, true);
+        Set(dailyRewardType, (int)day, (int)count, false, new System.TimeSpan(0,0,0), true, true);
     }
 
     void Update () {

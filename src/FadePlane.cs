@@ -52,6 +52,10 @@ public class FadePlane : MonoBehaviour {
 	}
 
 	public void FadeInInstantly() {
+		// Ends a running fade at once: input comes back and its callback is called.
+		if (isEventSystemBlocking && currentEventSystem != null)
+			currentEventSystem.enabled = true;
+		FadeCallback fadeCallbackBuffer = fadeCallback;
 		fadeCallback = null;
 		
 		gameObject.SetActive (true);
@@ -61,6 +65,9 @@ public class FadePlane : MonoBehaviour {
 		time = 0;
 		fadeState = 0;
 		isFadeInOut = false;
+
+		if (fadeCallbackBuffer != null)
+			fadeCallbackBuffer();
 	}
 
 	public void FadeOut() {

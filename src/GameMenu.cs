@@ -537,7 +537,7 @@ public class KillingStatusPanel : MonoBehaviour
 		bundles.AddFirst(kst);
 		// Only the four newest lines stay; from the fifth on each is flagged to fade and be
 		// removed.
-		if (bundles.Count > 5)
+		if (bundles.Count > 4)
 		{
 			int count = 0;
 			foreach(KillingStatusText k in bundles)

@@ -93,10 +93,11 @@ public class PaidButton : MonoBehaviour
     }
 
     /// <summary>
-    /// Starts true so Update does nothing until FitPaidIco reports that a text width could not be
+    /// Starts true so Update places no icon until FitPaidIco reports that a text width could not be
     /// measured yet.
     /// </summary>
     bool icoSetted = true;
+    bool strikeoutSetted = true;
     private void Update()
     {
         // The text width may not be known on the frame it changes; the icon is placed again each
@@ -107,6 +108,11 @@ public class PaidButton : MonoBehaviour
             // Puts the icon to the left of the text, 5 units apart. For example, text at x 0 that
             // is 60 wide with a 20 wide icon puts the icon at -(60+20)/2-5 = -45.
             paidType.rectTransform.anchoredPosition = new Vector2(paidBtnText.rectTransform.anchoredPosition.x - (buttonTextX + paidType.rectTransform.sizeDelta.x) / 2f - 5f, paidType.rectTransform.anchoredPosition.y);
+        }
+        // Likewise the strikeout is sized again until the old price's width is measured.
+        if (!strikeoutSetted)
+        {
+            saleStrikeout.rectTransform.sizeDelta = new Vector2(Utils.GetWidth(salePrice, out strikeoutSetted), saleStrikeout.rectTransform.sizeDelta.y);
         }
         // A target of 0.001 makes lerpPaidName decay toward almost nothing, so the name settles
         // and stops following the mesh each frame.
@@ -311,13 +317,12 @@ public class PaidButton : MonoBehaviour
                 paidBtnText.rectTransform.anchoredPosition = pos;
 
                 // The strikeout width is set to the measured width of the old price. If the width
-                // is not ready yet, it stays at whatever GetWidth returns on this call.
+                // is not ready yet, Update measures it again on the next frames.
                 if (shopInfo.salePrice < shopInfo.basePrice)
                 {
                     salePrice.rectTransform.parent.gameObject.SetActive(true);
                     salePrice.text = shopInfo.basePrice.ToString();
-                    bool icoSetted = false;
-                    float salePriceX = Utils.GetWidth(salePrice, out icoSetted);
+                    float salePriceX = Utils.GetWidth(salePrice, out strikeoutSetted);
                     saleStrikeout.rectTransform.sizeDelta = new Vector2(salePriceX, saleStrikeout.rectTransform.sizeDelta.y);
                 }
                 else
@@ -328,13 +333,12 @@ public class PaidButton : MonoBehaviour
                 paidBtn.GetComponent<Image>().sprite = awailable;
                 paidBtnText.text = shopInfo.salePrice.ToString();
 
-                // Real-money prices are stored in cents: 499 becomes "4.99". Here basePrice goes
-                // on the button and salePrice on the second label, the reverse of the gem and soul
-                // path.
+                // Real-money prices are stored in cents: 499 becomes "4.99". As on the gem and soul
+                // path, salePrice goes on the button and basePrice on the struck-out label.
                 if (shopInfo.money > 0)
                 {
-                    salePrice.text = (shopInfo.salePrice / 100f).ToString();
-                    paidBtnText.text = (shopInfo.basePrice / 100f).ToString();
+                    salePrice.text = (shopInfo.basePrice / 100f).ToString();
+                    paidBtnText.text = (shopInfo.salePrice / 100f).ToString();
                     paidType.enabled = false;
 
                     if (Singleton<InApp>.Instance.priceSufix != null)

@@ -46,9 +46,10 @@ public class PopUpPlayerSetting : PopUp {
 
     public override void CancelBtnPress()
     {
-        iname.text = Singleton<PhotonController>.Instance.photonLobbyData.userNameText=cachedName;
+        PhotonNetwork.playerName = iname.text = Singleton<PhotonController>.Instance.photonLobbyData.userNameText=cachedName;
         color.color = Singleton<PhotonController>.Instance.photonLobbyData.
             color = cachedColor;
+        Singleton<PhotonController>.Instance.photonLobbyData.Serialize();
         base.CancelBtnPress();
     }
 

@@ -237,9 +237,17 @@ public class QuickOffer : MonoBehaviour {
         if (isOk)
         {
             Singleton<MTaskController>.Instance.AddWaitLevel();
-            Singleton<PlayerInfo>.Instance.gems += Singleton<PlayerInfo>.Instance.gemsVideoReward;
+            // A soul offer pays the souls it shows (offerValue, the gems times the soul rate).
+            if (buyType == MReward.Type.SOUL)
+            {
+                Singleton<PlayerInfo>.Instance.souls += offerValue;
+            }
+            else
+            {
+                Singleton<PlayerInfo>.Instance.gems += Singleton<PlayerInfo>.Instance.gemsVideoReward;
+            }
             Singleton<PlayerInfo>.Instance.Serrialize(true);
-            closeParrentPopUp(Singleton<PlayerInfo>.Instance.gemsVideoReward);
+            closeParrentPopUp(offerValue);
         }
         else
         {
@@ -276,11 +284,18 @@ public class QuickOffer : MonoBehaviour {
     private void likeReward()
     {
         SPlayerPrefs.SetInt("LikeMe", 1);
-        Singleton<PlayerInfo>.Instance.gems +=
-            Singleton<PlayerInfo>.Instance.gemsLikeReward;
+        if (buyType == MReward.Type.SOUL)
+        {
+            Singleton<PlayerInfo>.Instance.souls += offerValue;
+        }
+        else
+        {
+            Singleton<PlayerInfo>.Instance.gems +=
+                Singleton<PlayerInfo>.Instance.gemsLikeReward;
+        }
         Singleton<PlayerInfo>.Instance.Serrialize(true);
 
-        closeParrentPopUp(Singleton<PlayerInfo>.Instance.gemsLikeReward);
+        closeParrentPopUp(offerValue);
     }
 
     public void OnClickShare()
@@ -316,10 +331,17 @@ public class QuickOffer : MonoBehaviour {
     private void rateReward()
     {
         SPlayerPrefs.SetInt("RateMe", 1);
-        Singleton<PlayerInfo>.Instance.gems +=
-            Singleton<PlayerInfo>.Instance.gemsRateReward;
+        if (buyType == MReward.Type.SOUL)
+        {
+            Singleton<PlayerInfo>.Instance.souls += offerValue;
+        }
+        else
+        {
+            Singleton<PlayerInfo>.Instance.gems +=
+                Singleton<PlayerInfo>.Instance.gemsRateReward;
+        }
         Singleton<PlayerInfo>.Instance.Serrialize(true);
-        closeParrentPopUp(Singleton<PlayerInfo>.Instance.gemsRateReward);
+        closeParrentPopUp(offerValue);
     }
 
 

@@ -238,15 +238,20 @@ public class SkinController : Singleton<SkinController>
     }
 
     /// <summary>
-    /// Walks forward from partID, wrapping by the count of allParts. It returns the first existing
-    /// part that costs no money. Ids are not contiguous (for example 10001), so missing keys are
-    /// skipped rather than treated as the end.
+    /// Walks forward from partID, wrapping after the highest id of allParts. It returns the first
+    /// existing part that costs no money. Ids are not contiguous (for example 10001), so missing
+    /// keys are skipped rather than treated as the end.
     /// </summary>
     public SkinPartInfo GetSkinPartSkipPaid(int partID)
     {
+        int endID = 0;
+        foreach (int id in allParts.Keys)
+        {
+            endID = Mathf.Max(endID, id + 1);
+        }
         while (!allParts.ContainsKey(partID) || allParts[partID].shopInfo.money > 0)
         {
-            partID = (partID + 1) % allParts.Count;
+            partID = (partID + 1) % endID;
         }
         return allParts[partID];
     }
@@ -921,7 +926,6 @@ public class SkinController : Singleton<SkinController>
                         hairs.Add(part);
                         if (part.costLvl >= 0)
                         {
-                            hatsCosts[part.costLvl].Add(part);
                             // A part is listed in its own tier and in every higher tier up to
                             // maxCostLvl. So tier N holds everything priced at N or below. For
                             // example, costLvl 1 goes into lists 1, 2, 3 and 4. Parts with costLvl

@@ -62,9 +62,9 @@ public class TopPopChallangeMess : TopPopMess
 
 
 
-                // Clamp then minus one: starReward 1 lights star 0, while 0 gives index -1 and
-                // throws into the catch.
-                stars[(int)Mathf.Clamp(challange.starReward, 0, stars.Length - 1) - 1].gameObject.SetActive(true);
+                // Clamp then minus one: starReward 1 lights star 0 and stars.Length the last star,
+                // while 0 gives index -1 and throws into the catch.
+                stars[(int)Mathf.Clamp(challange.starReward, 0, stars.Length) - 1].gameObject.SetActive(true);
             }
             // Called once directly so the bar is correct on the first shown frame.
             Update();

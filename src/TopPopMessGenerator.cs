@@ -136,10 +136,10 @@ public class TopPopMessGenerator : Singleton<TopPopMessGenerator>
 
                 mess.SetDelay(startMessDelay);
                 lastMessTime = Time.realtimeSinceStartup + startMessDelay;
-            }
 
-            // добавить в массив
-            messStack.Add(mess);
+                // добавить в массив
+                messStack.Add(mess);
+            }
 
         }
     }

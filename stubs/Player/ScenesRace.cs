@@ -56,6 +56,10 @@ public static partial class Scenes
         Set(lobby, "difficultColors", new[] { Color.green, Color.yellow, Color.red });
         TopPopChallangeMess mess = Blank(UI<TopPopChallangeMess>(Engine.NewPrefab("ChallangeMess"), "ChallangeMess"));
         mess.gameObject.AddComponent<Animator>();
+        // The lobby's challenge toast, with its three stars.
+        mess.canShowinLobby = true;
+        Set(mess, "stars", Many(3, i => Child(mess, "Star" + i)));
+        Set(mess, "starsImg", Many(3, i => UI<Image>(mess.gameObject, "StarImg" + i)));
         Set(lobby, "messprefab", mess);
 
         GameMenu hud = UI<GameMenu>(menus.gameObject, "GameMenu");

@@ -137,6 +137,16 @@ namespace Game.Tests
             Assert.DoesNotContain("Exception", log.ToString());
         }
 
+        [Fact]
+        public void ASkinPartTaskReachesAFreePartPastThePartCountAndEachHatTierListsAPartOnce()
+        {
+            // The start's parts: Shirt 1, Trousers 2, Cap 3, Hair 40 and the three "none" parts from 10001. A task's
+            // part 33 walks on to the Hair, not round to the Shirt.
+            Assert.Equal("Hair", SkinController.Instance.GetSkinPartSkipPaid(33).name);
+            // The hats of the first tier (a bot's pick): the Cap and the Hair, once each.
+            Assert.Equal(2, SkinController.Instance.FullHatsCount(0));
+        }
+
         // The time check DailyPanel.Collect and BreakDayChain start (J25): frames run, at about the wall clock's pace,
         // until its reply came.
         static void AwaitServerTime()

@@ -90,6 +90,16 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void The_lobby_toast_of_a_three_star_challenge_lights_its_third_star()
+        {
+            Set(MTaskController.Instance.GetChallange(0), "starReward", 3f);
+            play.OnPlayPress();
+            Engine.Run(0.2f);
+            var stars = (GameObject[])Get(Get(lobby, "lastMess"), "stars");
+            Assert.Equal(new[] { false, false, true }, stars.Select(s => s.activeSelf));
+        }
+
+        [Fact]
         public void J13_run_with_bots_loads_the_chosen_track_counts_down_and_starts_the_race()
         {
             PlayerPrefs.SetInt("Race", 2);

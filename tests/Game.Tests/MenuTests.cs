@@ -133,6 +133,9 @@ namespace Game.Tests
 
             settings.CancelBtnPress();
             Assert.Equal(oldName, lobby.userNameText);
+            // Cancel takes the edit back from the network name and the saved data too.
+            Assert.Equal((oldName, oldName), (PhotonNetwork.playerName, PlayerPrefs.GetString("u_name")));
+            Assert.Equal(Utils.createRGB(lobby.color.r, lobby.color.g, lobby.color.b), PlayerPrefs.GetInt("u_color"));
             Assert.False(PopUpController.Instance.IsPopUpActive("PlayerSetting"));
 
             character.SetRoomSize();
@@ -230,6 +233,23 @@ namespace Game.Tests
             main.shopLeftMenu.OnSellectPress();
             Assert.Equal(300, (int)Player.souls);
             Assert.Equal(1, (int)Player.currentCharacter);
+        }
+
+        [Fact]
+        public void A_video_watched_in_a_soul_offer_pays_the_souls_it_shows()
+        {
+            Start(shop: true);
+            ChartboostSDK.Chartboost.SetTestAds(false, true);
+            Player.souls = 500;
+            Tap(1, main.shopLeftMenu.charPanel, 1);
+            main.shopLeftMenu.OnSellectPress();
+            QuickOffer video = ((List<QuickOffer>)Get(Popup<PopUpMoreGems>(), "quickOffers"))[0];
+            Assert.Equal("700", ((Text)Get(video, "leftText")).text);
+
+            video.OnClickVideo();
+            Engine.Step();
+            Assert.Equal((1200, 5), ((int)Player.souls, (int)Player.gems));
+            Assert.False(PopUpController.Instance.IsPopUpActive("MoreGems"));
         }
 
         [Fact]

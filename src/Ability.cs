@@ -192,10 +192,10 @@ public class Ability : MonoBehaviour {
 	//-----------------------
 	// don't rewrite it
 	public virtual void BaseUpdate() {
-		// DestroyMe only schedules destruction, so with no owner the next line still reads owner
-		// and throws.
+		// DestroyMe only schedules destruction, so with no owner it returns before reading owner.
 		if (owner == null) {
 			DestroyMe();
+			return;
 		}
 		transform.position = owner.transform.position;
 	}

@@ -34,7 +34,7 @@ public class CharBot : MonoBehaviour {
 	// Use this for initialization
 	void Start () 
 	{
-		mood = Random.Range (0, 1);
+		mood = Random.Range (0f, 1f);
 		charAvatar = GetComponent<CharAvatar> ();
 		GameObject stimulsGo = Instantiate (Resources.Load<GameObject> ("StimulsHolder")) as GameObject;
 		stimulsGo.transform.SetParent (transform);
@@ -146,7 +146,7 @@ public class CharBot : MonoBehaviour {
 				// The ability is consumed even when the difficulty gate declines the shot.
 				charAvatar.myAbility = null;
 				}
-			} else
+			} else if (charAvatar.characterState != CharAvatar.CharacterState.DIE)
 				Invoke ("_shoot", 2);	
 		
 	}

@@ -278,6 +278,10 @@ public class GameController : Singleton<GameController>
     /// -1 means the race counter has not been read from PlayerPrefs yet.
     /// </summary>
     public int race = -1;
+    /// <summary>
+    /// The trophies StartRace took as the entry stake, which FinishRace gives back.
+    /// </summary>
+    private int trophyStake;
     public void ConnectToLvl(bool mapChange)
     {
 
@@ -489,8 +493,10 @@ public class GameController : Singleton<GameController>
             return;
         }
         level.isStarted = true;
-        // A 5-trophy entry stake is taken at the start and saved at once. FinishRace gives it back
-        // first, so a player who leaves mid-race keeps the loss. The total never goes below 0.
+        // A 5-trophy entry stake is taken at the start and saved at once. FinishRace gives back what
+        // was taken first, so a player who leaves mid-race keeps the loss. The total never goes
+        // below 0, so a player with fewer than 5 stakes only what they have.
+        trophyStake = Mathf.Min(5, Singleton<PlayerInfo>.Instance.trophy);
         Singleton<PlayerInfo>.Instance.trophy -= 5;
         if (Singleton<PlayerInfo>.Instance.trophy < 0)
         {
@@ -535,7 +541,7 @@ public class GameController : Singleton<GameController>
 
         // The entry stake is refunded before the baseline, so the reward is measured from the
         // pre-race total.
-        Singleton<PlayerInfo>.Instance.trophy += 5;
+        Singleton<PlayerInfo>.Instance.trophy += trophyStake;
 
         float oldTropy = Singleton<PlayerInfo>.Instance.trophy;
 

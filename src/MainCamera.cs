@@ -76,8 +76,10 @@ public class MainCamera : MonoBehaviour
 		if (this.follower != nextState)
 		{
 			this.follower = nextState;
-			// Switching mode resets smoothing, so the new target is approached gently.
+			// Switching mode resets smoothing and the follow time, so the new target is approached
+			// gently and held for at least minFolowTime.
 			this.ySmothFactor = this.minYSmothFactor;
+			this.folowDuration = 0f;
 		}
 	}
 	private void CameraPosShift()

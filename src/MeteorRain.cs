@@ -133,6 +133,11 @@ public class MeteorRain:Ability
 		audioFX.spatialBlend = 0;
 		Singleton<SoundController>.Instance.SetAbilityAudioBy(audioFX, abilityInfo.name, 0, true);
 		CharAvatar avatar = PhotonController.Instance.myAvatar;
+		// With no local avatar there is nothing to aim at, as Meteor removes its meteors then.
+		if (avatar == null)
+		{
+			return;
+		}
 		target = avatar.transform.position;
 		
 		if(avatar.transform.position.x > target.x)

@@ -4,9 +4,9 @@ public class MeteorShader : MonoBehaviour
 	private void Update()
 	{
 		this.offset += Time.deltaTime * this.power;
-		// The accumulated offset is added every frame, so the scroll speeds up over time; the % 10
-		// bounds each step, not the total.
-		this.myRenderer.material.mainTextureOffset += new Vector2(this.offset % 10f, 0f);
+		// The accumulated offset is set each frame, so the scroll runs at a constant rate; the % 10
+		// keeps it bounded.
+		this.myRenderer.material.mainTextureOffset = new Vector2(this.offset % 10f, 0f);
 	}
 	private float offset;
 	[SerializeField]

@@ -80,7 +80,7 @@ public class RagDoll : MonoBehaviour
             spine.velocity += new Vector2(4f, 0f);
 
             foreach (var ragDollElem in ragDollElements)
-                if (ragDollElem.shadow != spine)
+                if (ragDollElem.shadow.myRigitBody != spine)
                     ragDollElem.shadow.myRigitBody.velocity += new Vector2(Random.Range(-0.2f, 0.2f), Random.Range(-0.1f, 0.1f));
             return;
         }
@@ -98,7 +98,7 @@ public class RagDoll : MonoBehaviour
         spine.velocity = dForce;
 
         foreach (var ragDollElem in ragDollElements)
-            if (ragDollElem.shadow != spine)
+            if (ragDollElem.shadow.myRigitBody != spine)
                 ragDollElem.shadow.myRigitBody.velocity += new Vector2(Random.Range(-5f, 5f), Random.Range(1f, 5f));
 	}
 	

@@ -156,6 +156,7 @@ public class SoulBall:Ability
 			break;
 		case ReciveHitState.DO_HIT:
 			_hit(photonID);
+			GetComponent<Collider2D>().enabled = true;
 			break;
 		default:
 			break;

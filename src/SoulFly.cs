@@ -64,7 +64,7 @@ public class SoulFly : SoulResurect
         if (time >= endDuration - 0.1f)
         {
             // Over the last 0.1 s the wobble fades to zero so the soul lands on the target.
-            float t = Mathf.Clamp01((0.1f + endDuration - time) / 0.1f);
+            float t = Mathf.Clamp01((endDuration - time) / 0.1f);
             sinY *= t;
         }
         Vector3 pos = transform.position;

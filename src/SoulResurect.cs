@@ -198,7 +198,7 @@ public class SoulResurect : EnvObject {
                 target.soulResurect = null;
             }
         }
-        else if (time >= maxDuration && playMode != PlayMode.END)
+        else if (time >= maxDuration && playMode != PlayMode.END && playMode != PlayMode.FADE)
         {
             playMode = PlayMode.END;
         }

@@ -78,7 +78,7 @@ public class SpeedUp : Ability
 					color.a = 0f;
 				}
 				spriteRenderer.color = color;
-				if (owner.isLocalPlayer)
+				if (owner != null && owner.isLocalPlayer)
 				{
 					audioLoopFX.volume -= 0.125f;
 					if (audioLoopFX.volume < 0f)
@@ -96,7 +96,7 @@ public class SpeedUp : Ability
 				Color color2 = spriteRenderer.color;
 				color2.a = Mathf.Lerp(color2.a, 0.35f + 0.5f * num2, 0.2f);
 				spriteRenderer.color = color2;
-				if (owner.isLocalPlayer)
+				if (owner != null && owner.isLocalPlayer)
 				{
 					audioLoopFX.volume = (0.6f + 0.4f * num2) * startVolume;
 				}
@@ -151,7 +151,7 @@ public class SpeedUp : Ability
 				startVolume = audioLoopFX.volume;
 			}
 		}
-		if (owner.characterState == CharAvatar.CharacterState.DIE)
+		if (owner != null && owner.characterState == CharAvatar.CharacterState.DIE)
 		{
 			HideAbility();
 		}

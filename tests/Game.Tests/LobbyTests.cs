@@ -232,6 +232,20 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void A_player_with_fewer_trophies_than_the_stake_gets_back_only_what_the_start_took()
+        {
+            PlayerInfo.Instance.trophy = 3;
+            CharAvatar me = RaceWithBots();
+            Assert.Equal(0, (int)PlayerInfo.Instance.trophy);
+            // The bot runs into spikes, so the player finishes first.
+            Call(game.level.GetComponentsInChildren<ObstacleHit>().First(), "OnTriggerEnter2D", Bots()[0].GetComponentInChildren<CharSuppColliderData>().GetComponent<Collider2D>());
+            RunUntil(() => me.isFinished, 20f);
+            Assert.Equal(1, me.finishPlace);
+            Assert.Equal(3 + game.GetTropy(1), (int)PlayerInfo.Instance.trophy);
+            NoErrors();
+        }
+
+        [Fact]
         public void A_random_bot_gives_its_seat_up_but_never_the_player()
         {
             Lobby(3);

@@ -203,8 +203,12 @@ namespace Game.Tests
         public void J18_AnObstacleKillsTheRunnerWhoResurrectsWhereItDiedAndRunsAgain()
         {
             Race();
+            float up = Math.Abs(me.GetComponent<Rigidbody2D>().velocity.y + 1);
             Call(Ahead<ObstacleHit>(), "OnTriggerEnter2D", Body(me));
             Assert.Equal(CS.DIE, me.characterState);
+            // The rag doll's spine is thrown forward by the clamped die force alone.
+            Assert.InRange(me.ragDoll.spine.velocity.x, 0.9f, 3f);
+            Assert.InRange(me.ragDoll.spine.velocity.y, 0f, up);
             Assert.Equal(1, me.charStatistic.totalDeath.GetValue());
             Assert.Equal(1, me.charStatistic.deathByAbilities["Spikes"]);
             Assert.NotNull(me.soulResurect);

@@ -48,7 +48,7 @@ public static partial class Scenes
         AbilitiesController abilities = Add<AbilitiesController>(root, "AbilitiesController");
         Set(abilities, "AbilityPickTrailPrefab", Engine.NewPrefab("PickTrail").AddComponent<AbilityPickTrail>());
         Set(abilities, "enemySoulPickTrailPrefab", Engine.NewPrefab("SoulTrail").AddComponent<SoulEnemyPickTrail>());
-        Set(abilities, "abilities", new List<Ability> { Ability<Trap>("Trap", 3, true), Ability<Shield>("Shield", 1, false), Ability<Magnet>("Magnet", 1, false) });
+        Set(abilities, "abilities", new List<Ability> { Ability<Trap>("Trap", 3, true), Ability<Shield>("Shield", 1, false), Ability<Magnet>("Magnet", 1, false), Ability<SoulBall>("SoulBall", 0, true) });
 
         LobbyMenu lobby = Blank(UI<LobbyMenu>(menus.gameObject, "LobbyMenu"));
         Set(lobby, "menuID", AbstractMenu.MenuListID.LOBBY);

@@ -200,6 +200,19 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void J17_ASoulBallUsedKnocksDownTheBotItTouchesAndFliesOnReadyForTheNext()
+        {
+            Race();
+            AbilitiesController.Instance.GetAbilityByID(AbilitiesController.Instance.GetAbilityID("SoulBall"), me.photonID);
+            SoulBall ball = Assert.IsType<SoulBall>(me.myAbility);
+            menu.UseAbility();
+            Call(ball, "OnTriggerEnter2D", Body(bot));
+            Assert.Equal(CS.DIE, bot.characterState);
+            Assert.True(ball.gameObject.activeSelf && ball.GetComponent<Collider2D>().enabled, "the next runner it touches is met");
+            NoErrors();
+        }
+
+        [Fact]
         public void J18_AnObstacleKillsTheRunnerWhoResurrectsWhereItDiedAndRunsAgain()
         {
             Race();

@@ -103,7 +103,7 @@ public class Ability : MonoBehaviour {
 			color.a = 1f;
 		}
 		spriteRenderer.color = color;
-		if (owner.isLocalPlayer) {
+		if (owner != null && owner.isLocalPlayer) {
 			audioLoopFX.volume += 0.125f;
 			if (audioLoopFX.volume > startVolume) audioLoopFX.volume = startVolume;
 		}

@@ -244,11 +244,7 @@ public class SkinController : Singleton<SkinController>
     /// </summary>
     public SkinPartInfo GetSkinPartSkipPaid(int partID)
     {
-        int endID = 0;
-        foreach (int id in allParts.Keys)
-        {
-            endID = Mathf.Max(endID, id + 1);
-        }
+        int endID = System.Linq.Enumerable.Max(allParts.Keys) + 1;
         while (!allParts.ContainsKey(partID) || allParts[partID].shopInfo.money > 0)
         {
             partID = (partID + 1) % endID;

@@ -332,7 +332,6 @@ namespace Game.Tests
             Assert.Equal(Enumerable.Range(1, 11).Select(i => joined + new Vector3(i * 0.5f, 0, 0)), coins.Where(c => c.x > joined.x && c.x <= joined.x + 5.5f));
         }
 
-
         [Fact]
         public void AJoinedRailFollowsItsOwnCurveFromItsStart()
         {
@@ -343,6 +342,7 @@ namespace Game.Tests
             Vector3 joined = rail.transform.position;
             Assert.Equal(Enumerable.Range(0, 12).Select(i => joined + new Vector3(i * 0.5f, rail.animCurve.Evaluate(i * 0.5f), 0)), ActiveCoins().Where(c => c.x >= joined.x && c.x <= joined.x + 5.5f));
         }
+
         [Fact]
         public void DeathIsRefusedWhileShieldedOrResurrectingButAFallStillKills()
         {

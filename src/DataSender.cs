@@ -215,7 +215,7 @@ public class DataSender : MonoBehaviour
 		Camera.main.targetTexture = null;
 		RenderTexture.active = null;
 		if (watermark != null) {
-			Texture2D watermarkT = Instantiate (watermark) as Texture2D;
+			Texture2D watermarkT = Instantiate (watermark);
 			if (Screen.width > Screen.height) {
 				// Scaling example for a 1920x1080 screen and a 400x200 watermark: the ratio is
 				// min(4.8, 5.4) = 4.8, so the landscape size is 548x274. Portrait divides by 2.75

@@ -18,7 +18,7 @@ public class PhotonLobbyData
 			if (!useNoSkin)
 			{
 				int costLevel = 0;
-				int spentSouls = (int)Singleton<PlayerInfo>.Instance.spendsouls;
+				int spentSouls = Singleton<PlayerInfo>.Instance.spendsouls;
 				if (spentSouls < 3500)
 				{
 					costLevel = 0;
@@ -79,7 +79,7 @@ public class PhotonLobbyData
 				// The opponent's trophy is the player's trophy, moved by up to 25 in steps of 5,
 				// never below 5. For example, with 12 trophies and a roll of -5, 12 - 25 = -13
 				// becomes 5.
-				this.trophy = Mathf.Max(5, (int)((float)Singleton<PlayerInfo>.Instance.trophy + (float)UnityEngine.Random.Range(-5, 6) * 5f));
+				this.trophy = Mathf.Max(5, (int)(Singleton<PlayerInfo>.Instance.trophy + UnityEngine.Random.Range(-5, 6) * 5f));
 				deviceName = 1;
 				userNameText = Names.GetRandomName();
 				int hairIndex = UnityEngine.Random.Range(0, Singleton<SkinController>.Instance.FullHairCount(costLevel));

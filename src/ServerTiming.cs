@@ -74,7 +74,7 @@ public class ServerTiming : Singleton<ServerTiming> {
             int serverTime;
             isError = !int.TryParse(posgetwww.text, out serverTime);
             if (!isError)
-                _timer = (IntEnc)serverTime;
+                _timer = serverTime;
         }
         posgetwww.Dispose();
 

@@ -63,6 +63,6 @@ public class ShaderController : Singleton<ShaderController> {
 	public MorphPortal GetMorphPortal()
 	{
 		// Spawns a new portal instance at a fixed spot on every call, and the caller owns it.
-		return (MorphPortal)Instantiate(morphPortal, new Vector3(0f, 0.326f, 0f), Quaternion.identity);
+		return Instantiate(morphPortal, new Vector3(0f, 0.326f, 0f), Quaternion.identity);
 	}
 }

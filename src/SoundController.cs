@@ -160,16 +160,16 @@ public class SoundController : Singleton<SoundController> {
 	{
 		// 0 dB is full level and -80 dB is treated as silence by the mixer; isMusic reads the same
 		// parameter back.
-		musicGroup.audioMixer.SetFloat("volume_m", (float)(isOn ? 0 : -80));
+		musicGroup.audioMixer.SetFloat("volume_m", isOn ? 0 : -80);
 		// Off is saved as -1, not 0; Start only checks for 1, so either value reads as off.
 		PlayerPrefs.SetInt("volume_m", isOn ? 1 : -1);
 	}
 	public void SetSounds(bool isOn)
 	{
-		soundGroup.audioMixer.SetFloat("volume_s", (float)(isOn ? 0 : -80));
+		soundGroup.audioMixer.SetFloat("volume_s", isOn ? 0 : -80);
 		// Sounds from other players go through a separate mixer parameter, so the sound switch has
 		// to mute both groups.
-		soundNetworkGroup.audioMixer.SetFloat("volume_sn", (float)(isOn ? 0 : -80));
+		soundNetworkGroup.audioMixer.SetFloat("volume_sn", isOn ? 0 : -80);
 		PlayerPrefs.SetInt("volume_s", isOn ? 1 : -1);
 	}
 

@@ -57,13 +57,12 @@ public class ServerTiming : Singleton<ServerTiming> {
 
     private IEnumerator Check()
     {
-        string posurl = phpController;
-        WWW posgetwww = new WWW(posurl);
-        yield return posgetwww;
+        WWW request = new WWW(phpController);
+        yield return request;
 
-        if(!string.IsNullOrEmpty(posgetwww.error))
+        if(!string.IsNullOrEmpty(request.error))
         {
-            print("There was an error: " + posgetwww.error);
+            print("There was an error: " + request.error);
             isError = true;
         }
         else
@@ -72,11 +71,11 @@ public class ServerTiming : Singleton<ServerTiming> {
             utcDateTime = DateTime.UtcNow;
             // A non-numeric body counts as an error and leaves _timer as it was.
             int serverTime;
-            isError = !int.TryParse(posgetwww.text, out serverTime);
+            isError = !int.TryParse(request.text, out serverTime);
             if (!isError)
                 _timer = serverTime;
         }
-        posgetwww.Dispose();
+        request.Dispose();
 
         if (timeReciveCallback != null)
         {

@@ -128,9 +128,9 @@ public class AudioSourceWithBlend : MonoBehaviour
 			// the audible one and otherSource is left empty for the next clip.
 			if (mainSource.volume <= 0.075f)
 			{
-				AudioSource audioSource = mainSource;
+				AudioSource fadedSource = mainSource;
 				mainSource = otherSource;
-				otherSource = audioSource;
+				otherSource = fadedSource;
 				mainSource.volume = maxVolume;
 				otherSource.volume = 0f;
 				otherSource.Stop();

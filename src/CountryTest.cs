@@ -33,10 +33,10 @@ public class CountryTest : MonoBehaviour
             if (web.responseHeaders.TryGetValue("LOCATION", out redirection))
             {
                 Debug.Log("redirection: " + redirection);
-                foreach (var item in allowedCountry)
+                foreach (var country in allowedCountry)
                 {
                     // Any listed substring in the redirect target enables the feature.
-                    if (redirection.Contains(item))
+                    if (redirection.Contains(country))
                     {
                         isCountryAwailable = true;
                         break;
@@ -61,13 +61,13 @@ public class CountryTest : MonoBehaviour
     public void StartCountryCheck()
     {
         // A matching system language enables the feature immediately without a network check.
-        SystemLanguage sl = Application.systemLanguage;
+        SystemLanguage language = Application.systemLanguage;
         foreach (var sysLanguage in allowedLanguage)
         {
-            if (sl == sysLanguage)
+            if (language == sysLanguage)
             {
                 isCountryAwailable = true;
-                Debug.Log("countryTag: " +sl);
+                Debug.Log("countryTag: " +language);
                 break;
             }
         }

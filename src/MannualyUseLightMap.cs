@@ -14,11 +14,11 @@ public class MannualyUseLightMap : MonoBehaviour {
 	/// </summary>
 	void Awake ()
 	{
-		Renderer go;
-		if (go = this.GetComponent<Renderer>()) {
-			go.lightmapIndex = m_lightmapIndex;
+		Renderer lightmapRenderer;
+		if (lightmapRenderer = this.GetComponent<Renderer>()) {
+			lightmapRenderer.lightmapIndex = m_lightmapIndex;
 			// Tiling comes first and offset second, the order lightmapScaleOffset expects.
-			go.lightmapScaleOffset = new Vector4 (m_lightmapTilingX, m_lightmapTilingY, m_lightmapOffsetX, m_lightmapOffsetY);
+			lightmapRenderer.lightmapScaleOffset = new Vector4 (m_lightmapTilingX, m_lightmapTilingY, m_lightmapOffsetX, m_lightmapOffsetY);
 		}
 	}
 }

@@ -19,10 +19,10 @@ public class SerializableDictionary<TKey, TValue> : Dictionary<TKey, TValue>, IS
     {
         this.keys.Clear();
         this.values.Clear();
-        foreach (KeyValuePair<TKey, TValue> current in this)
+        foreach (KeyValuePair<TKey, TValue> entry in this)
         {
-            this.keys.Add(current.Key);
-            this.values.Add(current.Value);
+            this.keys.Add(entry.Key);
+            this.values.Add(entry.Value);
         }
     }
 

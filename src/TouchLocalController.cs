@@ -108,8 +108,8 @@ public class TouchLocalController : MonoBehaviour
         {
             return hit.collider.gameObject;
         }
-        var p = GetCamera().ScreenToWorldPoint(new Vector3(Input.mousePosition.x, Input.mousePosition.y, -GetCamera().transform.position.z));
-        RaycastHit2D hit2d = Physics2D.Raycast(p, Vector2.zero);
+        var worldPoint = GetCamera().ScreenToWorldPoint(new Vector3(Input.mousePosition.x, Input.mousePosition.y, -GetCamera().transform.position.z));
+        RaycastHit2D hit2d = Physics2D.Raycast(worldPoint, Vector2.zero);
         if (hit2d.collider != null)
         {
             return hit2d.collider.gameObject;
@@ -134,8 +134,8 @@ public class TouchLocalController : MonoBehaviour
         try
         {
             // Runs with no EventSystem or while there are touches; mouse input is never read here.
-            bool mousebutton = UnityEngine.EventSystems.EventSystem.current == null || Input.touches.Length > 0;
-            if (mousebutton)
+            bool readTouches = UnityEngine.EventSystems.EventSystem.current == null || Input.touches.Length > 0;
+            if (readTouches)
             {
                 foreach (Touch touch in Input.touches)
                 {

@@ -81,13 +81,13 @@ public class DataSender : MonoBehaviour
 	}
 	bool isStartRate = false;
 	bool isShareCheck = false;
-	DateTime dt;
+	DateTime likePageOpenTime;
 	[SerializeField]
 	private float onCancelCheckDelay = 1.5f;
 	float timeToConfirmLike = 7f;
 	public void FaceBookLikePage()
 	{
-		dt = DateTime.Now;
+		likePageOpenTime = DateTime.Now;
 
 		AndroidJavaClass uriClass = new AndroidJavaClass ("android.net.Uri");  
 		AndroidJavaObject uriObject = uriClass.CallStatic<AndroidJavaObject> ("parse", 
@@ -109,16 +109,15 @@ public class DataSender : MonoBehaviour
 
 	void OnApplicationPause(bool focusStatus)
 	{
-		DateTime dtNow = DateTime.Now;
-		TimeSpan ts = dtNow - dt;
+		TimeSpan awayTime = DateTime.Now - likePageOpenTime;
 
 		// A false flag means the app has resumed. Events within 0.1 s of opening the page are
 		// ignored.
-		if(isShareCheck && !focusStatus && ts.TotalSeconds>0.1f && isStartRate)
+		if(isShareCheck && !focusStatus && awayTime.TotalSeconds>0.1f && isStartRate)
 		{
 			// The like counts only if the player was away for at least timeToConfirmLike seconds.
 			// Either outcome clears isStartRate, so each page visit is judged once.
-			if(ts.TotalSeconds>=timeToConfirmLike)
+			if(awayTime.TotalSeconds>=timeToConfirmLike)
 			{
 				isStartRate = false;
 

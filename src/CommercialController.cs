@@ -78,23 +78,23 @@ public class CommercialController : Singleton<CommercialController> {
 	{
 		// Each name can appear only once, since Add throws on a duplicate key. Names not matched
 		// here get no entry, and ShowRewardVideo would then throw on indexing them.
-		foreach (var x in rewardOrder) {
-			switch(x)
+		foreach (var provider in rewardOrder) {
+			switch(provider)
 			{
 				case "chartboost":
-					rewardVideoorderCallBacks.Add(x, ShowRewardVideoChartBoost);
+					rewardVideoorderCallBacks.Add(provider, ShowRewardVideoChartBoost);
 					break;
 				case "admob":
-					rewardVideoorderCallBacks.Add(x, ShowRewardVideoAdMob);
+					rewardVideoorderCallBacks.Add(provider, ShowRewardVideoAdMob);
 					break;
 				case "unityads":
-					rewardVideoorderCallBacks.Add(x, ShowRewardVideoUnityAds);
+					rewardVideoorderCallBacks.Add(provider, ShowRewardVideoUnityAds);
 					break;
 				case "supesonic":
-					rewardVideoorderCallBacks.Add(x, ShowRewardVideoSuperSonic);
+					rewardVideoorderCallBacks.Add(provider, ShowRewardVideoSuperSonic);
 					break;
 				case "adcolony":
-					rewardVideoorderCallBacks.Add(x, ShowRewardVideoAdColony);
+					rewardVideoorderCallBacks.Add(provider, ShowRewardVideoAdColony);
 					break;
 			}
 		}
@@ -261,8 +261,8 @@ public class CommercialController : Singleton<CommercialController> {
 		if (Advertisement.IsReady())
 		{
 			this._rewardReturn = rewardReturn;
-			ShowOptions op = new ShowOptions();
-			op.resultCallback = (result) => {
+			ShowOptions options = new ShowOptions();
+			options.resultCallback = (result) => {
 					Debug.Log(result.ToString());
 					if (this._rewardReturn != null)
 					{
@@ -270,7 +270,7 @@ public class CommercialController : Singleton<CommercialController> {
 						this._rewardReturn (result == ShowResult.Finished);
 					}
 				};
-			Advertisement.Show(null, op);
+			Advertisement.Show(null, options);
 			return true;
 		}
 		return false;	
@@ -307,11 +307,11 @@ public class CommercialController : Singleton<CommercialController> {
 
 		bool isAwailable = false;
 
-		foreach (var x in rewardOrder)
+		foreach (var provider in rewardOrder)
 		{
 			// Providers are tried in rewardOrder sequence and the first one that starts a video
 			// wins; later ones are not asked.
-			if (rewardVideoorderCallBacks[x](rewardReturn))
+			if (rewardVideoorderCallBacks[provider](rewardReturn))
 			{
 				isAwailable = true;
 				break;
@@ -351,9 +351,9 @@ public class CommercialController : Singleton<CommercialController> {
 
 		rewardOrder = newOrder;
 		string debugOrder = string.Empty;
-		foreach (var x in rewardOrder)
+		foreach (var provider in rewardOrder)
 		{
-			debugOrder = debugOrder + x+"; \n";
+			debugOrder = debugOrder + provider+"; \n";
 		}
 		Debug.Log("debugOrder : "+debugOrder);
 		return debugOrder;

@@ -113,16 +113,16 @@ public class LocalizationController : Singleton<LocalizationController> {
 	{
 		int cnt = 0;
 		string[] lines = fileLocals.Split('\n');
-		foreach(string l in lines) {
+		foreach(string line in lines) {
 			try {
-				if (l.Length < 3) continue;
-				if (l.Length >= 2 && l [0] == '/' && l [1] == '/') continue;
-				string[] subl = new string[2];
-				string remEqual = l.Replace(" = ", "=");
-				int roll = remEqual.IndexOf('=');
-				subl[0] = remEqual.Substring(0, roll);
-				subl[1] = remEqual.Substring(roll + 1);
-				localStrs.Add(subl[0], subl[1].Replace("\\n", "\n"));
+				if (line.Length < 3) continue;
+				if (line.Length >= 2 && line [0] == '/' && line [1] == '/') continue;
+				string[] keyValue = new string[2];
+				string remEqual = line.Replace(" = ", "=");
+				int equalIndex = remEqual.IndexOf('=');
+				keyValue[0] = remEqual.Substring(0, equalIndex);
+				keyValue[1] = remEqual.Substring(equalIndex + 1);
+				localStrs.Add(keyValue[0], keyValue[1].Replace("\\n", "\n"));
 				cnt++;
 			} catch (Exception) {
 			}

@@ -70,11 +70,11 @@ public class PseodoRandom
     public static double NoiseX01(long x, float from, float to)
     {
         double v = NoiseX01(x);
-        double b = (to - from);
-        double r = b * v;
-        // v is below 1, so r is already below b, and % b changes nothing when from < to. The
-        // result lies in [from, to).
-        return from + r % b;
+        double range = (to - from);
+        double offset = range * v;
+        // v is below 1, so offset is already below range, and % range changes nothing when
+        // from < to. The result lies in [from, to).
+        return from + offset % range;
     }
 
     //one parameter noise(x)

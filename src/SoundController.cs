@@ -427,7 +427,7 @@ public class SoundController : Singleton<SoundController> {
 		var source = picksSource [(pickIter++) % picksSource.Length];
 		// Always plays picksClip entry 2, which is the GEMS position in BonusSound; the pool needs
 		// at least three clips.
-		source.clip = picksClip [2];
+		source.clip = picksClip [(int)BonusSound.GEMS];
 		source.pitch = pitch;
 		source.volume = volume;
 		source.Stop ();

@@ -89,9 +89,9 @@ public class LocalizationController : Singleton<LocalizationController> {
 
 		systemLang_str = systemLang.ToString ();
 		isEnglishSysLang = systemLang_str == "English";
-		string strLines = MoveFileTopresistPath (localTextsFolder, "/Localization_" + systemLang_str + ".xml");
+		string fileText = MoveFileTopresistPath (localTextsFolder, "/Localization_" + systemLang_str + ".xml");
 		
-		FillTextLocals (strLines);
+		FillTextLocals (fileText);
 
 		foreach (FontLocal font in fonts) {
 			Font fontVal = null;

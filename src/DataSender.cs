@@ -81,13 +81,13 @@ public class DataSender : MonoBehaviour
 	}
 	bool isStartRate = false;
 	bool isShareCheck = false;
-	DateTime dt;
+	DateTime likePageOpenTime;
 	[SerializeField]
 	private float onCancelCheckDelay = 1.5f;
 	float timeToConfirmLike = 7f;
 	public void FaceBookLikePage()
 	{
-		dt = DateTime.Now;
+		likePageOpenTime = DateTime.Now;
 
 		AndroidJavaClass uriClass = new AndroidJavaClass ("android.net.Uri");  
 		AndroidJavaObject uriObject = uriClass.CallStatic<AndroidJavaObject> ("parse", 
@@ -109,16 +109,15 @@ public class DataSender : MonoBehaviour
 
 	void OnApplicationPause(bool focusStatus)
 	{
-		DateTime dtNow = DateTime.Now;
-		TimeSpan ts = dtNow - dt;
+		TimeSpan awayTime = DateTime.Now - likePageOpenTime;
 
 		// A false flag means the app has resumed. Events within 0.1 s of opening the page are
 		// ignored.
-		if(isShareCheck && !focusStatus && ts.TotalSeconds>0.1f && isStartRate)
+		if(isShareCheck && !focusStatus && awayTime.TotalSeconds>0.1f && isStartRate)
 		{
 			// The like counts only if the player was away for at least timeToConfirmLike seconds.
 			// Either outcome clears isStartRate, so each page visit is judged once.
-			if(ts.TotalSeconds>=timeToConfirmLike)
+			if(awayTime.TotalSeconds>=timeToConfirmLike)
 			{
 				isStartRate = false;
 
@@ -215,7 +214,7 @@ public class DataSender : MonoBehaviour
 		Camera.main.targetTexture = null;
 		RenderTexture.active = null;
 		if (watermark != null) {
-			Texture2D watermarkT = Instantiate (watermark) as Texture2D;
+			Texture2D watermarkT = Instantiate (watermark);
 			if (Screen.width > Screen.height) {
 				// Scaling example for a 1920x1080 screen and a 400x200 watermark: the ratio is
 				// min(4.8, 5.4) = 4.8, so the landscape size is 548x274. Portrait divides by 2.75

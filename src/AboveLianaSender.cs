@@ -17,7 +17,7 @@ public class AboveLianaSender : AboveObstacleSender {
 	{
 		if (avatar.isOnLiana) 
 		{
-			Singleton<MTaskController>.Instance.AddMData(new MParameter(aboveTagP, (float)countPerHit, (float)(int)aboveTag));
+			Singleton<MTaskController>.Instance.AddMData(new MParameter(aboveTagP, countPerHit, (int)aboveTag));
 		}
 	}
 

@@ -106,7 +106,7 @@ public class AboveObstacleSender : MonoBehaviour
 			if (isTriggered && !countJump) 
 			{
 				countJump = true;
-				Singleton<MTaskController>.Instance.AddMData(new MParameter(aboveTagP, (float)countPerHit, (float)(int)aboveTag));
+				Singleton<MTaskController>.Instance.AddMData(new MParameter(aboveTagP, countPerHit, (int)aboveTag));
 			}		
 		}
 		else {

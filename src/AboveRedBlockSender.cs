@@ -29,7 +29,7 @@ public class AboveRedBlockSender : AboveObstacleSender {
 				{
 				lastRedBlock2 = lastRedBlock;
 				lastRedBlock = other.gameObject;
-				Singleton<MTaskController>.Instance.AddMData(new MParameter(aboveTagP, (float)countPerHit, (float)(int)aboveTag));
+				Singleton<MTaskController>.Instance.AddMData(new MParameter(aboveTagP, countPerHit, (int)aboveTag));
 			}
 		}
 	}

@@ -30,7 +30,7 @@ public class AnimTrigger : MonoBehaviour
             if (trigerAnimator.GetCurrentAnimatorStateInfo(0).shortNameHash == triggerHash)
             {
                 trigerAnimator.SetTrigger(triggerOnTrigger);
-                if ((bool)triggerSound)
+                if (triggerSound)
                 {
                     // The audio source is created on first use and then reused.
                     if (audioSource == null)

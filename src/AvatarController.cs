@@ -199,7 +199,7 @@ public class AvatarController : MonoBehaviour
         // data.
         if(avatar == null)
         {
-            CharAvatar output = (CharAvatar)Instantiate(Resources.Load<CharAvatar>("Avatar/AvatarsHolder/" + nameFolder));
+            CharAvatar output = Instantiate(Resources.Load<CharAvatar>("Avatar/AvatarsHolder/" + nameFolder));
             output.photonLobbyData = Singleton<PhotonController>.Instance.photonLobbyData;
             return output;
         }
@@ -214,7 +214,7 @@ public class AvatarController : MonoBehaviour
 		avatar = PhotonNetwork.InstantiateSceneObject("Avatar/AvatarsHolder/" + nameFolder, Vector3.zero, Quaternion.identity, 0, new object[] { true });
         if (avatar == null)
         {
-			CharAvatar output = (CharAvatar)Instantiate (Resources.Load<CharAvatar> ("Avatar/AvatarsHolder/" + nameFolder));
+			CharAvatar output = Instantiate (Resources.Load<CharAvatar> ("Avatar/AvatarsHolder/" + nameFolder));
             output.photonLobbyData = Singleton<PhotonController>.Instance.photonLobbyData;
             return output;
         }
@@ -251,7 +251,7 @@ public class AvatarController : MonoBehaviour
 			output = (Resources.Load<CharAvatar> ("Avatar/AvatarsHolder/" + charAvatars [characterID].name));
         }
 
-        var mesh = (CharMesh)Instantiate (output.GetComponentInChildren<CharMesh> ());
+        var mesh = Instantiate (output.GetComponentInChildren<CharMesh> ());
         mesh.skinCharacterID = characterID;
         return mesh;
     }

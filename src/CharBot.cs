@@ -36,7 +36,7 @@ public class CharBot : MonoBehaviour {
 	{
 		mood = Random.Range (0f, 1f);
 		charAvatar = GetComponent<CharAvatar> ();
-		GameObject stimulsGo = Instantiate (Resources.Load<GameObject> ("StimulsHolder")) as GameObject;
+		GameObject stimulsGo = Instantiate (Resources.Load<GameObject> ("StimulsHolder"));
 		stimulsGo.transform.SetParent (transform);
 		stimulsGo.transform.localPosition = Vector3.zero;
 		stimulHolder = stimulsGo.GetComponent<StimulatorHolder> ();

@@ -78,7 +78,7 @@ public class Ability : MonoBehaviour {
 	protected void blinking(float time, float maxDuration) {
 		// Phase is offset by maxDuration plus endblinkDuration and scaled by blinkPeriodMul (19
 		// rad/s by default, about 3 blinks a second).
-		float cos = Mathf.Cos((time - (maxDuration) - endblinkDuration) * blinkPeriodMul);
+		float cos = Mathf.Cos((time - maxDuration - endblinkDuration) * blinkPeriodMul);
 		Color color = spriteRenderer.color;
 		// Alpha eases toward a target between -0.15 and 0.85 rather than jumping, which keeps the
 		// blink smooth.

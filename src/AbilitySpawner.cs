@@ -101,7 +101,7 @@ public class AbilitySpawner : EnvObject {
 		// all receive it.
 		foreach (KeyValuePair<int, CharAvatar> item in PhotonController.Instance.players) {
 			if (item.Value != picker) {
-				if (Vector3.Distance(item.Value.GetCenter(), transform.position) <= (0.5f)) {
+				if (Vector3.Distance(item.Value.GetCenter(), transform.position) <= 0.5f) {
 					AbilitiesController.Instance.PickAbility(this, item.Value);
 				}
 			}

@@ -246,9 +246,9 @@ public class AvatarController : MonoBehaviour
         CharAvatar output = null;
         // Here -1 means the bot. There is no modulo, so other IDs must already be in range.
         if (characterID == -1) {
-            output = (Resources.Load<CharAvatar>("Avatar/AvatarsHolder/Bot"));
+            output = Resources.Load<CharAvatar>("Avatar/AvatarsHolder/Bot");
         } else {
-			output = (Resources.Load<CharAvatar> ("Avatar/AvatarsHolder/" + charAvatars [characterID].name));
+			output = Resources.Load<CharAvatar> ("Avatar/AvatarsHolder/" + charAvatars [characterID].name);
         }
 
         var mesh = Instantiate (output.GetComponentInChildren<CharMesh> ());

@@ -578,7 +578,7 @@ public class CharAvatar : Photon.MonoBehaviour
 
         SetCharacterColor(Color.white);
         charPanel.SetAlpha(1);
-        (mySkinMeshRenderer).material.SetFloat("_Mask", 1);
+        mySkinMeshRenderer.material.SetFloat("_Mask", 1);
     }
 
     public void SetFinishAction()
@@ -759,7 +759,7 @@ public class CharAvatar : Photon.MonoBehaviour
 
         float sinFlicker = Mathf.Cos(lastStateDuration * 19);
 
-        Color newColor = (mySkinMeshRenderer).material.color;
+        Color newColor = mySkinMeshRenderer.material.color;
         if(period < 0.1f)
             newColor.a = 0.5f;
         else if(period < 0.9f)
@@ -775,13 +775,13 @@ public class CharAvatar : Photon.MonoBehaviour
         SetCharacterColor(newColor);
         charPanel.SetAlpha(Mathf.Min(newColor.a, visualResurect));
 
-        (mySkinMeshRenderer).material.SetFloat("_Mask", visualResurect);
+        mySkinMeshRenderer.material.SetFloat("_Mask", visualResurect);
 
         foreach(var sp in charMesh.skinParts)
         {
             for(int i = 0; i < sp.Value.Count; i ++)
             {
-                Renderer r = (sp.Value[i]);
+                Renderer r = sp.Value[i];
                 r.material.color = newColor;
 
                 r.material.SetFloat("_Mask", visualResurect);
@@ -791,7 +791,7 @@ public class CharAvatar : Photon.MonoBehaviour
 
     void SetAplha(float aplha)
     {
-        Color newColor = (mySkinMeshRenderer).material.color;
+        Color newColor = mySkinMeshRenderer.material.color;
 
         newColor.a = aplha;
 
@@ -801,7 +801,7 @@ public class CharAvatar : Photon.MonoBehaviour
         {
             for(int i = 0; i < sp.Value.Count; i ++)
             {
-                Renderer r = (sp.Value[i]);
+                Renderer r = sp.Value[i];
                 r.material.color = newColor;
             }
         }
@@ -813,13 +813,13 @@ public class CharAvatar : Photon.MonoBehaviour
 
         float visualResurect =  flicker;
 
-        (mySkinMeshRenderer).material.SetFloat("_Mask", visualResurect);
+        mySkinMeshRenderer.material.SetFloat("_Mask", visualResurect);
 
         foreach(var sp in charMesh.skinParts)
         {
             for(int i = 0; i < sp.Value.Count; i ++)
             {
-                Renderer r = (sp.Value[i]);
+                Renderer r = sp.Value[i];
                 r.material.SetFloat("_Mask", visualResurect);
             }
         }
@@ -1299,7 +1299,7 @@ public class CharAvatar : Photon.MonoBehaviour
 
     public void SetCharacterColor(Color color)
     {
-        (this.mySkinMeshRenderer).material.color = color;
+        this.mySkinMeshRenderer.material.color = color;
     }
 
     void CheckForGameEnd()

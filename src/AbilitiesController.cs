@@ -189,8 +189,7 @@ public class AbilitiesController : Singleton<AbilitiesController> {
     GameObject getAbility = PhotonNetwork.Instantiate("Abilities/AbilitiesHolder/" + abilities[abilityID].name, Vector3.zero, Quaternion.identity, 0, new object[] { ownerId });
 
     if (getAbility != null) {
-      Ability ability = getAbility.GetComponent<Ability>();
-      return ability;
+      return getAbility.GetComponent<Ability>();
     }
     return null;
   }

@@ -280,8 +280,7 @@ public class Ability : MonoBehaviour {
 		Vector3 max = TapController.Instance.GetTappedPlanePos(new Vector3(Screen.width, Screen.height));
 		// Only the owning client decides; the one-unit margin lets abilities just off the screen
 		// edge still trigger.
-		bool visible = abilitySync.photonView.isMine && transform.position.x + 1 >= min.x && transform.position.x - 1 <= max.x;
-		return visible;
+		return abilitySync.photonView.isMine && transform.position.x + 1 >= min.x && transform.position.x - 1 <= max.x;
 	}
 	//----------------------- 
 }

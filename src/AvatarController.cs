@@ -209,9 +209,8 @@ public class AvatarController : MonoBehaviour
     public CharAvatar GenAvatarByNameSceneInstantinate(int characterID)
     {
         characterID %= charAvatars.Length;
-        GameObject avatar = null;
         string nameFolder = characterID >= 0 ? charAvatars[characterID].name : "Bot";
-		avatar = PhotonNetwork.InstantiateSceneObject("Avatar/AvatarsHolder/" + nameFolder, Vector3.zero, Quaternion.identity, 0, new object[] { true });
+		GameObject avatar = PhotonNetwork.InstantiateSceneObject("Avatar/AvatarsHolder/" + nameFolder, Vector3.zero, Quaternion.identity, 0, new object[] { true });
         if (avatar == null)
         {
 			CharAvatar output = Instantiate (Resources.Load<CharAvatar> ("Avatar/AvatarsHolder/" + nameFolder));

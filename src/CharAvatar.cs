@@ -755,8 +755,6 @@ public class CharAvatar : Photon.MonoBehaviour
 
     void UpdateResurectMask(float period)
     {
-        float flicker = period;
-
         float sinFlicker = Mathf.Cos(lastStateDuration * 19);
 
         Color newColor = mySkinMeshRenderer.material.color;
@@ -809,9 +807,7 @@ public class CharAvatar : Photon.MonoBehaviour
 
     void UpdateResurectMaskOnly(float period)
     {
-        float flicker = Mathf.Log(period + 0.06f) / Mathf.PI + 1;
-
-        float visualResurect =  flicker;
+        float visualResurect = Mathf.Log(period + 0.06f) / Mathf.PI + 1;
 
         mySkinMeshRenderer.material.SetFloat("_Mask", visualResurect);
 
@@ -1619,9 +1615,7 @@ public class CharAvatar : Photon.MonoBehaviour
 
     public object[] GetFinishArrayInfo()
     {
-        object[] arr = new object[]{photonID, Souls, Gemss, charStatistic.totalKills.GetValue(), charStatistic.totalDeath.GetValue(), levelTime};
-
-        return arr;
+        return new object[]{photonID, Souls, Gemss, charStatistic.totalKills.GetValue(), charStatistic.totalDeath.GetValue(), levelTime};
     }
 
     public void SetFinishData(int souls, int gems, int death, int kills, float timeMilis)

@@ -44,8 +44,7 @@ public class CharBot : MonoBehaviour {
 		stimulHolder.centerStimulator.charBot = this;
 		stimulHolder.bottomStimulator.charBot = this;
 		rndActionDelay = Random.Range (0.5f,9.0f);
-		int difficult = PlayerPrefs.GetInt ("wintc", 0);
-		difficultLvl = difficult;
+		difficultLvl = PlayerPrefs.GetInt ("wintc", 0);
 	}
 	
 	// Update is called once per frame

@@ -186,10 +186,10 @@ public class AbilitiesController : Singleton<AbilitiesController> {
   }
 
   public Ability GetAbilityByID(int abilityID, int ownerId) {
-    GameObject getAbility = PhotonNetwork.Instantiate("Abilities/AbilitiesHolder/" + abilities[abilityID].name, Vector3.zero, Quaternion.identity, 0, new object[] { ownerId });
+    GameObject abilityObject = PhotonNetwork.Instantiate("Abilities/AbilitiesHolder/" + abilities[abilityID].name, Vector3.zero, Quaternion.identity, 0, new object[] { ownerId });
 
-    if (getAbility != null) {
-      return getAbility.GetComponent<Ability>();
+    if (abilityObject != null) {
+      return abilityObject.GetComponent<Ability>();
     }
     return null;
   }

@@ -59,8 +59,8 @@ public class AboveObstacleSender : MonoBehaviour
 			}
 			break;
 		case AboveTag.SNAKE:
-			ObstacleHit hiter2 = other.GetComponent<ObstacleHit>();
-			if (hiter2 && hiter2.attachObstacle.ObstacleName=="Snake") {
+			ObstacleHit snakeHit = other.GetComponent<ObstacleHit>();
+			if (snakeHit && snakeHit.attachObstacle.ObstacleName=="Snake") {
 				isTriggered = true;
 			}
 			break;

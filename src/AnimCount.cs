@@ -136,8 +136,8 @@ public class AnimCount : MonoBehaviour {
 			}
 		}
 		if (textUnCount) {
-			int pahsetCount = toValue - fromValue;
-			textUnCount.text = (pahsetCount > 0 ? "+" : string.Empty) + pahsetCount;
+			int remainingCount = toValue - fromValue;
+			textUnCount.text = (remainingCount > 0 ? "+" : string.Empty) + remainingCount;
 		}
 		text.text = fromValue.ToString ();
 	}

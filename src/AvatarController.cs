@@ -242,15 +242,15 @@ public class AvatarController : MonoBehaviour
 
     public CharMesh GenAvatarMeshByID(int characterID)
     {
-        CharAvatar output = null;
+        CharAvatar prefab = null;
         // Here -1 means the bot. There is no modulo, so other IDs must already be in range.
         if (characterID == -1) {
-            output = Resources.Load<CharAvatar>("Avatar/AvatarsHolder/Bot");
+            prefab = Resources.Load<CharAvatar>("Avatar/AvatarsHolder/Bot");
         } else {
-			output = Resources.Load<CharAvatar> ("Avatar/AvatarsHolder/" + charAvatars [characterID].name);
+			prefab = Resources.Load<CharAvatar> ("Avatar/AvatarsHolder/" + charAvatars [characterID].name);
         }
 
-        var mesh = Instantiate (output.GetComponentInChildren<CharMesh> ());
+        var mesh = Instantiate (prefab.GetComponentInChildren<CharMesh> ());
         mesh.skinCharacterID = characterID;
         return mesh;
     }

@@ -116,7 +116,7 @@ public class CharAvatar : Photon.MonoBehaviour
     [System.NonSerialized]
     public bool isFallDown;
 
-    float isFallingTime = 0;
+    float fallingTime = 0;
 
     [SerializeField]
     float maxFallSpeed = -4;
@@ -738,13 +738,13 @@ public class CharAvatar : Photon.MonoBehaviour
 
         if(isFallFromPlatform && !isFallDown && characterState == CharacterState.RUN && !isOnLiana && !isFlying && !isClimb)
         {
-            if(isFallingTime != 0 && myRigitBody2D.velocity.y < -0.5f)
+            if(fallingTime != 0 && myRigitBody2D.velocity.y < -0.5f)
             {
-                isFallingTime = 0;
+                fallingTime = 0;
             }
 
-            isFallingTime += Time.fixedDeltaTime;
-            if(isFallingTime >= Time.fixedDeltaTime * 10 || myRigitBody2D.velocity.y < -3.5f)
+            fallingTime += Time.fixedDeltaTime;
+            if(fallingTime >= Time.fixedDeltaTime * 10 || myRigitBody2D.velocity.y < -3.5f)
             {
                 MakeFallAnim();
                 isFallDown = true;     

@@ -38,11 +38,11 @@ public class CharMesh : MonoBehaviour {
 
 	public void MovePartsOnLayer(string layerName) {
 		// This is a layer index, not a sort order; an unknown name gives -1.
-		int newOrder = LayerMask.NameToLayer(layerName);
+		int newLayer = LayerMask.NameToLayer(layerName);
 		foreach (var skinPair in skinParts) {
 			foreach (var renderer in skinPair.Value)
 				if (renderer != null)
-					renderer.gameObject.layer = newOrder;
+					renderer.gameObject.layer = newLayer;
 		}
 	}
 

@@ -78,7 +78,7 @@ public class Ability : MonoBehaviour {
 	protected void blinking(float time, float maxDuration) {
 		// Phase is offset by maxDuration plus endblinkDuration and scaled by blinkPeriodMul (19
 		// rad/s by default, about 3 blinks a second).
-		float cos = Mathf.Cos((time - (maxDuration) - endblinkDuration) * blinkPeriodMul);
+		float cos = Mathf.Cos((time - maxDuration - endblinkDuration) * blinkPeriodMul);
 		Color color = spriteRenderer.color;
 		// Alpha eases toward a target between -0.15 and 0.85 rather than jumping, which keeps the
 		// blink smooth.
@@ -280,8 +280,7 @@ public class Ability : MonoBehaviour {
 		Vector3 max = TapController.Instance.GetTappedPlanePos(new Vector3(Screen.width, Screen.height));
 		// Only the owning client decides; the one-unit margin lets abilities just off the screen
 		// edge still trigger.
-		bool visible = abilitySync.photonView.isMine && transform.position.x + 1 >= min.x && transform.position.x - 1 <= max.x;
-		return visible;
+		return abilitySync.photonView.isMine && transform.position.x + 1 >= min.x && transform.position.x - 1 <= max.x;
 	}
 	//----------------------- 
 }

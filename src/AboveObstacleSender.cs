@@ -59,8 +59,8 @@ public class AboveObstacleSender : MonoBehaviour
 			}
 			break;
 		case AboveTag.SNAKE:
-			ObstacleHit hiter2 = other.GetComponent<ObstacleHit>();
-			if (hiter2 && hiter2.attachObstacle.ObstacleName=="Snake") {
+			ObstacleHit snakeHit = other.GetComponent<ObstacleHit>();
+			if (snakeHit && snakeHit.attachObstacle.ObstacleName=="Snake") {
 				isTriggered = true;
 			}
 			break;
@@ -106,7 +106,7 @@ public class AboveObstacleSender : MonoBehaviour
 			if (isTriggered && !countJump) 
 			{
 				countJump = true;
-				Singleton<MTaskController>.Instance.AddMData(new MParameter(aboveTagP, (float)countPerHit, (float)(int)aboveTag));
+				Singleton<MTaskController>.Instance.AddMData(new MParameter(aboveTagP, countPerHit, (int)aboveTag));
 			}		
 		}
 		else {

@@ -199,7 +199,7 @@ public class AvatarController : MonoBehaviour
         // data.
         if(avatar == null)
         {
-            CharAvatar output = (CharAvatar)Instantiate(Resources.Load<CharAvatar>("Avatar/AvatarsHolder/" + nameFolder));
+            CharAvatar output = Instantiate(Resources.Load<CharAvatar>("Avatar/AvatarsHolder/" + nameFolder));
             output.photonLobbyData = Singleton<PhotonController>.Instance.photonLobbyData;
             return output;
         }
@@ -209,12 +209,11 @@ public class AvatarController : MonoBehaviour
     public CharAvatar GenAvatarByNameSceneInstantinate(int characterID)
     {
         characterID %= charAvatars.Length;
-        GameObject avatar = null;
         string nameFolder = characterID >= 0 ? charAvatars[characterID].name : "Bot";
-		avatar = PhotonNetwork.InstantiateSceneObject("Avatar/AvatarsHolder/" + nameFolder, Vector3.zero, Quaternion.identity, 0, new object[] { true });
+		GameObject avatar = PhotonNetwork.InstantiateSceneObject("Avatar/AvatarsHolder/" + nameFolder, Vector3.zero, Quaternion.identity, 0, new object[] { true });
         if (avatar == null)
         {
-			CharAvatar output = (CharAvatar)Instantiate (Resources.Load<CharAvatar> ("Avatar/AvatarsHolder/" + nameFolder));
+			CharAvatar output = Instantiate (Resources.Load<CharAvatar> ("Avatar/AvatarsHolder/" + nameFolder));
             output.photonLobbyData = Singleton<PhotonController>.Instance.photonLobbyData;
             return output;
         }
@@ -243,15 +242,15 @@ public class AvatarController : MonoBehaviour
 
     public CharMesh GenAvatarMeshByID(int characterID)
     {
-        CharAvatar output = null;
+        CharAvatar prefab = null;
         // Here -1 means the bot. There is no modulo, so other IDs must already be in range.
         if (characterID == -1) {
-            output = (Resources.Load<CharAvatar>("Avatar/AvatarsHolder/Bot"));
+            prefab = Resources.Load<CharAvatar>("Avatar/AvatarsHolder/Bot");
         } else {
-			output = (Resources.Load<CharAvatar> ("Avatar/AvatarsHolder/" + charAvatars [characterID].name));
+			prefab = Resources.Load<CharAvatar> ("Avatar/AvatarsHolder/" + charAvatars [characterID].name);
         }
 
-        var mesh = (CharMesh)Instantiate (output.GetComponentInChildren<CharMesh> ());
+        var mesh = Instantiate (prefab.GetComponentInChildren<CharMesh> ());
         mesh.skinCharacterID = characterID;
         return mesh;
     }

@@ -116,7 +116,7 @@ public class CharAvatar : Photon.MonoBehaviour
     [System.NonSerialized]
     public bool isFallDown;
 
-    float isFallingTime = 0;
+    float fallingTime = 0;
 
     [SerializeField]
     float maxFallSpeed = -4;
@@ -578,7 +578,7 @@ public class CharAvatar : Photon.MonoBehaviour
 
         SetCharacterColor(Color.white);
         charPanel.SetAlpha(1);
-        (mySkinMeshRenderer).material.SetFloat("_Mask", 1);
+        mySkinMeshRenderer.material.SetFloat("_Mask", 1);
     }
 
     public void SetFinishAction()
@@ -738,13 +738,13 @@ public class CharAvatar : Photon.MonoBehaviour
 
         if(isFallFromPlatform && !isFallDown && characterState == CharacterState.RUN && !isOnLiana && !isFlying && !isClimb)
         {
-            if(isFallingTime != 0 && myRigitBody2D.velocity.y < -0.5f)
+            if(fallingTime != 0 && myRigitBody2D.velocity.y < -0.5f)
             {
-                isFallingTime = 0;
+                fallingTime = 0;
             }
 
-            isFallingTime += Time.fixedDeltaTime;
-            if(isFallingTime >= Time.fixedDeltaTime * 10 || myRigitBody2D.velocity.y < -3.5f)
+            fallingTime += Time.fixedDeltaTime;
+            if(fallingTime >= Time.fixedDeltaTime * 10 || myRigitBody2D.velocity.y < -3.5f)
             {
                 MakeFallAnim();
                 isFallDown = true;     
@@ -755,11 +755,9 @@ public class CharAvatar : Photon.MonoBehaviour
 
     void UpdateResurectMask(float period)
     {
-        float flicker = period;
-
         float sinFlicker = Mathf.Cos(lastStateDuration * 19);
 
-        Color newColor = (mySkinMeshRenderer).material.color;
+        Color newColor = mySkinMeshRenderer.material.color;
         if(period < 0.1f)
             newColor.a = 0.5f;
         else if(period < 0.9f)
@@ -775,13 +773,13 @@ public class CharAvatar : Photon.MonoBehaviour
         SetCharacterColor(newColor);
         charPanel.SetAlpha(Mathf.Min(newColor.a, visualResurect));
 
-        (mySkinMeshRenderer).material.SetFloat("_Mask", visualResurect);
+        mySkinMeshRenderer.material.SetFloat("_Mask", visualResurect);
 
         foreach(var sp in charMesh.skinParts)
         {
             for(int i = 0; i < sp.Value.Count; i ++)
             {
-                Renderer r = (sp.Value[i]);
+                Renderer r = sp.Value[i];
                 r.material.color = newColor;
 
                 r.material.SetFloat("_Mask", visualResurect);
@@ -791,7 +789,7 @@ public class CharAvatar : Photon.MonoBehaviour
 
     void SetAplha(float aplha)
     {
-        Color newColor = (mySkinMeshRenderer).material.color;
+        Color newColor = mySkinMeshRenderer.material.color;
 
         newColor.a = aplha;
 
@@ -801,7 +799,7 @@ public class CharAvatar : Photon.MonoBehaviour
         {
             for(int i = 0; i < sp.Value.Count; i ++)
             {
-                Renderer r = (sp.Value[i]);
+                Renderer r = sp.Value[i];
                 r.material.color = newColor;
             }
         }
@@ -809,17 +807,15 @@ public class CharAvatar : Photon.MonoBehaviour
 
     void UpdateResurectMaskOnly(float period)
     {
-        float flicker = Mathf.Log(period + 0.06f) / Mathf.PI + 1;
+        float visualResurect = Mathf.Log(period + 0.06f) / Mathf.PI + 1;
 
-        float visualResurect =  flicker;
-
-        (mySkinMeshRenderer).material.SetFloat("_Mask", visualResurect);
+        mySkinMeshRenderer.material.SetFloat("_Mask", visualResurect);
 
         foreach(var sp in charMesh.skinParts)
         {
             for(int i = 0; i < sp.Value.Count; i ++)
             {
-                Renderer r = (sp.Value[i]);
+                Renderer r = sp.Value[i];
                 r.material.SetFloat("_Mask", visualResurect);
             }
         }
@@ -1299,7 +1295,7 @@ public class CharAvatar : Photon.MonoBehaviour
 
     public void SetCharacterColor(Color color)
     {
-        (this.mySkinMeshRenderer).material.color = color;
+        this.mySkinMeshRenderer.material.color = color;
     }
 
     void CheckForGameEnd()
@@ -1619,9 +1615,7 @@ public class CharAvatar : Photon.MonoBehaviour
 
     public object[] GetFinishArrayInfo()
     {
-        object[] arr = new object[]{photonID, Souls, Gemss, charStatistic.totalKills.GetValue(), charStatistic.totalDeath.GetValue(), levelTime};
-
-        return arr;
+        return new object[]{photonID, Souls, Gemss, charStatistic.totalKills.GetValue(), charStatistic.totalDeath.GetValue(), levelTime};
     }
 
     public void SetFinishData(int souls, int gems, int death, int kills, float timeMilis)

@@ -36,7 +36,7 @@ public class CharBot : MonoBehaviour {
 	{
 		mood = Random.Range (0f, 1f);
 		charAvatar = GetComponent<CharAvatar> ();
-		GameObject stimulsGo = Instantiate (Resources.Load<GameObject> ("StimulsHolder")) as GameObject;
+		GameObject stimulsGo = Instantiate (Resources.Load<GameObject> ("StimulsHolder"));
 		stimulsGo.transform.SetParent (transform);
 		stimulsGo.transform.localPosition = Vector3.zero;
 		stimulHolder = stimulsGo.GetComponent<StimulatorHolder> ();
@@ -44,8 +44,7 @@ public class CharBot : MonoBehaviour {
 		stimulHolder.centerStimulator.charBot = this;
 		stimulHolder.bottomStimulator.charBot = this;
 		rndActionDelay = Random.Range (0.5f,9.0f);
-		int difficult = PlayerPrefs.GetInt ("wintc", 0);
-		difficultLvl = difficult;
+		difficultLvl = PlayerPrefs.GetInt ("wintc", 0);
 	}
 	
 	// Update is called once per frame

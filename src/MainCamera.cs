@@ -90,25 +90,25 @@ public class MainCamera : MonoBehaviour
 			if (myAvatar != null)
 			{
 				// While a resurrect soul exists the camera follows it instead of the avatar body.
-				Vector3 vector = (!(myAvatar.soulResurect == null)) ? myAvatar.soulResurect.transform.position : myAvatar.transform.position;
+				Vector3 followedPos = (myAvatar.soulResurect != null) ? myAvatar.soulResurect.transform.position : myAvatar.transform.position;
 				Vector3 position = base.transform.position;
 				// The camera being dieHtresholdDst above the followed point counts as a fall and
 				// is reported to FallDownArea.
-				if (position.y - vector.y > this.dieHtresholdDst)
+				if (position.y - followedPos.y > this.dieHtresholdDst)
 				{
 					this.fallDownArea.HitObstacle(myAvatar);
 				}
 				this.folowDuration += Time.deltaTime;
-				float num = this.cameraRail.Evaluate(vector.x) + this.cameraShift.y;
-				float num2 = vector.y - num;
-				float num3 = vector.y + this.cameraShift.y;
-				float num4 = num + this.cameraShift.y;
+				float railY = this.cameraRail.Evaluate(followedPos.x) + this.cameraShift.y;
+				float heightAboveRail = followedPos.y - railY;
+				float characterTargetY = followedPos.y + this.cameraShift.y;
+				float railTargetY = railY + this.cameraShift.y;
 				// Follows the character when it is more than yFolowTreshold above the rail, and
 				// keeps following for at least minFolowTime to avoid flicker between modes.
-				if (num2 > this.yFolowTreshold || (this.follower == MainCamera.Follower.CHARACTER && this.folowDuration <= this.minFolowTime))
+				if (heightAboveRail > this.yFolowTreshold || (this.follower == MainCamera.Follower.CHARACTER && this.folowDuration <= this.minFolowTime))
 				{
 					this.TryToSwitchFollowState(MainCamera.Follower.CHARACTER);
-					if (Mathf.Abs(position.y - num3) > 0.3f)
+					if (Mathf.Abs(position.y - characterTargetY) > 0.3f)
 					{
 						// Far from the target the smoothing factor grows slowly, so big jumps are
 						// eased; near it, it grows fast and snaps to 1 for exact tracking.
@@ -122,12 +122,12 @@ public class MainCamera : MonoBehaviour
 							this.ySmothFactor = 1f;
 						}
 					}
-					position.y = Mathf.Lerp(position.y, num3, this.ySmothFactor);
+					position.y = Mathf.Lerp(position.y, characterTargetY, this.ySmothFactor);
 				}
 				else
 				{
 					this.TryToSwitchFollowState(MainCamera.Follower.RAIL);
-					if (Mathf.Abs(position.y - num4) > 0.3f)
+					if (Mathf.Abs(position.y - railTargetY) > 0.3f)
 					{
 						this.ySmothFactor = Mathf.Lerp(this.ySmothFactor, 1f, 0.001f);
 					}
@@ -141,7 +141,7 @@ public class MainCamera : MonoBehaviour
 							this.ySmothFactor = 0.9f;
 						}
 					}
-					position.y = Mathf.Lerp(position.y, num4, this.ySmothFactor);
+					position.y = Mathf.Lerp(position.y, railTargetY, this.ySmothFactor);
 				}
 				position.z = this.fixedZRail + this.cameraShift.z;
 				base.transform.position = position;

@@ -21,9 +21,6 @@ public class MainCamera : MonoBehaviour
 	}
 	public void AddRailPoint(Vector2 point)
 	{
-		Keyframe keyframe = this.linearKeyFrame;
-		keyframe.time = point.x;
-		keyframe.value = point.y;
 		this.cameraRail.AddKey(new Keyframe(point.x, point.y));
 	}
 	public void AddLinearRailPoint(Vector2 point)
@@ -243,8 +240,7 @@ public class MainCamera : MonoBehaviour
 		float distance = 0f;
 		if (this.hPlane.Raycast(ray, out distance))
 		{
-			Vector3 point = ray.GetPoint(distance);
-			return point;
+			return ray.GetPoint(distance);
 		}
 		// A ray parallel to the plane gives the origin.
 		return new Vector3(0f, 0f, 0f);

@@ -91,14 +91,14 @@ public class SpeedUp : Ability
 			{
 				// The cosine gives an alpha target between 0.35 minus 0.5 and 0.35 plus 0.5, eased
 				// in by 0.2 each step.
-				float num = time - maxDuration - endblinkDuration;
-				float num2 = Mathf.Cos(num * blinkPeriodMul);
-				Color color2 = spriteRenderer.color;
-				color2.a = Mathf.Lerp(color2.a, 0.35f + 0.5f * num2, 0.2f);
-				spriteRenderer.color = color2;
+				float phase = time - maxDuration - endblinkDuration;
+				float cos = Mathf.Cos(phase * blinkPeriodMul);
+				Color color = spriteRenderer.color;
+				color.a = Mathf.Lerp(color.a, 0.35f + 0.5f * cos, 0.2f);
+				spriteRenderer.color = color;
 				if (owner != null && owner.isLocalPlayer)
 				{
-					audioLoopFX.volume = (0.6f + 0.4f * num2) * startVolume;
+					audioLoopFX.volume = (0.6f + 0.4f * cos) * startVolume;
 				}
 			}
 			else

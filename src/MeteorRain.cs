@@ -71,16 +71,16 @@ public class MeteorRain:Ability
 				Vector3 pos = transform.position;
 				// Pseudo-random noise keyed on position and a counter that advances the same way
 				// on each client, so every screen draws the same sequence.
-				float randomPos = (float)PseodoRandom.NoiseX01( (long)((int)pos.x + (++counter)) , PseodoRandom.SeedID.SEED_OBSTACLE);
+				float noise = (float)PseodoRandom.NoiseX01( (long)((int)pos.x + (++counter)) , PseodoRandom.SeedID.SEED_OBSTACLE);
 				// Maps the 0..1 noise to a symmetric delay, e.g. 0.75 with shootRandom 0.2 gives
 				// +0.1 s.
-				rndDelay = randomPos*shootRandom*2 - shootRandom;
+				rndDelay = noise*shootRandom*2 - shootRandom;
 				shootTime = 0;
-				foreach (KeyValuePair<int, CharAvatar> p in PhotonController.Instance.players)
+				foreach (KeyValuePair<int, CharAvatar> player in PhotonController.Instance.players)
 				{
-					Vector3 targetPos = p.Value.transform.position;
+					Vector3 targetPos = player.Value.transform.position;
 					target = targetPos;
-					if(p.Value == owner)
+					if(player.Value == owner)
 					{
 						continue;
 					}
@@ -94,18 +94,18 @@ public class MeteorRain:Ability
 						}
 					}
 
-					randomPos = (float)PseodoRandom.NoiseX01( (long)((int)transform.position.x + (++counter)) , PseodoRandom.SeedID.SEED_OBSTACLE);
+					noise = (float)PseodoRandom.NoiseX01( (long)((int)transform.position.x + (++counter)) , PseodoRandom.SeedID.SEED_OBSTACLE);
 					// Roughly 30% of eligible targets are skipped per volley by the same shared
 					// noise.
-					if(randomPos < 0.2f || randomPos > 0.9f)
+					if(noise < 0.2f || noise > 0.9f)
 					{
 						continue;	
 					}
 					
-					float jitter = target.x + meteorPrefab.offset.x;
+					float meteorX = target.x + meteorPrefab.offset.x;
 					
 					Meteor meteor = Instantiate( meteorPrefab )as Meteor;
-					meteor.Shoot(owner, new Vector3(jitter, Singleton<GameController>.Instance.GetMainCamera().GetCameraRailY(jitter)+meteorPrefab.offset.y, meteor.transform.position.z));
+					meteor.Shoot(owner, new Vector3(meteorX, Singleton<GameController>.Instance.GetMainCamera().GetCameraRailY(meteorX)+meteorPrefab.offset.y, meteor.transform.position.z));
 
 				}
 			}
@@ -152,12 +152,12 @@ public class MeteorRain:Ability
 		{
 			if(avatar.transform.position.x <= target.x && Meteor.meteors < maxMeteorsPerScene)
 			{
-				float jitter = target.x + meteorSmallPrefab.offset.x;
+				float meteorX = target.x + meteorSmallPrefab.offset.x;
 
 				Meteor meteor = Instantiate( meteorSmallPrefab )as Meteor;
 				meteor.impulce = new Vector2(meteor.impulce.x*UnityEngine.Random.Range(0.75f,1.5f), meteor.impulce.y);
 				meteor.force = new Vector2(meteor.force.x*UnityEngine.Random.Range(0.75f,1.5f), meteor.force.y);
-				meteor.Shoot(owner, new Vector3(jitter + UnityEngine.Random.Range(0.1f,0.5f), Singleton<GameController>.Instance.GetMainCamera().GetCameraRailY(jitter) + meteorSmallPrefab.offset.y -UnityEngine.Random.Range(0,2f), meteor.transform.position.z));
+				meteor.Shoot(owner, new Vector3(meteorX + UnityEngine.Random.Range(0.1f,0.5f), Singleton<GameController>.Instance.GetMainCamera().GetCameraRailY(meteorX) + meteorSmallPrefab.offset.y -UnityEngine.Random.Range(0,2f), meteor.transform.position.z));
 			}
 
 			target.x += targetShift;

@@ -71,15 +71,14 @@ public class MeteorRain:Ability
 				Vector3 pos = transform.position;
 				// Pseudo-random noise keyed on position and a counter that advances the same way
 				// on each client, so every screen draws the same sequence.
-				float noise = (float)PseodoRandom.NoiseX01( (long)((int)pos.x + (++counter)) , PseodoRandom.SeedID.SEED_OBSTACLE);
+				float noise = (float)PseodoRandom.NoiseX01( (int)pos.x + (++counter) , PseodoRandom.SeedID.SEED_OBSTACLE);
 				// Maps the 0..1 noise to a symmetric delay, e.g. 0.75 with shootRandom 0.2 gives
 				// +0.1 s.
 				rndDelay = noise*shootRandom*2 - shootRandom;
 				shootTime = 0;
 				foreach (KeyValuePair<int, CharAvatar> player in PhotonController.Instance.players)
 				{
-					Vector3 targetPos = player.Value.transform.position;
-					target = targetPos;
+					target = player.Value.transform.position;
 					if(player.Value == owner)
 					{
 						continue;
@@ -94,7 +93,7 @@ public class MeteorRain:Ability
 						}
 					}
 
-					noise = (float)PseodoRandom.NoiseX01( (long)((int)transform.position.x + (++counter)) , PseodoRandom.SeedID.SEED_OBSTACLE);
+					noise = (float)PseodoRandom.NoiseX01( (int)transform.position.x + (++counter) , PseodoRandom.SeedID.SEED_OBSTACLE);
 					// Roughly 30% of eligible targets are skipped per volley by the same shared
 					// noise.
 					if(noise < 0.2f || noise > 0.9f)
@@ -104,7 +103,7 @@ public class MeteorRain:Ability
 					
 					float meteorX = target.x + meteorPrefab.offset.x;
 					
-					Meteor meteor = Instantiate( meteorPrefab )as Meteor;
+					Meteor meteor = Instantiate( meteorPrefab );
 					meteor.Shoot(owner, new Vector3(meteorX, Singleton<GameController>.Instance.GetMainCamera().GetCameraRailY(meteorX)+meteorPrefab.offset.y, meteor.transform.position.z));
 
 				}
@@ -154,7 +153,7 @@ public class MeteorRain:Ability
 			{
 				float meteorX = target.x + meteorSmallPrefab.offset.x;
 
-				Meteor meteor = Instantiate( meteorSmallPrefab )as Meteor;
+				Meteor meteor = Instantiate( meteorSmallPrefab );
 				meteor.impulce = new Vector2(meteor.impulce.x*UnityEngine.Random.Range(0.75f,1.5f), meteor.impulce.y);
 				meteor.force = new Vector2(meteor.force.x*UnityEngine.Random.Range(0.75f,1.5f), meteor.force.y);
 				meteor.Shoot(owner, new Vector3(meteorX + UnityEngine.Random.Range(0.1f,0.5f), Singleton<GameController>.Instance.GetMainCamera().GetCameraRailY(meteorX) + meteorSmallPrefab.offset.y -UnityEngine.Random.Range(0,2f), meteor.transform.position.z));

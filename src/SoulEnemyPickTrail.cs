@@ -23,12 +23,12 @@ public class SoulEnemyPickTrail : AbilityPickTrail
 				// Remote pickers pull faster than the local player: 0.0125 against 0.0075 per
 				// frame, added to the lerp factor each frame.
 				lerpStep += ((!picker.isLocalPlayer) ? 0.0125f : 0.0075f);
-				Vector3 b = picker.transform.position + new Vector3(0.1f, 0.4f, 0f);
+				Vector3 target = picker.transform.position + new Vector3(0.1f, 0.4f, 0f);
 				// Multiplying by deltaTime times 60 keeps the pull close to the same per second as
 				// at 60 frames per second.
-				transform.position = Vector3.Lerp(transform.position, b, lerpStep * Time.deltaTime * 60f);
-				float magnitude = (transform.position - b).magnitude;
-				if (magnitude < tresholdToFinish)
+				transform.position = Vector3.Lerp(transform.position, target, lerpStep * Time.deltaTime * 60f);
+				float dist = (transform.position - target).magnitude;
+				if (dist < tresholdToFinish)
 				{
 					if (picker.isLocalPlayer)
                     {

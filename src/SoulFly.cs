@@ -13,7 +13,7 @@ public class SoulFly : SoulResurect
     Vector3 to;
     float rndShift;
     public bool forceSpeed = false;
-    float td = 1f;
+    float timeRate = 1f;
 
     public override void Shoot(CharAvatar avatar, Vector3 resurectPos, float duration)
     {
@@ -29,7 +29,7 @@ public class SoulFly : SoulResurect
         from = resurectPos;
         to = avatar.transform.position + shift;
         rndShift = UnityEngine.Random.Range(0f, 2f);
-        td = 1;
+        timeRate = 1;
 
         Refresh();
 
@@ -43,7 +43,7 @@ public class SoulFly : SoulResurect
         if(forceSpeed)
         {
             // When forced, the time rate eases toward 5x.
-            td = Mathf.Lerp(td, 5f, 0.1f);
+            timeRate = Mathf.Lerp(timeRate, 5f, 0.1f);
         }
 
         if (target == null)
@@ -53,7 +53,7 @@ public class SoulFly : SoulResurect
         }
         to = target.transform.position + shift;
 
-        time += Time.deltaTime * td;
+        time += Time.deltaTime * timeRate;
 
         transform.localScale = Vector3.Lerp(transform.localScale, Vector3.one, 0.2f);
 

@@ -826,13 +826,13 @@ public class GameController : Singleton<GameController>
     }
 
 	public void SetUpPos () {
-		List<CharAvatar> sortEnemies = new List<CharAvatar> ();
+		List<CharAvatar> sortedPlayers = new List<CharAvatar> ();
 		foreach (KeyValuePair<int, CharAvatar> item in Singleton<PhotonController>.Instance.players) {
-			sortEnemies.Add (item.Value);
+			sortedPlayers.Add (item.Value);
 		}
 		// Starting order is by trophies, highest first, with ties broken by user name in
 		// descending order. Every client therefore places the same players in the same slots.
-		sortEnemies.Sort (delegate(CharAvatar x, CharAvatar y) {
+		sortedPlayers.Sort (delegate(CharAvatar x, CharAvatar y) {
 			int res = -(x.photonLobbyData.trophy.CompareTo (y.photonLobbyData.trophy));
 			if (res == 0) {
 				res = -(x.photonLobbyData.userNameText.CompareTo(y.photonLobbyData.userNameText));
@@ -840,7 +840,7 @@ public class GameController : Singleton<GameController>
 			return res;
 		});
 		int i = 0;
-		foreach (CharAvatar item in sortEnemies) {
+		foreach (CharAvatar item in sortedPlayers) {
 			// Slots are 0.62 units apart along -x: 0, -0.62, -1.24, and so on.
 			item.transform.position = new Vector3 (-0.62f*i++,0,0);
 		}

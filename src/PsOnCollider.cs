@@ -14,11 +14,11 @@ public class PsOnCollider : MonoBehaviour
     {
         if (other.CompareTag("Player"))
         {
-            PSelfDestroy p = Instantiate<PSelfDestroy>(pss);
+            PSelfDestroy effect = Instantiate<PSelfDestroy>(pss);
             // false keeps the prefab's local offset relative to this object instead of its world
             // position.
-            p.transform.SetParent(this.transform, false);
-            p.ToDestroy(2f);
+            effect.transform.SetParent(this.transform, false);
+            effect.ToDestroy(2f);
             sound.Play();
         }
     }

@@ -566,22 +566,22 @@ public class GameController : Singleton<GameController>
         // SpeedUp 3.
         if (Singleton<PhotonController>.Instance.myAvatar.GetAbility<Magnet>())
         {
-            Singleton<MTaskController>.Instance.AddMData(new MParameter(MTask.MParram.finishWith, summTropy, 0));
+            Singleton<MTaskController>.Instance.AddMData(new MParameter(MTask.MParram.finishWith, summTropy, (int)MEndWithTask.EndWith.MAGNET));
         }
 
         if (Singleton<PhotonController>.Instance.myAvatar.GetAbility<Shield>())
         {
-            Singleton<MTaskController>.Instance.AddMData(new MParameter(MTask.MParram.finishWith, summTropy, 2));
+            Singleton<MTaskController>.Instance.AddMData(new MParameter(MTask.MParram.finishWith, summTropy, (int)MEndWithTask.EndWith.SHIELD));
         }
 
         if (Singleton<PhotonController>.Instance.myAvatar.GetAbility<Flying>())
         {
-            Singleton<MTaskController>.Instance.AddMData(new MParameter(MTask.MParram.finishWith, summTropy, 1));
+            Singleton<MTaskController>.Instance.AddMData(new MParameter(MTask.MParram.finishWith, summTropy, (int)MEndWithTask.EndWith.FLYING));
         }
 
         if (Singleton<PhotonController>.Instance.myAvatar.GetAbility<SpeedUp>())
         {
-            Singleton<MTaskController>.Instance.AddMData(new MParameter(MTask.MParram.finishWith, summTropy, 3));
+            Singleton<MTaskController>.Instance.AddMData(new MParameter(MTask.MParram.finishWith, summTropy, (int)MEndWithTask.EndWith.SPEED_UP));
         }
 
         Singleton<MTaskController>.Instance.AddMData(new MParameter(MTask.MParram.trophy, summTropy));

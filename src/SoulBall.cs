@@ -91,7 +91,7 @@ public class SoulBall:Ability
 				// out instead of one per client.
 				if(owner.isBot || owner.isLocalPlayer)
 				{
-					abilitySync.photonView.RPC( "SyncEnd", PhotonTargets.All, transform.position, -1 , 1);
+					abilitySync.photonView.RPC( "SyncEnd", PhotonTargets.All, transform.position, -1 , (int)ReciveHitState.DO_DESTROY_ONLY);
 					PhotonNetwork.SendOutgoingCommands();
 				}
 			}

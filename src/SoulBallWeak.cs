@@ -63,7 +63,7 @@ public class SoulBallWeak : SoulBall
             {
                 if (charSuppColliderData.myCharAvatar.IsCanBeShotAt())
                 {
-                    abilitySync.photonView.RPC("SyncEnd", PhotonTargets.All, new object[] { transform.position, charSuppColliderData.myCharAvatar.photonID, 3 });
+                    abilitySync.photonView.RPC("SyncEnd", PhotonTargets.All, new object[] { transform.position, charSuppColliderData.myCharAvatar.photonID, (int)ReciveHitState.DO_HIT });
                     // The hit is flushed at once so other clients get it without waiting for the
                     // next send tick.
                     PhotonNetwork.SendOutgoingCommands();

@@ -145,9 +145,9 @@ public class MainCamera : MonoBehaviour
 			}
 			else
 			{
-				Vector3 position2 = base.transform.position;
-				position2.y = this.cachedStartPos.y;
-				base.transform.position = position2;
+				Vector3 position = base.transform.position;
+				position.y = this.cachedStartPos.y;
+				base.transform.position = position;
 			}
 		}
 	}

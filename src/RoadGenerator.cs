@@ -98,9 +98,9 @@ public class RoadGenerator : MonoBehaviour
             roadCellFlow.Sort();
             // The size of the last flow's first prefab is added to totalSize. For example,
             // totalSize 500 with a block spanning x 0..20 gives roadSize 520.
-            var firstFlow = roadCellFlow.cellFlows[roadCellFlow.cellFlows.Count - 1];
-            var b = firstFlow.roadsPrefabs[0];
-            var blockDist = b.BlockEndPoint.x - b.BlockStartPoint.x;
+            var lastFlow = roadCellFlow.cellFlows[roadCellFlow.cellFlows.Count - 1];
+            var firstPrefab = lastFlow.roadsPrefabs[0];
+            var blockDist = firstPrefab.BlockEndPoint.x - firstPrefab.BlockStartPoint.x;
             roadSize = roadCellFlow.totalSize + blockDist;
         }
         else
@@ -196,7 +196,7 @@ public class RoadGenerator : MonoBehaviour
                 {
                     var xPos = blockPointPos.x;
                     RoadCellFlow.CellFlow nextCell;
-                    float d;
+                    float progress;
                     // Every cell whose showAt has already been passed at this x is placed back to
                     // back. This lets cells that share a threshold, or fall behind a long block,
                     // catch up in one pass.
@@ -210,10 +210,10 @@ public class RoadGenerator : MonoBehaviour
                         ++roadCellFlowID;
                         if (roadCellFlowID >= roadCellFlow.cellFlows.Count)
                             break;
-                        d = xPos / roadSize;
+                        progress = xPos / roadSize;
                         nextCell = roadCellFlow.cellFlows[roadCellFlowID];
                     }
-                    while (d >= nextCell.showAt);
+                    while (progress >= nextCell.showAt);
 
                     // Re-check the loop bound and the finish, because blockPointPos has advanced.
                     continue;

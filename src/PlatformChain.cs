@@ -31,7 +31,7 @@ public class PlatformChain : EnvObject {
             return;
         }
 
-		Vector2 chainPointer = (Vector2)transform.position;
+		Vector2 chainPointer = transform.position;
 
 		// x is truncated toward zero while the gizmo floors it, so for negative x the placement is
 		// one unit right of the drawn preview.
@@ -78,7 +78,7 @@ public class PlatformChain : EnvObject {
 			ccInfo = chain[currentChainPoint++ % chain.Length];
 			// A local cell offsets from the current pointer; otherwise the offset is from the
 			// chain's first point.
-			chainPointer = ccInfo.local ? chainPointer += ccInfo.cellID : chainFirstPointer + (Vector2)ccInfo.cellID;
+			chainPointer = ccInfo.local ? chainPointer += ccInfo.cellID : chainFirstPointer + ccInfo.cellID;
 		}
     }
 
@@ -108,7 +108,7 @@ public class PlatformChain : EnvObject {
 	/// </summary>
 	void OnDrawGizmos()
 	{
-		Vector2 chainPointer = (Vector2)transform.position;
+		Vector2 chainPointer = transform.position;
 		chainPointer = new Vector2(Mathf.FloorToInt(chainPointer.x), Mathf.FloorToInt(chainPointer.y));
 		chainPointer += firstShift;
 

@@ -181,7 +181,7 @@ public class RoadGenerator : MonoBehaviour
         // Snap to whole units so that the noise keys derived from x stay stable between runs and
         // clients.
         blockPointPos.x = (int)blockPointPos.x;
-        blockPointPos.y = (int)Mathf.FloorToInt(blockPointPos.y);
+        blockPointPos.y = Mathf.FloorToInt(blockPointPos.y);
 
         while (blockPointPos.x <= rect.xMax)
         {

@@ -14,7 +14,7 @@ public class SyncPlatformChain : PlatformChain
         this.seed = seed;
         // Spawning is skipped for an empty chain, or when the noise keyed on seed plus whole x
         // exceeds spawnChance.
-        if (chain.Length == 0 || PseodoRandom.NoiseX01((long)(seed + (int)transform.position.x),
+        if (chain.Length == 0 || PseodoRandom.NoiseX01(seed + (int)transform.position.x,
                 PseodoRandom.SeedID.SEED_PLATFORM) > spawnChance)
             return;
         var targetPos = (Vector2)transform.position;

@@ -71,8 +71,8 @@ public class VerticalBlock : MonoBehaviour {
         }
 
         Vector3 charavatarPos = charavatar.transform.position;
-        Vector2 pointToCheck = (Vector2)charavatarPos;
-        Vector2 trans = (Vector2)transform.position;
+        Vector2 pointToCheck = charavatarPos;
+        Vector2 trans = transform.position;
         maxAllowedX = transform.position.x + boxCollider.offset.x + boxCollider.size.x / 2;
         // Avatars at or past the collider's right edge plus allowedXShift (0.5 left of it by
         // default) are not moved.

@@ -174,7 +174,7 @@ namespace Pools {
             }
             else
             {
-                T pooled = (T)Instantiate(prefab);
+                T pooled = Instantiate(prefab);
 
                 AddPrefabPref(pooled);
 

@@ -41,12 +41,12 @@ public class AllAvatarRoadPlane : MonoBehaviour {
     {
         Sprite avatarSprite = avatar.Icon;
 
-        GameObject g = Instantiate(RoadAvatarLockPrefab);
-        g.transform.SetParent(transform, false);
-        RectTransform r = g.GetComponent<RectTransform>();
+        GameObject marker = Instantiate(RoadAvatarLockPrefab);
+        marker.transform.SetParent(transform, false);
+        RectTransform markerRect = marker.GetComponent<RectTransform>();
 
-        Image parentImg = g.GetComponent<Image>();
-        Image childBgImg = g.transform.GetChild(0).GetComponent<Image>();
+        Image parentImg = marker.GetComponent<Image>();
+        Image childBgImg = marker.transform.GetChild(0).GetComponent<Image>();
 
         parentImg.sprite = avatarSprite;
         childBgImg.color = avatar.photonLobbyData.color;
@@ -54,18 +54,18 @@ public class AllAvatarRoadPlane : MonoBehaviour {
         {
             // The local marker gets an absolute mirrored scale, with its background shifted down
             // 65.
-            g.transform.localScale = new Vector3(-1, 1, 1);
+            marker.transform.localScale = new Vector3(-1, 1, 1);
             childBgImg.rectTransform.anchoredPosition = new Vector2(0, -65);
         }
         else
         {
-            Vector3 scale = g.transform.localScale;
-            g.transform.localScale = new Vector3(-scale.x, scale.y, scale.z);
+            Vector3 scale = marker.transform.localScale;
+            marker.transform.localScale = new Vector3(-scale.x, scale.y, scale.z);
             // Other players go first among siblings so the local marker draws above them.
-            g.transform.SetAsFirstSibling();
+            marker.transform.SetAsFirstSibling();
         }
 
-        characters.Add(avatar.photonID, r);
+        characters.Add(avatar.photonID, markerRect);
         // Runs after the sibling moves so the background stays behind every marker.
         back.SetAsFirstSibling();
     }
@@ -79,17 +79,17 @@ public class AllAvatarRoadPlane : MonoBehaviour {
                 var avatar = PhotonController.Instance.GetAvatarByPhotonID(item.Key);
 
                 // Progress along the level, clamped to 0..1; x = 50 with size 200 gives 0.25.
-                float tileResult = avatar.transform.position.x / GameController.Instance.level.size;
+                float progress = avatar.transform.position.x / GameController.Instance.level.size;
 
-                tileResult = Mathf.Clamp01(tileResult);
+                progress = Mathf.Clamp01(progress);
 
-                RectTransform r = null;
+                RectTransform marker = null;
 
-                if (characters.TryGetValue(item.Key, out r))
+                if (characters.TryGetValue(item.Key, out marker))
                 {
                     // With progress 0.25, parent width 800, own width 100, endAt 40 and startAt
                     // 55: 0.25 * 860 + 55 = 270.
-                    r.anchoredPosition = new Vector2(tileResult * (parentCanvas.sizeDelta.x + myRectTransform.sizeDelta.x - endAt) + startAt, 0);
+                    marker.anchoredPosition = new Vector2(progress * (parentCanvas.sizeDelta.x + myRectTransform.sizeDelta.x - endAt) + startAt, 0);
                 }
                 else
                 {

@@ -6,7 +6,7 @@ public class ColliderFixBound : MonoBehaviour
     [SerializeField] private bool isLeftSideUsed = true;
     [SerializeField] private bool isRightSideUsed = false;
     private BoxCollider2D _collider2D;
-    private Dictionary<Transform, Transform> charAvatar = new Dictionary<Transform, Transform>();
+    private Dictionary<Transform, Transform> players = new Dictionary<Transform, Transform>();
     private Vector3 cachedP = Vector3.zero;
     private List<Vector3> hSort;
     private Vector3 line1;
@@ -23,14 +23,14 @@ public class ColliderFixBound : MonoBehaviour
         if (coll.gameObject.CompareTag("Player"))
         {
             // Keyed by transform, so a repeated enter does not add a duplicate.
-            charAvatar[coll.transform] = coll.transform;
+            players[coll.transform] = coll.transform;
         }
     }
     private void OnCollisionExit2D(Collision2D coll)
     {
         if (coll.gameObject.CompareTag("Player"))
         {
-            charAvatar.Remove(coll.transform);
+            players.Remove(coll.transform);
         }
     }
     void FixPos()
@@ -63,9 +63,9 @@ public class ColliderFixBound : MonoBehaviour
             angle1 = angle1 > 0 ? angle1 : angle1 + 360;
             angle2 = angle2 > 0 ? angle2 : angle2 + 360;
         }
-        foreach (var c in charAvatar)
+        foreach (var player in players)
         {
-            var pos = c.Value.position;
+            var pos = player.Value.position;
             var sp = pos - hSort[0];
             var sp2 = pos - hSort[1];
             var angle =  Mathf.Atan2(sp.y, sp.x) * Mathf.Rad2Deg;
@@ -79,14 +79,14 @@ public class ColliderFixBound : MonoBehaviour
                     var a = (hSort[1].y - hSort[0].y) / (hSort[1].x - hSort[0].x);
                     var b = hSort[0].y - a * hSort[0].x;
                     pos.y = a * pos.x + b;
-                    c.Value.position = pos;
+                    player.Value.position = pos;
                 }
             }
             else if (pos.x < hSort[2].x+5f && isRightSideUsed && angle2 < this.angle2) {
                 var a = (hSort[2].y - hSort[1].y) / (hSort[2].x - hSort[1].x);
                 var b = hSort[1].y - a * hSort[1].x;
                 pos.y = a * pos.x + b;
-                c.Value.position = pos;
+                player.Value.position = pos;
             }
         }
     }

@@ -10,23 +10,23 @@ public class FallDownAreaResArray : FallDownArea {
 
 	private void OnEnable() {
 		// The per-racer fall counts reset every time the object is enabled.
-		arr.Clear();
+		fallCounts.Clear();
 	}
 
-	private System.Collections.Generic.Dictionary<int, int> arr = new System.Collections.Generic.Dictionary<int, int> ();
+	private System.Collections.Generic.Dictionary<int, int> fallCounts = new System.Collections.Generic.Dictionary<int, int> ();
 	/// <summary>
 	/// Each fall moves the racer to the next respawn point. Once the array is used up, it falls
 	/// back to respawnPoint. For example, with 2 points, falls 0 and 1 use the array and fall 2 and
 	/// later use respawnPoint.
 	/// </summary>
 	public override Vector3 GetRespawn(int photonid){
-		var res =  arr.ContainsKey(photonid) ? arr [photonid] : 0;
+		var fallCount =  fallCounts.ContainsKey(photonid) ? fallCounts [photonid] : 0;
 
-		if (res >= respawnPointArray.Length) {
+		if (fallCount >= respawnPointArray.Length) {
 			return respawnPoint.transform.position;
 		}
 
-		return respawnPointArray [res].transform.position;
+		return respawnPointArray [fallCount].transform.position;
 	}
 
 	public override void HitObstacle(CharAvatar charAvatar){
@@ -44,10 +44,10 @@ public class FallDownAreaResArray : FallDownArea {
 					}
 					else{
 						// The count only increases when the death was accepted.
-						if(!arr.ContainsKey(charAvatar.photonID)){
-							arr[charAvatar.photonID] = 0;
+						if(!fallCounts.ContainsKey(charAvatar.photonID)){
+							fallCounts[charAvatar.photonID] = 0;
 						}
-						arr[charAvatar.photonID] = arr[charAvatar.photonID] + 1;
+						fallCounts[charAvatar.photonID] = fallCounts[charAvatar.photonID] + 1;
 					}
                 }
 			}

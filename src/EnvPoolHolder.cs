@@ -4,11 +4,11 @@ using Pools;
 public class EnvPoolHolder : Singleton<EnvPoolHolder> {
 	GameObject envHolder;
 
-	private PoolList<EnvObjectPool, EnvObject> backEnvObjectPool;
+	private PoolList<EnvObjectPool, EnvObject> envObjectPool;
 
 	public override void AfterInitInstance ()
 	{
-		this.backEnvObjectPool = new PoolList<EnvObjectPool, EnvObject> ();
+		this.envObjectPool = new PoolList<EnvObjectPool, EnvObject> ();
 		this.envHolder = new GameObject ("EnvHolder");
 		this.envHolder.transform.SetParent(GameController.Instance.transform);
 	}
@@ -18,21 +18,21 @@ public class EnvPoolHolder : Singleton<EnvPoolHolder> {
 	}
 
 	public void Clear(){
-		backEnvObjectPool.Clear ();
+		envObjectPool.Clear ();
 
 		// Pooled instances live under envHolder, so destroying its children also removes any
 		// objects still handed out.
-		foreach (Transform obj in envHolder.transform) {
-			Destroy (obj.gameObject);
+		foreach (Transform child in envHolder.transform) {
+			Destroy (child.gameObject);
 		}
 	}
 
 	public EnvObject Get(EnvObject prefab){
-		EnvObjectPool pool = this.backEnvObjectPool.GetPoolByPrefab (prefab);
+		EnvObjectPool pool = this.envObjectPool.GetPoolByPrefab (prefab);
 		if (pool == null) {
 			// The first request for a prefab creates its pool, parented to EnvHolder, with a
 			// starting size of 3.
-			pool = this.backEnvObjectPool.AddPool (prefab, this.envHolder, 3);
+			pool = this.envObjectPool.AddPool (prefab, this.envHolder, 3);
 		}
 		EnvObject obj = pool.GetObject (this.envHolder.transform);
 		return obj;
@@ -40,7 +40,7 @@ public class EnvPoolHolder : Singleton<EnvPoolHolder> {
 
 	public void ReturnToPool(EnvObject obj){
 		// The object must have come from Get. No null check is made on the pool found here.
-		EnvObjectPool pool = this.backEnvObjectPool.GetPoolByObject (obj);
+		EnvObjectPool pool = this.envObjectPool.GetPoolByObject (obj);
 		pool.AddToPool (obj);
 	}
 }

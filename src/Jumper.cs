@@ -48,17 +48,17 @@ public class Jumper : EnvSyncObject {
 	{
 		this.state = state;
 
-		CharAvatar a = Singleton<PhotonController>.Instance.GetAvatarByPhotonID(photonID);
-		if (a != null) {
+		CharAvatar avatar = Singleton<PhotonController>.Instance.GetAvatarByPhotonID(photonID);
+		if (avatar != null) {
 			if (useCurveJump) {
 				// In curve mode, gravity is switched off while the curve drives the height. It is
 				// restored when the racer leaves the jump.
-				a.myRigitBody2D.gravityScale = 0f;
-				jumpChars[a] = new JumpData(a, startLerpFactor);
+				avatar.myRigitBody2D.gravityScale = 0f;
+				jumpChars[avatar] = new JumpData(avatar, startLerpFactor);
 			} else {
-				a.myRigitBody2D.velocity = jumpImpulce;
+				avatar.myRigitBody2D.velocity = jumpImpulce;
 			}
-			a.MakeJumpAnim ();
+			avatar.MakeJumpAnim ();
 		}
 	}
 	
@@ -102,16 +102,16 @@ public class Jumper : EnvSyncObject {
 			}
 		}
 
-		foreach (var obj in cachedRemove) {
-			if (obj != null) {
-				if (obj.characterState != CharAvatar.CharacterState.JUMP) {
-					obj.myRigitBody2D.gravityScale = obj.baseGravityScale;
+		foreach (var avatar in cachedRemove) {
+			if (avatar != null) {
+				if (avatar.characterState != CharAvatar.CharacterState.JUMP) {
+					avatar.myRigitBody2D.gravityScale = avatar.baseGravityScale;
 				}
-				obj.isFallDown = true;
-				obj.MakeFallAnim ();
+				avatar.isFallDown = true;
+				avatar.MakeFallAnim ();
 			}
 
-			jumpChars.Remove (obj);
+			jumpChars.Remove (avatar);
 		}
 	}
 	

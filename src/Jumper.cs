@@ -122,7 +122,7 @@ public class Jumper : EnvSyncObject {
 				if (charAvatar.isLocalPlayer || charAvatar.isBot) {
 					// The racer's owner broadcasts the jump, with state 1, so all clients apply
 					// it.
-					enviromentSync.photonView.RPC("SyncCharacter", PhotonTargets.All, new object[]{transform.position, charAvatar.photonID, 1});
+					enviromentSync.photonView.RPC("SyncCharacter", PhotonTargets.All, new object[]{transform.position, charAvatar.photonID, (int)STATE.SHOOT});
 				}
 			}
 		}

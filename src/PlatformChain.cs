@@ -22,7 +22,7 @@ public class PlatformChain : EnvObject {
 	public override void Spawn(int seed)
 	{
 		// Lowest platform height found while building; starts at the largest int.
-		float minYLine = 2147483647;
+		float minYLine = int.MaxValue;
 
         if (
             chain.Length == 0 || PseodoRandom.NoiseX01(seed + (int)transform.position.x, PseodoRandom.SeedID.SEED_PLATFORM) > spawnChance

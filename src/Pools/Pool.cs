@@ -110,8 +110,8 @@ namespace Pools {
 
 		public int GetPoolIDByPrefab(K prefab) {
 			int id = 0;
-			foreach (K preffff in prefabs) {
-				if (preffff == prefab) {
+			foreach (K listed in prefabs) {
+				if (listed == prefab) {
 					return id;
 				}
 				id++;

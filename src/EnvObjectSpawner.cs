@@ -19,15 +19,13 @@ public class EnvObjectSpawner : EnvObject {
         {
             // The modulo keeps the index in range if the noise returns exactly 1.
             int envID = (int)((rs * envObjects.Length) % envObjects.Length);
-            EnvObject platPrefab = envObjects[envID];
-            return platPrefab;
+            return envObjects[envID];
         }
         else
         {
             int envIDBase = (int)((rs * chances.Length) % chances.Length);
             // Wrapped again so a chance entry larger than the array still selects a prefab.
-            EnvObject platPrefab = envObjects[chances[envIDBase] % envObjects.Length];
-            return platPrefab;
+            return envObjects[chances[envIDBase] % envObjects.Length];
         }
     }
 

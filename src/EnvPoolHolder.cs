@@ -34,8 +34,7 @@ public class EnvPoolHolder : Singleton<EnvPoolHolder> {
 			// starting size of 3.
 			pool = this.envObjectPool.AddPool (prefab, this.envHolder, 3);
 		}
-		EnvObject obj = pool.GetObject (this.envHolder.transform);
-		return obj;
+		return pool.GetObject (this.envHolder.transform);
 	}
 
 	public void ReturnToPool(EnvObject obj){

@@ -328,8 +328,7 @@ public partial class Level : MonoBehaviour {
     }
 
     public BackEnvObject GetBackEnvFromPool(BackEnvObject prefab) {
-        BackEnvObject newObject = backEnvPool.Get(prefab);
-        return newObject;
+        return backEnvPool.Get(prefab);
     }
     public void ReturnBackEnvToPool(BackEnvObject obj) {
         this.backEnvPool.ReturnToPool(obj);

@@ -18,8 +18,7 @@ public class PlatformGroup : MonoBehaviour {
     {
         double rs = PseodoRandom.NoiseX01(seed, PseodoRandom.SeedID.SEED_PLATFORM);
         int platformID = (int)((rs * platforms.Length) % platforms.Length);
-        Platform platPrefab = platforms[platformID];
-        return platPrefab;
+        return platforms[platformID];
     }
 
 }

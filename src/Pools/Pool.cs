@@ -148,8 +148,7 @@ namespace Pools {
 
         public static PoolObject<T> MakePool(int filledSize, Transform parent, Component prefab, int poolSize)
         {
-            PoolObject<T> pool = new PoolObject<T>(filledSize, parent, prefab, poolSize);
-            return pool;
+            return new PoolObject<T>(filledSize, parent, prefab, poolSize);
         }
 
         void AddPrefabPref(T obj)

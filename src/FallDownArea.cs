@@ -17,7 +17,7 @@ public class FallDownArea : Obstacles {
 
 	protected virtual Vector3 respawn{
 		get{
-			return respawnPoint.transform.position;;
+			return respawnPoint.transform.position;
 		}
 	}
 

@@ -194,7 +194,7 @@ public class RoadBlock : MonoBehaviour
 
 	public bool IsRoadDown()
 	{
-		return GetRoadUpDirect() < -roadDirectionTreshold;;
+		return GetRoadUpDirect() < -roadDirectionTreshold;
 	}
 
 

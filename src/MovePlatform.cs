@@ -21,10 +21,10 @@ public class MovePlatform : EnvSyncObject
 	protected override void OnStart()
     {
         base.OnStart();
-        check();
+        ReadSpawnData();
     }
 
-    private void check()
+    private void ReadSpawnData()
     {
         // startDirect of zero marks "not yet read", so this runs once even though both OnStart and
         // ReciveSyncStart call it.
@@ -50,7 +50,7 @@ public class MovePlatform : EnvSyncObject
 
     public override void ReciveSyncStart(Vector3 pos, int seed)
     {
-        check();
+        ReadSpawnData();
 
         base.ReciveSyncStart(pos, seed);
         state = startDirect;

@@ -88,18 +88,18 @@ public class PlatformChain : EnvObject {
 	/// </summary>
 	protected virtual Platform SpawnInCell(Platform platformPrefab, Vector2 chainPointer, Platform prevPlatform, bool isCentered) {
 		
-		Platform pplane = (Platform)platformPrefab.GetFromPool();
+		Platform platform = (Platform)platformPrefab.GetFromPool();
 		
 		if (isCentered)
 		{
-			pplane.transform.position = new Vector3(chainPointer.x + 0.5f, chainPointer.y - pplane.startPoint.y, 0);
+			platform.transform.position = new Vector3(chainPointer.x + 0.5f, chainPointer.y - platform.startPoint.y, 0);
 		} else {
-			pplane.transform.position = new Vector3(chainPointer.x - pplane.startPoint.x, chainPointer.y - pplane.startPoint.y, 0);
+			platform.transform.position = new Vector3(chainPointer.x - platform.startPoint.x, chainPointer.y - platform.startPoint.y, 0);
 		}
 
 		// Pooled platforms are built with auto-destroy so they return once done.
-		pplane.Build(true);
-		return pplane;
+		platform.Build(true);
+		return platform;
 	}
 	
 	/// <summary>

@@ -21,7 +21,7 @@ public class SyncPlatformChain : PlatformChain
         targetPos = new Vector2((int)targetPos.x, Mathf.Floor(targetPos.y));
         Vector2 pointer = targetPos;
         int i = 0;
-        ChainCellInfo c = chain[i++ % chain.Length];
+        ChainCellInfo cell = chain[i++ % chain.Length];
         Platform lastPlatform = null;
 
         // A non-looped chain runs through its cells once. A looped chain repeats until
@@ -29,16 +29,16 @@ public class SyncPlatformChain : PlatformChain
         while ((isItLooped || i <= chain.Length) && i <= maxChainLenght)
         {
             // The seed advances once per platform, so each cell gets its own prefab choice.
-            var platformPrefab = c.platformGroup.GetPrefabePlane(seed++ * 67);
-            SpawnInCell(platformPrefab, pointer, lastPlatform, c.isCentered);
+            var platformPrefab = cell.platformGroup.GetPrefabePlane(seed++ * 67);
+            SpawnInCell(platformPrefab, pointer, lastPlatform, cell.isCentered);
 
-            c = chain[i++ % chain.Length];
+            cell = chain[i++ % chain.Length];
             // Local cells offset from the previous cell. Other cells are placed relative to the
             // chain origin.
-            if (c.local)
-                pointer += c.cellID;
+            if (cell.local)
+                pointer += cell.cellID;
             else
-                pointer = targetPos + c.cellID;
+                pointer = targetPos + cell.cellID;
         }
     }
 
@@ -47,18 +47,18 @@ public class SyncPlatformChain : PlatformChain
     {
         if (platformPrefab.GetComponent<EnviromentSync>() != null)
         {
-            Vector2 p;
+            Vector2 spawnPos;
             if (isCentered)
-                p = new Vector2(Utils.RoundToHalf(chainPointer.x - platformPrefab.startPoint.x),
+                spawnPos = new Vector2(Utils.RoundToHalf(chainPointer.x - platformPrefab.startPoint.x),
                     Utils.RoundToHalf(chainPointer.y - platformPrefab.startPoint.y));
             else
-                p = new Vector2(Utils.RoundToHalf(chainPointer.x), Utils.RoundToHalf(chainPointer.y));
+                spawnPos = new Vector2(Utils.RoundToHalf(chainPointer.x), Utils.RoundToHalf(chainPointer.y));
 
             // The counter is incremented locally, so every spawned object gets the next id.
             var counterID = EnvSyncSpawner.globalCounterID++;
 
             Singleton<PhotonController>.Instance.myAvatar.photonView.RPC("SpawEnv", PhotonTargets.AllViaServer,
-                platformPrefab.name, seed, counterID, p, null);
+                platformPrefab.name, seed, counterID, spawnPos, null);
             // Returns null because the object is created when the RPC arrives, not here.
             return null;
         }

@@ -71,13 +71,13 @@ public class Coin : EnvObject {
     /// animating and collects instantly.
     /// </summary>
     override protected void CheckDisabler() {
-        Rect vi = GameController.Instance.level.playerViewRect;
-        if (transform.position.x <= vi.xMin) {
+        Rect viewRect = GameController.Instance.level.playerViewRect;
+        if (transform.position.x <= viewRect.xMin) {
             ReturnToPool();
         }
 
-        vi = GameController.Instance.level.localplayerViewRect;
-        if (transform.position.x <= vi.xMin) {
+        viewRect = GameController.Instance.level.localplayerViewRect;
+        if (transform.position.x <= viewRect.xMin) {
             boostPerformance = true;
         }
     }

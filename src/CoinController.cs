@@ -20,9 +20,9 @@ public class CoinController : Singleton<CoinController> {
             coinsPoolsByCoinlevel.Add((Coin.CoinLevel)i, new List<CoinPool>());
         }
         foreach (Coin c in coinPrefabs) {
-            List<CoinPool> temp = null;
-            if (coinsPoolsByCoinlevel.TryGetValue(c.coinLevel, out temp)) {
-                temp.Add(coinsPools.GetPoolByPrefab(c));
+            List<CoinPool> levelPools = null;
+            if (coinsPoolsByCoinlevel.TryGetValue(c.coinLevel, out levelPools)) {
+                levelPools.Add(coinsPools.GetPoolByPrefab(c));
             }
         }
     }

@@ -31,9 +31,9 @@ public class EnvObjectSpawner : EnvObject {
 
     protected void DisableChildEnvInstance()
     {
-        foreach (Transform type in transform)
+        foreach (Transform child in transform)
         {
-            type.gameObject.SetActive(false);
+            child.gameObject.SetActive(false);
         }
     }
 

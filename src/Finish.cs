@@ -117,7 +117,7 @@ public class Finish : MonoBehaviour {
 	}
 
 	void LateUpdate(){
-		int rm = -1;
+		int destroyedID = -1;
 		// A destroyed avatar throws on access. Only one such entry is removed per frame.
 		foreach (var chardata in CharRails) {
 			CharRailData data = chardata.Value;
@@ -125,7 +125,7 @@ public class Finish : MonoBehaviour {
 			try{
 				charPosition = data.charAvatar.transform.position;
 			}catch(Exception){
-				rm = chardata.Key;
+				destroyedID = chardata.Key;
 				continue;
 			}
 
@@ -190,8 +190,8 @@ public class Finish : MonoBehaviour {
 			}
 		}
 
-		if (rm >= 0) {
-			this.CharRails.Remove(rm);
+		if (destroyedID >= 0) {
+			this.CharRails.Remove(destroyedID);
 		}
 	}
 }

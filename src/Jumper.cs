@@ -86,14 +86,14 @@ public class Jumper : EnvSyncObject {
 				}
 
 				if (shiftX <= jumpEnd) {
-					float now = jumpCurve.Evaluate (shiftX) + transform.position.y;
+					float curveY = jumpCurve.Evaluate (shiftX) + transform.position.y;
 					// The blend factor rises from 0.3 toward 1 at about 2.4 per second, reaching 1
 					// after roughly 0.3 seconds.
 					keyvalue.Value.currentLerpFactor += 2.3999999f * Time.deltaTime;
 					if (keyvalue.Value.currentLerpFactor > 1f) {
 						keyvalue.Value.currentLerpFactor = 1f;
 					}
-					link.y = Mathf.Lerp (link.y, now, keyvalue.Value.currentLerpFactor);
+					link.y = Mathf.Lerp (link.y, curveY, keyvalue.Value.currentLerpFactor);
 					keyvalue.Value.charAvatar.transform.position = link;
 					keyvalue.Key.isFallDown = false;
 				} else {

@@ -24,10 +24,10 @@ public class Liana : RailAbstract {
 			charAvatar.isOnLiana = false;
 			if (charAvatar.characterState == CharAvatar.CharacterState.RUN  || charAvatar.characterState == CharAvatar.CharacterState.JUMP) {
 				Vector3 pos = transform.position;
-				float now = pos.x + railKeyStart;
+				float start = pos.x + railKeyStart;
 				float end = pos.x + railKeyEnd;
 				Vector3 charpos = charTransfrom.position;
-				if (charpos.x >=  now && charpos.x <= end) {
+				if (charpos.x >=  start && charpos.x <= end) {
 					float boarder = 0f;
 					// The height is sampled ahead by the racer's x shift and raised by its y
 					// shift, both scaled to the character size.

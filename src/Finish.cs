@@ -25,8 +25,7 @@ public class Finish : MonoBehaviour {
 	private bool fistSetCheck = false;
 
 	public Vector3 GetStartPos(){
-		RailFinish rail = placeRail[0];
-		return rail.transform.position;
+		return placeRail[0].transform.position;
 	}
 
 	private Dictionary<int, CharRailData> CharRails = new Dictionary<int, CharRailData>();
@@ -134,8 +133,7 @@ public class Finish : MonoBehaviour {
 			}
 
 			data.currentSpeed = Mathf.Lerp (data.currentSpeed, data.charAvatar.speed, data.speedlerp);
-			float speed = data.currentSpeed;
-			charPosition.x += speed * Time.smoothDeltaTime;
+			charPosition.x += data.currentSpeed * Time.smoothDeltaTime;
 			charPosition.x = Mathf.Clamp (charPosition.x, data.beginPoint.x, data.endPoint.x);
 
 			RailFinish rail = placeRail[data.place];

@@ -167,12 +167,10 @@ public class RoadBlock : MonoBehaviour
     public RoadBlock GetNextChain(float rand)
     {
 		// Blocks without chains fall back to the level's random road.
-		RoadBlock road = blockInfo.chained == null ?
+		return blockInfo.chained == null ?
             Singleton<GameController>.Instance.level.GetRndRoad( rand )
             :
             GetChain( blockInfo.chained, rand );
-
-		return road;
     }
 
     public float GetRoadUpDirect()

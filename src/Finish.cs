@@ -25,8 +25,7 @@ public class Finish : MonoBehaviour {
 	private bool fistSetCheck = false;
 
 	public Vector3 GetStartPos(){
-		RailFinish rail = placeRail[0];
-		return rail.transform.position;
+		return placeRail[0].transform.position;
 	}
 
 	private Dictionary<int, CharRailData> CharRails = new Dictionary<int, CharRailData>();
@@ -117,7 +116,7 @@ public class Finish : MonoBehaviour {
 	}
 
 	void LateUpdate(){
-		int rm = -1;
+		int destroyedID = -1;
 		// A destroyed avatar throws on access. Only one such entry is removed per frame.
 		foreach (var chardata in CharRails) {
 			CharRailData data = chardata.Value;
@@ -125,7 +124,7 @@ public class Finish : MonoBehaviour {
 			try{
 				charPosition = data.charAvatar.transform.position;
 			}catch(Exception){
-				rm = chardata.Key;
+				destroyedID = chardata.Key;
 				continue;
 			}
 
@@ -134,8 +133,7 @@ public class Finish : MonoBehaviour {
 			}
 
 			data.currentSpeed = Mathf.Lerp (data.currentSpeed, data.charAvatar.speed, data.speedlerp);
-			float speed = data.currentSpeed;
-			charPosition.x += speed * Time.smoothDeltaTime;
+			charPosition.x += data.currentSpeed * Time.smoothDeltaTime;
 			charPosition.x = Mathf.Clamp (charPosition.x, data.beginPoint.x, data.endPoint.x);
 
 			RailFinish rail = placeRail[data.place];
@@ -190,8 +188,8 @@ public class Finish : MonoBehaviour {
 			}
 		}
 
-		if (rm >= 0) {
-			this.CharRails.Remove(rm);
+		if (destroyedID >= 0) {
+			this.CharRails.Remove(destroyedID);
 		}
 	}
 }

@@ -48,17 +48,17 @@ public class Jumper : EnvSyncObject {
 	{
 		this.state = state;
 
-		CharAvatar a = Singleton<PhotonController>.Instance.GetAvatarByPhotonID(photonID);
-		if (a != null) {
+		CharAvatar avatar = Singleton<PhotonController>.Instance.GetAvatarByPhotonID(photonID);
+		if (avatar != null) {
 			if (useCurveJump) {
 				// In curve mode, gravity is switched off while the curve drives the height. It is
 				// restored when the racer leaves the jump.
-				a.myRigitBody2D.gravityScale = 0f;
-				jumpChars[a] = new JumpData(a, startLerpFactor);
+				avatar.myRigitBody2D.gravityScale = 0f;
+				jumpChars[avatar] = new JumpData(avatar, startLerpFactor);
 			} else {
-				a.myRigitBody2D.velocity = jumpImpulce;
+				avatar.myRigitBody2D.velocity = jumpImpulce;
 			}
-			a.MakeJumpAnim ();
+			avatar.MakeJumpAnim ();
 		}
 	}
 	
@@ -86,14 +86,14 @@ public class Jumper : EnvSyncObject {
 				}
 
 				if (shiftX <= jumpEnd) {
-					float now = jumpCurve.Evaluate (shiftX) + transform.position.y;
+					float curveY = jumpCurve.Evaluate (shiftX) + transform.position.y;
 					// The blend factor rises from 0.3 toward 1 at about 2.4 per second, reaching 1
 					// after roughly 0.3 seconds.
 					keyvalue.Value.currentLerpFactor += 2.3999999f * Time.deltaTime;
 					if (keyvalue.Value.currentLerpFactor > 1f) {
 						keyvalue.Value.currentLerpFactor = 1f;
 					}
-					link.y = Mathf.Lerp (link.y, now, keyvalue.Value.currentLerpFactor);
+					link.y = Mathf.Lerp (link.y, curveY, keyvalue.Value.currentLerpFactor);
 					keyvalue.Value.charAvatar.transform.position = link;
 					keyvalue.Key.isFallDown = false;
 				} else {
@@ -102,16 +102,16 @@ public class Jumper : EnvSyncObject {
 			}
 		}
 
-		foreach (var obj in cachedRemove) {
-			if (obj != null) {
-				if (obj.characterState != CharAvatar.CharacterState.JUMP) {
-					obj.myRigitBody2D.gravityScale = obj.baseGravityScale;
+		foreach (var avatar in cachedRemove) {
+			if (avatar != null) {
+				if (avatar.characterState != CharAvatar.CharacterState.JUMP) {
+					avatar.myRigitBody2D.gravityScale = avatar.baseGravityScale;
 				}
-				obj.isFallDown = true;
-				obj.MakeFallAnim ();
+				avatar.isFallDown = true;
+				avatar.MakeFallAnim ();
 			}
 
-			jumpChars.Remove (obj);
+			jumpChars.Remove (avatar);
 		}
 	}
 	
@@ -122,7 +122,7 @@ public class Jumper : EnvSyncObject {
 				if (charAvatar.isLocalPlayer || charAvatar.isBot) {
 					// The racer's owner broadcasts the jump, with state 1, so all clients apply
 					// it.
-					enviromentSync.photonView.RPC("SyncCharacter", PhotonTargets.All, new object[]{transform.position, charAvatar.photonID, 1});
+					enviromentSync.photonView.RPC("SyncCharacter", PhotonTargets.All, new object[]{transform.position, charAvatar.photonID, (int)STATE.SHOOT});
 				}
 			}
 		}

@@ -22,7 +22,7 @@ public class PlatformChain : EnvObject {
 	public override void Spawn(int seed)
 	{
 		// Lowest platform height found while building; starts at the largest int.
-		float minYLine = 2147483647;
+		float minYLine = int.MaxValue;
 
         if (
             chain.Length == 0 || PseodoRandom.NoiseX01(seed + (int)transform.position.x, PseodoRandom.SeedID.SEED_PLATFORM) > spawnChance
@@ -31,7 +31,7 @@ public class PlatformChain : EnvObject {
             return;
         }
 
-		Vector2 chainPointer = (Vector2)transform.position;
+		Vector2 chainPointer = transform.position;
 
 		// x is truncated toward zero while the gizmo floors it, so for negative x the placement is
 		// one unit right of the drawn preview.
@@ -78,7 +78,7 @@ public class PlatformChain : EnvObject {
 			ccInfo = chain[currentChainPoint++ % chain.Length];
 			// A local cell offsets from the current pointer; otherwise the offset is from the
 			// chain's first point.
-			chainPointer = ccInfo.local ? chainPointer += ccInfo.cellID : chainFirstPointer + (Vector2)ccInfo.cellID;
+			chainPointer = ccInfo.local ? chainPointer += ccInfo.cellID : chainFirstPointer + ccInfo.cellID;
 		}
     }
 
@@ -88,18 +88,18 @@ public class PlatformChain : EnvObject {
 	/// </summary>
 	protected virtual Platform SpawnInCell(Platform platformPrefab, Vector2 chainPointer, Platform prevPlatform, bool isCentered) {
 		
-		Platform pplane = (Platform)platformPrefab.GetFromPool();
+		Platform platform = (Platform)platformPrefab.GetFromPool();
 		
 		if (isCentered)
 		{
-			pplane.transform.position = new Vector3(chainPointer.x + 0.5f, chainPointer.y - pplane.startPoint.y, 0);
+			platform.transform.position = new Vector3(chainPointer.x + 0.5f, chainPointer.y - platform.startPoint.y, 0);
 		} else {
-			pplane.transform.position = new Vector3(chainPointer.x - pplane.startPoint.x, chainPointer.y - pplane.startPoint.y, 0);
+			platform.transform.position = new Vector3(chainPointer.x - platform.startPoint.x, chainPointer.y - platform.startPoint.y, 0);
 		}
 
 		// Pooled platforms are built with auto-destroy so they return once done.
-		pplane.Build(true);
-		return pplane;
+		platform.Build(true);
+		return platform;
 	}
 	
 	/// <summary>
@@ -108,7 +108,7 @@ public class PlatformChain : EnvObject {
 	/// </summary>
 	void OnDrawGizmos()
 	{
-		Vector2 chainPointer = (Vector2)transform.position;
+		Vector2 chainPointer = transform.position;
 		chainPointer = new Vector2(Mathf.FloorToInt(chainPointer.x), Mathf.FloorToInt(chainPointer.y));
 		chainPointer += firstShift;
 

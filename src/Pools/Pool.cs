@@ -110,8 +110,8 @@ namespace Pools {
 
 		public int GetPoolIDByPrefab(K prefab) {
 			int id = 0;
-			foreach (K preffff in prefabs) {
-				if (preffff == prefab) {
+			foreach (K listed in prefabs) {
+				if (listed == prefab) {
 					return id;
 				}
 				id++;
@@ -148,8 +148,7 @@ namespace Pools {
 
         public static PoolObject<T> MakePool(int filledSize, Transform parent, Component prefab, int poolSize)
         {
-            PoolObject<T> pool = new PoolObject<T>(filledSize, parent, prefab, poolSize);
-            return pool;
+            return new PoolObject<T>(filledSize, parent, prefab, poolSize);
         }
 
         void AddPrefabPref(T obj)
@@ -174,7 +173,7 @@ namespace Pools {
             }
             else
             {
-                T pooled = (T)Instantiate(prefab);
+                T pooled = Instantiate(prefab);
 
                 AddPrefabPref(pooled);
 

@@ -48,7 +48,7 @@ public class GameMenu : AbstractMenu
 
 	[SerializeField]
 	private ParticleSystem abilityParticle;
-	private Vector2 cs;
+	private Vector2 avatarSize;
 	private Button avImgBtn;
 	private float rollTime;
 	private float rollDuration = 2.5f;
@@ -64,7 +64,7 @@ public class GameMenu : AbstractMenu
 	public override void OnAwake ()
 	{
 		avImgBtn = avatarImg.GetComponent<Button>();
-		cs = avatarImg.rectTransform.sizeDelta;
+		avatarSize = avatarImg.rectTransform.sizeDelta;
 		myAnimator = GetComponent<Animator>();
 		// Every 5 seconds the stored soul and gem totals are checked and clamped while this menu
 		// object is alive.
@@ -152,7 +152,7 @@ public class GameMenu : AbstractMenu
 			}
 		}
         // Restores the icon size saved in OnAwake whatever branch was taken.
-        avatarImg.rectTransform.sizeDelta = cs;
+        avatarImg.rectTransform.sizeDelta = avatarSize;
 	}
 
 	public void RollAbility()
@@ -218,7 +218,7 @@ public class GameMenu : AbstractMenu
 					avatarImg.sprite = Singleton<PhotonController>.Instance.myAvatar.myAbility.abilityInfo.icon;
 					avatarImg.enabled = true;
 				}
-				avatarImg.rectTransform.sizeDelta = cs;
+				avatarImg.rectTransform.sizeDelta = avatarSize;
 			}
 		}
 	}
@@ -309,7 +309,7 @@ public class GameMenu : AbstractMenu
 		}
 		finishPanel.gameObject.SetActive(true);
 
-		CharAvatar a = Singleton<PhotonController>.Instance.myAvatar;
+		CharAvatar avatar = Singleton<PhotonController>.Instance.myAvatar;
 
 		myAnimator.SetTrigger("Finish");
 		foreach (AnimCount anim in animCountPanels)
@@ -319,12 +319,12 @@ public class GameMenu : AbstractMenu
 		}
 		// Panels 0 to 2 are souls, gems and trophies; animCountPanels needs at least three
 		// entries.
-		animCountPanels[0].toValue = a.Souls;
-		animCountPanels[1].toValue = a.Gemss;
+		animCountPanels[0].toValue = avatar.Souls;
+		animCountPanels[1].toValue = avatar.Gemss;
 		// Trophies count from the current value to the value after this place's change, both
 		// floored at 0; e.g. 10 with a change of -15 animates 10 to 0.
-		animCountPanels[2].fromValue = Mathf.Max(0, a.photonLobbyData.trophy);
-		animCountPanels[2].toValue = Mathf.Max(0, a.photonLobbyData.trophy + Singleton<GameController>.Instance.GetTropy(a.finishPlace));
+		animCountPanels[2].fromValue = Mathf.Max(0, avatar.photonLobbyData.trophy);
+		animCountPanels[2].toValue = Mathf.Max(0, avatar.photonLobbyData.trophy + Singleton<GameController>.Instance.GetTropy(avatar.finishPlace));
 		// After 2 seconds the room's finish order is logged and non-master clients take it as the
 		// level's final placing.
 		Invoke("showDebugNetworkFinishPlace", 2);
@@ -350,13 +350,13 @@ public class GameMenu : AbstractMenu
 
 		if (PhotonNetwork.room != null)
 		{
-			ExitGames.Client.Photon.Hashtable cp = PhotonNetwork.room.customProperties;
-			object ret = null;
-			if (cp.TryGetValue("fp", out ret))
+			ExitGames.Client.Photon.Hashtable roomProperties = PhotonNetwork.room.customProperties;
+			object finishOrder = null;
+			if (roomProperties.TryGetValue("fp", out finishOrder))
 			{
 				// The "fp" room property holds photon ids in finishing order; index 0 is first
 				// place.
-				int[] myFinishPlacePhotonIDs = (int[])ret;
+				int[] myFinishPlacePhotonIDs = (int[])finishOrder;
 				if (!PhotonNetwork.isMasterClient)
 				{
 					Singleton<GameController>.Instance.level.placeFinalFix = new List<int>(myFinishPlacePhotonIDs);
@@ -408,23 +408,23 @@ public class GameMenu : AbstractMenu
 			}
 			// Suffix is chosen from the live place even when the finish place is shown, and places
 			// such as 21 get "th".
-			string sp = "th";
+			string placeSuffix = "th";
 			switch (avatar.place)
 			{
 				case 1:
-					sp = "st";
+					placeSuffix = "st";
 					break;
 				case 2:
-					sp = "nd";
+					placeSuffix = "nd";
 					break;
 				case 3:
-					sp = "rd";
+					placeSuffix = "rd";
 					break;
 				default:
 					break;
 			}
 			// A non-negative finishPlace means the racer has finished and that place is fixed.
-			placeText.text = "<size=60>" + (avatar.finishPlace >= 0 ? avatar.finishPlace : avatar.place) + "</size> " + sp;
+			placeText.text = "<size=60>" + (avatar.finishPlace >= 0 ? avatar.finishPlace : avatar.place) + "</size> " + placeSuffix;
 
 			if (prevSoul != avatar.Souls)
 			{
@@ -499,16 +499,16 @@ public class KillingStatusPanel : MonoBehaviour
 {
 	[SerializeField]
 	private KillingStatusText textPrefab;
-	private KillingStatusTextPool tp;
+	private KillingStatusTextPool textPool;
 	[SerializeField]
 	private float yStep = -35;
 	private LinkedList<KillingStatusText> bundles = new LinkedList<KillingStatusText>();
 
 	void Awake()
 	{
-		tp = gameObject.AddComponent<KillingStatusTextPool>();
+		textPool = gameObject.AddComponent<KillingStatusTextPool>();
 		// Fifteen entries are pre-created, which exceeds the most lines kept visible at once.
-		tp.FillPool(15, transform, textPrefab);
+		textPool.FillPool(15, transform, textPrefab);
 	}
 
 	void OnEnable()
@@ -518,7 +518,7 @@ public class KillingStatusPanel : MonoBehaviour
 		{
 			if (t.gameObject.activeSelf)
 			{
-				tp.AddToPool(t.GetComponent<KillingStatusText>());
+				textPool.AddToPool(t.GetComponent<KillingStatusText>());
 			}
 		}
 	}
@@ -533,7 +533,7 @@ public class KillingStatusPanel : MonoBehaviour
 		}
 
 		float anchoredY = bundles.Count > 0 ? bundles.First.Value.myRectTransform.anchoredPosition.y - yStep : -yStep;
-		KillingStatusText kst = tp.GetObject(transform);
+		KillingStatusText kst = textPool.GetObject(transform);
 		bundles.AddFirst(kst);
 		// Only the four newest lines stay; from the fifth on each is flagged to fade and be
 		// removed.
@@ -576,7 +576,7 @@ public class KillingStatusPanel : MonoBehaviour
 		{
 			if (kst == node.Value)
 			{
-				tp.AddToPool(node.Value);
+				textPool.AddToPool(node.Value);
 				bundles.Remove(node);
 				FixPos();
 				break;

@@ -123,7 +123,6 @@ public class ChallangePanel : MonoBehaviour
 		starReward.text = mChallange.starReward + "";
 		//Icon
 		filledImage.sprite = ico;
-		filledImage.sprite = ico;
 		//Fill
 		filledImage.fillAmount = challange.GetLimmit() == 0 ? 0 : challange.GetValue() / challange.GetLimmit();
 
@@ -434,7 +433,7 @@ public class ChallangePanel : MonoBehaviour
 				}
 
 				//PureFil
-				filledImage.fillAmount = challange.GetLimmit() == 0 ? 0 : ((float)currValueF / (float)challange.GetLimmit());
+				filledImage.fillAmount = challange.GetLimmit() == 0 ? 0 : (currValueF / challange.GetLimmit());
 			}
 			else
 			{

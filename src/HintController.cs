@@ -91,36 +91,36 @@ public class HintController : Singleton<HintController> {
         }
     }
 
-    private void SerializeArray(Dictionary<int, bool> intArray, string pref) {
+    private void SerializeArray(Dictionary<int, bool> allerts, string pref) {
         // If the new count is smaller, older numbered entries stay in PlayerPrefs but are never
         // read, since loading stops at the stored count.
-        PlayerPrefs.SetInt(pref + "_c", intArray.Count);
+        PlayerPrefs.SetInt(pref + "_c", allerts.Count);
         string kPref = pref + "_k";
         string bPref = pref + "_v";
         int i = 0;
-        foreach (var info in intArray) {
+        foreach (var info in allerts) {
             PlayerPrefs.SetInt(kPref + i, info.Key);
             PlayerPrefs.SetInt(bPref + i, info.Value ? 1 : 0);
             i++;
         }
     }
 
-    private void SerializeArray(Dictionary<string, bool> intArray, string pref) {
-        PlayerPrefs.SetInt(pref + "_c", intArray.Count);
+    private void SerializeArray(Dictionary<string, bool> allerts, string pref) {
+        PlayerPrefs.SetInt(pref + "_c", allerts.Count);
         string kPref = pref + "_k";
         string bPref = pref + "_v";
         int i = 0;
-        foreach (var info in intArray) {
+        foreach (var info in allerts) {
             PlayerPrefs.SetString(kPref + i, info.Key);
             PlayerPrefs.SetInt(bPref + i, info.Value ? 1 : 0);
             i++;
         }
     }
-    private void DeSerializeArray(ref Dictionary<int, bool> intArray, string pref) {
+    private void DeSerializeArray(ref Dictionary<int, bool> allerts, string pref) {
         // A missing count reads as 0 and gives an empty dictionary. The dictionary is replaced,
         // not merged.
         int count = PlayerPrefs.GetInt(pref + "_c");
-        intArray = new Dictionary<int, bool>(count);
+        allerts = new Dictionary<int, bool>(count);
         string kPref = pref + "_k";
         string bPref = pref + "_v";
         for (int i = 0; i < count; i++) {
@@ -128,19 +128,19 @@ public class HintController : Singleton<HintController> {
             bool value = PlayerPrefs.GetInt(bPref + i) == 1;
             // The indexer is used instead of Add, so a repeated key keeps the last stored flag
             // instead of throwing.
-            intArray[key] = value;
+            allerts[key] = value;
         }
     }
 
-    private void DeSerializeArray(ref Dictionary<string, bool> intArray, string pref) {
+    private void DeSerializeArray(ref Dictionary<string, bool> allerts, string pref) {
         int count = PlayerPrefs.GetInt(pref + "_c");
-        intArray = new Dictionary<string, bool>(count);
+        allerts = new Dictionary<string, bool>(count);
         string kPref = pref + "_k";
         string bPref = pref + "_v";
         for (int i = 0; i < count; i++) {
             string key = PlayerPrefs.GetString(kPref + i);
             bool value = PlayerPrefs.GetInt(bPref + i) == 1;
-            intArray[key] = value;
+            allerts[key] = value;
         }
     }
 
@@ -226,8 +226,8 @@ public class HintController : Singleton<HintController> {
         // For example, 2 skin, 1 hat, 0 body and 3 legs hints give a partsCount of 6.
         partsCount = skinsCount + hatCount + bodyCount + legsCount;
     }
-    private void CheckAllertArray(ref Dictionary<int, bool> array, AvatarController.ShopInfo si, CardPanel cardPanel) {
-        array[si.itemID] = cardPanel.CheckPriceNoBuy(si) == 0;
+    private void CheckAllertArray(ref Dictionary<int, bool> allerts, AvatarController.ShopInfo si, CardPanel cardPanel) {
+        allerts[si.itemID] = cardPanel.CheckPriceNoBuy(si) == 0;
     }
     public void ShopCalculate() {
         needToSerialize = true;

@@ -53,15 +53,15 @@ public class CardPanel : MonoBehaviour {
     }
 
     void CheckShopGlow() {
-        float ft2 = 150;
+        float fadeDistance = 150;
         // The glow fades in over the last 150 units of content below the panel: with a panel
         // height of 1000, 1300 units left gives alpha 1, 1200 gives 0.33, and anything under 1150
         // gives 0.
-        float ft = Mathf.Clamp((shopBack.sizeDelta.y - shopBack.anchoredPosition.y) - (GetComponent<RectTransform>().sizeDelta.y + ft2), -ft2, ft2);
-        if ((shopBack.sizeDelta.y - shopBack.anchoredPosition.y) < GetComponent<RectTransform>().sizeDelta.y + ft2) {
+        float overflow = Mathf.Clamp((shopBack.sizeDelta.y - shopBack.anchoredPosition.y) - (GetComponent<RectTransform>().sizeDelta.y + fadeDistance), -fadeDistance, fadeDistance);
+        if ((shopBack.sizeDelta.y - shopBack.anchoredPosition.y) < GetComponent<RectTransform>().sizeDelta.y + fadeDistance) {
             glowImage.color = new Color(glowImage.color.r, glowImage.color.g, glowImage.color.b, 0);
         } else {
-            glowImage.color = new Color(glowImage.color.r, glowImage.color.g, glowImage.color.b, ft / ft2);
+            glowImage.color = new Color(glowImage.color.r, glowImage.color.g, glowImage.color.b, overflow / fadeDistance);
         }
     }
 
@@ -185,12 +185,12 @@ public class CardPanel : MonoBehaviour {
         float maxWidth = width;
         float cardWidth = shopCard.size.x;
         float cardHeight = shopCard.size.y;
-        float COUNTERAPLHA = maxWidth / cardWidth;
-        int cardsW = (int)COUNTERAPLHA;//Скок умещается по ширине меню
+        float columnsFit = maxWidth / cardWidth;
+        int cardsW = (int)columnsFit;//Скок умещается по ширине меню
         // A column is added when more than 0.6 of a card is left over: 1000 over 300 gives 3.33,
         // which stays 3, while 1000 over 270 gives 3.70, which becomes 4.
-        if (COUNTERAPLHA % 1 > 0.6f)
-            cardsW = (int)Math.Ceiling(COUNTERAPLHA);
+        if (columnsFit % 1 > 0.6f)
+            cardsW = (int)Math.Ceiling(columnsFit);
         // For example, 10 cards in 3 columns give 4 rows. Slots past the last card stay null.
         int cardsH = (int)Mathf.Ceil(skins / (float)cardsW);
         shopCards = new ShopCard[cardsW][];
@@ -233,24 +233,24 @@ public class CardPanel : MonoBehaviour {
                 // The counter is 1-based, so card IDs run from 0 to maxCard-1 in row order. They
                 // index charAvatars in GetFixShop.
                 if (++counter <= maxCard) {
-                    ShopCard dsc = GameObject.Instantiate(shopCard) as ShopCard;
-                    shopCards[cardX][cardY] = dsc;
-                    dsc.skinID = counter - 1;
-                    dsc.index = new Vector2(cardX, cardY);
+                    ShopCard card = GameObject.Instantiate(shopCard) as ShopCard;
+                    shopCards[cardX][cardY] = card;
+                    card.skinID = counter - 1;
+                    card.index = new Vector2(cardX, cardY);
                     // The card keeps its original grid index. SortByPrice moves only its position,
                     // and onPressCallback looks the card up by that index.
-                    dsc.onPressCallback = new ShopCard.OnPressCallback(onPressCallback);
-                    dsc.transform.SetParent(shopBack);
-                    dsc.transform.localScale = Vector3.one;
-                    dsc.transform.localPosition = new Vector3(cardX * cardSize.x + shift.x + shopCard.size.x / 2, -cardY * cardSize.y - shift.y, 0);
-                    dsc.SetButtonView(true);
+                    card.onPressCallback = new ShopCard.OnPressCallback(onPressCallback);
+                    card.transform.SetParent(shopBack);
+                    card.transform.localScale = Vector3.one;
+                    card.transform.localPosition = new Vector3(cardX * cardSize.x + shift.x + shopCard.size.x / 2, -cardY * cardSize.y - shift.y, 0);
+                    card.SetButtonView(true);
                     // With ignoreOpened false every part is counted, so the sort price does not
                     // change as parts are unlocked.
-                    AvatarController.ShopInfo fixedShopInfo = this.GetFixShop(dsc.skinID, false);
+                    AvatarController.ShopInfo fixedShopInfo = this.GetFixShop(card.skinID, false);
                     // Money, gems converted through gemsToSoul, and souls are folded into one
                     // number so that cards paid in different currencies can be sorted together.
-                    dsc.fixedPrice = (int)((IntEnc)(fixedShopInfo.money * 35000) + (IntEnc) fixedShopInfo.gemsBoost * PlayerInfo.gemsToSoul + fixedShopInfo.souls);
-                    cardsBySkinID.Add(dsc.skinID, dsc);
+                    card.fixedPrice = (int)((IntEnc)(fixedShopInfo.money * 35000) + (IntEnc) fixedShopInfo.gemsBoost * PlayerInfo.gemsToSoul + fixedShopInfo.souls);
+                    cardsBySkinID.Add(card.skinID, card);
                 }
             }
         }
@@ -259,8 +259,8 @@ public class CardPanel : MonoBehaviour {
 
     public float SortByPrice() {
         List<ShopCard> values = new List<ShopCard>();
-        foreach (KeyValuePair<int, ShopCard> shopInfo in cardsBySkinID) {
-            values.Add(shopInfo.Value);
+        foreach (KeyValuePair<int, ShopCard> entry in cardsBySkinID) {
+            values.Add(entry.Value);
         }
         // Ascending by price. List.Sort is not stable, so cards with equal prices may come out in
         // any order.
@@ -268,8 +268,8 @@ public class CardPanel : MonoBehaviour {
             return a.fixedPrice - b.fixedPrice;
         });
         int cardX = 0, cardY = 0;
-        foreach (ShopCard shopInfo in values) {
-            shopInfo.transform.localPosition = new Vector3(cardX * cardSize.x + shift.x + shopCard.size.x / 2, -cardY * cardSize.y - shift.y, 0);
+        foreach (ShopCard card in values) {
+            card.transform.localPosition = new Vector3(cardX * cardSize.x + shift.x + shopCard.size.x / 2, -cardY * cardSize.y - shift.y, 0);
             if (++cardX >= cardsW) {
                 cardX = 0;
                 cardY++;

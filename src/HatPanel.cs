@@ -22,44 +22,44 @@ public class HatPanel : CardPanel {
         this.cardSize = cardSize;
         this.shift = shift;
 
-        int iterVirtual = 0;
+        int cardCounter = 0;
         for (int i = 0; i < cardsH; i++)
         {
             for (int j = 0; j < cardsW; j++)
             {
-                iterVirtual++;
+                cardCounter++;
                 // Fills the grid row by row and stops at maxCard, leaving the last row's extra
                 // slots empty.
-                if (iterVirtual <= maxCard)
+                if (cardCounter <= maxCard)
                 {
-                    ShopCard temp = Instantiate(shopCard);
+                    ShopCard card = Instantiate(shopCard);
 
-                    shopCards[j][i] = temp;
+                    shopCards[j][i] = card;
 
-                    temp.cardType = ShopCard.CardType.TYPE_PART;
-                    temp.subType = 1;
+                    card.cardType = ShopCard.CardType.TYPE_PART;
+                    card.subType = 1;
 
-                    temp.skinID = Singleton<SkinController>.Instance.GetHat(iterVirtual - 1).skinID;
-                    temp.index = new Vector2(j, i);
+                    card.skinID = Singleton<SkinController>.Instance.GetHat(cardCounter - 1).skinID;
+                    card.index = new Vector2(j, i);
 
-                    temp.onPressCallback = onPressCallback;
+                    card.onPressCallback = onPressCallback;
 
-                    temp.transform.SetParent(shopBack);
+                    card.transform.SetParent(shopBack);
 
-                    temp.transform.localScale = Vector3.one;
-                    temp.transform.localPosition = new Vector3(j * cardSize.x + shift.x + shopCard.size.x / 2, -i * cardSize.y - shift.y, 0);
+                    card.transform.localScale = Vector3.one;
+                    card.transform.localPosition = new Vector3(j * cardSize.x + shift.x + shopCard.size.x / 2, -i * cardSize.y - shift.y, 0);
 
-                    temp.SetButtonView(true);
+                    card.SetButtonView(true);
 
-                    SkinController.SkinPartInfo curInfo = Singleton<SkinController>.Instance.GetSkinPart(temp.skinID);
+                    SkinController.SkinPartInfo curInfo = Singleton<SkinController>.Instance.GetSkinPart(card.skinID);
 
                     // Sort key: real money weighted by 35000, gems converted at gemsToSoul, plus
                     // souls, so paid items sort after currency ones.
-                    temp.fixedPrice = (int)(curInfo.shopInfo.money * (35000) + curInfo.shopInfo.gemsBoost * PlayerInfo.gemsToSoul + curInfo.shopInfo.souls);
+                    card.fixedPrice = (int)(curInfo.shopInfo.money * (35000) + curInfo.shopInfo.gemsBoost * PlayerInfo.gemsToSoul + curInfo.shopInfo.souls);
 
                     // Throws if two hats share a skinID, since Dictionary.Add rejects duplicate
                     // keys.
-                    cardsBySkinID.Add(temp.skinID, temp);
+                    cardsBySkinID.Add(card.skinID, card);
                 }
             }
         }

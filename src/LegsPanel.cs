@@ -20,42 +20,42 @@ public class LegsPanel : HatPanel {
         this.cardSize = cardSize;
         this.shift = shift;
 
-        int iterVirtual = 0;
+        int cardCounter = 0;
         for (int i = 0; i < cardsH; i++)
         {
             for (int j = 0; j < cardsW; j++)
             {
-                iterVirtual++;
-                if (iterVirtual <= maxCard)
+                cardCounter++;
+                if (cardCounter <= maxCard)
                 {
-                    ShopCard temp = Instantiate(shopCard);
+                    ShopCard card = Instantiate(shopCard);
 
-                    shopCards[j][i] = temp;
+                    shopCards[j][i] = card;
 
-                    temp.cardType = ShopCard.CardType.TYPE_PART;
-                    temp.subType = 3;
+                    card.cardType = ShopCard.CardType.TYPE_PART;
+                    card.subType = 3;
 
                     // Cards are filled in order of leg index, then re-sorted by price.
-                    temp.skinID = Singleton<SkinController>.Instance.GetLegs(iterVirtual - 1).skinID;
-                    temp.index = new Vector2(j, i);
+                    card.skinID = Singleton<SkinController>.Instance.GetLegs(cardCounter - 1).skinID;
+                    card.index = new Vector2(j, i);
 
-                    temp.onPressCallback = onPressCallback;
+                    card.onPressCallback = onPressCallback;
 
-                    temp.transform.SetParent(shopBack);
+                    card.transform.SetParent(shopBack);
 
-                    temp.transform.localScale = Vector3.one;
-                    temp.transform.localPosition = new Vector3(j * cardSize.x + shift.x + shopCard.size.x / 2, -i * cardSize.y - shift.y, 0);
+                    card.transform.localScale = Vector3.one;
+                    card.transform.localPosition = new Vector3(j * cardSize.x + shift.x + shopCard.size.x / 2, -i * cardSize.y - shift.y, 0);
 
-                    temp.SetButtonView(true);
+                    card.SetButtonView(true);
 
-                    SkinController.SkinPartInfo curInfo = Singleton<SkinController>.Instance.GetSkinPart(temp.skinID);
+                    SkinController.SkinPartInfo curInfo = Singleton<SkinController>.Instance.GetSkinPart(card.skinID);
 
                     // Same price key as hats: money weighted by 35000, plus gems as souls, plus
                     // souls.
-                    temp.fixedPrice = (int)(curInfo.shopInfo.money * (35000) + curInfo.shopInfo.gemsBoost * PlayerInfo.gemsToSoul + curInfo.shopInfo.souls);
+                    card.fixedPrice = (int)(curInfo.shopInfo.money * (35000) + curInfo.shopInfo.gemsBoost * PlayerInfo.gemsToSoul + curInfo.shopInfo.souls);
 
                     // Duplicate skinIDs make Dictionary.Add throw.
-                    cardsBySkinID.Add(temp.skinID, temp);
+                    cardsBySkinID.Add(card.skinID, card);
                 }
             }
         }

@@ -61,16 +61,16 @@ public class DailyPopUp : PopUp {
         // Panels are only added, never removed, so reopening reuses the ones built before.
         while (dailyPanels.Count < rewardsCount)
         {
-            DailyPanel tepm = Instantiate(dailyPanel);
-            tepm.transform.SetParent(daylyPnaleholder);
-            tepm.transform.localPosition = Vector3.zero;
-            tepm.transform.localScale = Vector3.one;
-            tepm.transform.localRotation = Quaternion.identity;
+            DailyPanel panel = Instantiate(dailyPanel);
+            panel.transform.SetParent(daylyPnaleholder);
+            panel.transform.localPosition = Vector3.zero;
+            panel.transform.localScale = Vector3.one;
+            panel.transform.localRotation = Quaternion.identity;
 
-            tepm.myResctTreansform.anchorMin = new Vector2(0.5f, 0.5f);
-            tepm.myResctTreansform.anchorMax = new Vector2(0.5f, 0.5f);
+            panel.myResctTreansform.anchorMin = new Vector2(0.5f, 0.5f);
+            panel.myResctTreansform.anchorMax = new Vector2(0.5f, 0.5f);
 
-            dailyPanels.Add(tepm);
+            dailyPanels.Add(panel);
         }
 
         for (int i = 0; i < rewardsCount;i++)

@@ -15,8 +15,8 @@ public class FinishPanel : MonoBehaviour {
     void OnShowCheck() {
         var showPanel = true;
         foreach (var player in Singleton<PhotonController>.Instance.players) {
-            var encapuslas = player.Value;
-            if (encapuslas.characterState != CharAvatar.CharacterState.FINISH) {
+            var avatar = player.Value;
+            if (avatar.characterState != CharAvatar.CharacterState.FINISH) {
                 showPanel = false;
                 break;
             }

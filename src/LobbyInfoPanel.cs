@@ -32,10 +32,10 @@ public class LobbyInfoPanel : Photon.MonoBehaviour
 		userNameText.text = photonLobbyData.userNameText;
 		color.color = photonLobbyData.color;
 		photonId = photonID;
-		bool b = false;
-		float w = Utils.GetWidth(userNameText, out b) * userNameText.rectTransform.localScale.x;
+		bool measured = false;
+		float nameWidth = Utils.GetWidth(userNameText, out measured) * userNameText.rectTransform.localScale.x;
 		// The colour marker sits 23 units left of the centred name's left edge.
-		color.rectTransform.anchoredPosition = new Vector2(userNameText.rectTransform.anchoredPosition.x - w / 2 - 23, color.rectTransform.anchoredPosition.y);
+		color.rectTransform.anchoredPosition = new Vector2(userNameText.rectTransform.anchoredPosition.x - nameWidth / 2 - 23, color.rectTransform.anchoredPosition.y);
 		// Unknown device codes leave the previous label in place.
 		switch (photonLobbyData.deviceName)
 		{
@@ -59,10 +59,10 @@ public class LobbyInfoPanel : Photon.MonoBehaviour
 		// in the dictionary's iteration order.
 		if (charMesh != null && photonLobbyData.skinParts != null && charMesh.skinIdParts.Count == photonLobbyData.skinParts.Length)
 		{
-			int g = 0;
+			int partIndex = 0;
 			foreach (var pair in charMesh.skinIdParts)
 			{
-				if (pair.Value != photonLobbyData.skinParts[g++])
+				if (pair.Value != photonLobbyData.skinParts[partIndex++])
 				{
 					recreatemesh = true;
 					break;

@@ -26,8 +26,8 @@ public class LoadingBar : MonoBehaviour {
 		{
 			gameObject.SetActive(true);
 
-			float w = backGround.sizeDelta.x;
-			progressBar.sizeDelta = new Vector2(w * _progress,progressBar.sizeDelta.y);
+			float fullWidth = backGround.sizeDelta.x;
+			progressBar.sizeDelta = new Vector2(fullWidth * _progress,progressBar.sizeDelta.y);
 		}
 	}
 }

@@ -18,7 +18,7 @@ public class KillingStatusText : MonoBehaviour
 	public Image plane;
 	public Color[] statusColors;
 	private CanvasGroup canvasGroup;
-	private float t = 0;
+	private float lifeTime = 0;
 	public bool wasRemove;
 
 	void Awake()
@@ -49,18 +49,18 @@ public class KillingStatusText : MonoBehaviour
 
 		canvasGroup.alpha = 0;
 		myRectTransform.anchoredPosition = new Vector2(myRectTransform.anchoredPosition.x, startAt);
-		t = 0;
+		lifeTime = 0;
 		wasRemove = false;
 	}
 
 	void Update()
 	{
-		t += Time.deltaTime;
+		lifeTime += Time.deltaTime;
 		if (wasRemove)
 		{
 			// A line flagged on arrival at t 0 is removed after 5.55 s; an unflagged one flags
 			// itself at 4 s and its t keeps running, so it goes almost at once.
-			if (t > 5.55f)
+			if (lifeTime > 5.55f)
 			{
 				kPanel.Remove(this);
 				wasRemove = true;
@@ -71,7 +71,7 @@ public class KillingStatusText : MonoBehaviour
 		}
 		else
 		{
-			if (t > 4f)
+			if (lifeTime > 4f)
 			{
 				wasRemove = true;
 

@@ -14,7 +14,7 @@ public class CharPanel : MonoBehaviour {
 
     [SerializeField]
     protected GameObject greenArrow;
-    private StatFinPanel fp;
+    private StatFinPanel resultsPanel;
     [SerializeField]
     private RectTransform arrowHolder;
     [SerializeField]
@@ -90,9 +90,9 @@ public class CharPanel : MonoBehaviour {
     public void SetFinishData(int trophy, int add, int souls, int gems, int death, int kills, float timeMilis, bool isLocal, int place)
     {
         // A repeated call replaces the earlier results panel rather than stacking another one.
-        if (fp != null)
+        if (resultsPanel != null)
         {
-            Destroy(fp.gameObject);
+            Destroy(resultsPanel.gameObject);
         }
         tropyholder.gameObject.SetActive(true);
         tropyholder.SetTrigger("Show");
@@ -104,16 +104,16 @@ public class CharPanel : MonoBehaviour {
         arrowHolder.anchoredPosition = new Vector2(0f, 0.518f);
 
         GameMenu gameMenu = (GameMenu)Singleton<GUIController>.Instance.GetMenu(AbstractMenu.MenuListID.GAME);
-        fp = Instantiate<StatFinPanel>(gameMenu.statFinPanel);
-        fp.gameObject.SetActive(true);
-        fp.transform.SetParent(this.transform);
+        resultsPanel = Instantiate<StatFinPanel>(gameMenu.statFinPanel);
+        resultsPanel.gameObject.SetActive(true);
+        resultsPanel.transform.SetParent(this.transform);
         // The prefab's scale is set again after parenting.
-        fp.transform.localScale = gameMenu.statFinPanel.transform.localScale;
-        RectTransform fpRect = fp.GetComponent<RectTransform>();
+        resultsPanel.transform.localScale = gameMenu.statFinPanel.transform.localScale;
+        RectTransform resultsRect = resultsPanel.GetComponent<RectTransform>();
         // Subtracting shiftByScale undoes the scale shift that FixPosByParentScale applied to this
         // panel.
-        fpRect.anchoredPosition = new Vector2(0f, posByPlace[Mathf.Clamp(place, 0, posByPlace.Length - 1)] - shiftByScale);
+        resultsRect.anchoredPosition = new Vector2(0f, posByPlace[Mathf.Clamp(place, 0, posByPlace.Length - 1)] - shiftByScale);
         // The place here is zero-based; the results panel gets it one-based.
-        fp.SetFinishData(souls, gems, death, kills, timeMilis, isLocal, place + 1);
+        resultsPanel.SetFinishData(souls, gems, death, kills, timeMilis, isLocal, place + 1);
     }
 }

@@ -105,14 +105,14 @@ public class CustomScroller : MonoBehaviour, IPointerDownHandler,  IPointerUpHan
 				
 				// Last-frame vertical speed, clamped to ±1 and doubled, added to the release
 				// target as a small fling.
-				float cnSpd = 2f * Mathf.Clamp((touch.y - lastTouch.y) * 1f, -1f, 1f);
+				float flingSpeed = 2f * Mathf.Clamp(touch.y - lastTouch.y, -1f, 1f);
 				
 				lastTouch = touch;
 				
 				Vector3 newPos = this.transform.position;
 				newPos.y = Mathf.Lerp(newPos.y, startMenuPos.y + (touch.y - startPos.y), lerping);
 				transform.position = newPos;
-				slidingEndShift = startMenuPos - startPos + touch + new Vector2(0f, cnSpd);
+				slidingEndShift = startMenuPos - startPos + touch + new Vector2(0f, flingSpeed);
 			}
 		} else if(isSlidingEnd) {
 			pressTime += Time.deltaTime;
@@ -165,8 +165,8 @@ public class CustomScroller : MonoBehaviour, IPointerDownHandler,  IPointerUpHan
 		
         // Only counts as a tap if the content moved less than allowingTapShift since the press.
         if (Mathf.Abs(startMenuPos.y - newPos.y) < this.allowingTapShift) {
-			float minSqSqr = 2147483647f;
-			Vector2 newPos2 = (Vector2)this.transform.InverseTransformPoint(Singleton<GUIController>.Instance.guiCamera.ScreenToWorldPoint(Input.mousePosition));
+			float minDistanceSq = int.MaxValue;
+			Vector2 touchPos = (Vector2)this.transform.InverseTransformPoint(Singleton<GUIController>.Instance.guiCamera.ScreenToWorldPoint(Input.mousePosition));
 			Transform childClosestTo = null;
 			RectTransform recttransform = GetComponent<RectTransform>();
 			foreach(RectTransform child in recttransform) {
@@ -174,10 +174,9 @@ public class CustomScroller : MonoBehaviour, IPointerDownHandler,  IPointerUpHan
 				// Measures to the vertical centre of each card, taking the local position as the
 				// card's top edge.
 				refPos.y -= child.sizeDelta.y / 2;
-				Vector2 tRet = newPos2 - refPos;
-                float dSq = tRet.sqrMagnitude;
-				if (dSq < minSqSqr) {
-					minSqSqr = dSq;
+                float dSq = (touchPos - refPos).sqrMagnitude;
+				if (dSq < minDistanceSq) {
+					minDistanceSq = dSq;
 					childClosestTo = child;
 				}
 			}

@@ -233,7 +233,7 @@ public class CardPanel : MonoBehaviour {
                 // The counter is 1-based, so card IDs run from 0 to maxCard-1 in row order. They
                 // index charAvatars in GetFixShop.
                 if (++counter <= maxCard) {
-                    ShopCard card = GameObject.Instantiate(shopCard) as ShopCard;
+                    ShopCard card = GameObject.Instantiate(shopCard);
                     shopCards[cardX][cardY] = card;
                     card.skinID = counter - 1;
                     card.index = new Vector2(cardX, cardY);

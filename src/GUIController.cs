@@ -67,7 +67,7 @@ public class GUIController : Singleton<GUIController> {
     }
 
     public void CreateBuyParticle(Color color) {
-        var buyPart = (PSelfDestroy)Instantiate(buyParticle);
+        var buyPart = Instantiate(buyParticle);
         buyPart.GetComponent<ParticleSystem>().startColor = color;
         // Passing false keeps the particle's local offset under the character mesh holder rather
         // than its world position.

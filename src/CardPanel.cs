@@ -181,18 +181,16 @@ public class CardPanel : MonoBehaviour {
         // Runs once. With zero cards it returns before the division by the column count.
         if (isBuilded || count == 0)
             return;
-        int skins = count;
-        float maxWidth = width;
         float cardWidth = shopCard.size.x;
         float cardHeight = shopCard.size.y;
-        float columnsFit = maxWidth / cardWidth;
+        float columnsFit = width / cardWidth;
         int cardsW = (int)columnsFit;//Скок умещается по ширине меню
         // A column is added when more than 0.6 of a card is left over: 1000 over 300 gives 3.33,
         // which stays 3, while 1000 over 270 gives 3.70, which becomes 4.
         if (columnsFit % 1 > 0.6f)
             cardsW = (int)Math.Ceiling(columnsFit);
         // For example, 10 cards in 3 columns give 4 rows. Slots past the last card stay null.
-        int cardsH = (int)Mathf.Ceil(skins / (float)cardsW);
+        int cardsH = (int)Mathf.Ceil(count / (float)cardsW);
         shopCards = new ShopCard[cardsW][];
         for (int w = 0; w < shopCards.Length; w++) { shopCards[w] = new ShopCard[cardsH]; }
         float y = 15 + 11; //Y в позиции верхнего магазина
@@ -201,7 +199,7 @@ public class CardPanel : MonoBehaviour {
         float x = shopBack.rect.width / 2 - (cardsW * cardWidth) / 2;//Опять же для обертывания на случай меньшего экрана и для раположения в самом центре высоким I
         // CreateShopCards returns the y of the lowest card, which is negative, so the sign is
         // flipped to get the content height.
-        float height = -CreateShopCards(cardsW, cardsH, skins, new Vector2(cardWidth, cardHeight), new Vector2(x, y));
+        float height = -CreateShopCards(cardsW, cardsH, count, new Vector2(cardWidth, cardHeight), new Vector2(x, y));
         cardPanelMask.sizeDelta = new Vector2((x < 0 ? -x * 2 : 0), cardPanelMask.sizeDelta.y);
         Vector2 size = shopBack.sizeDelta;
         shopBack.anchoredPosition = new Vector2(x > 0 ? shopBack.anchoredPosition.x : -x, shopBack.anchoredPosition.y);

@@ -206,8 +206,8 @@ public class CardPanel : MonoBehaviour {
         shopBack.sizeDelta = new Vector2((size.x), height + shopCard.size.y + 250f);
         isBuilded = true;
         float glowAdd = 5;
-        (glowImage.rectTransform.anchoredPosition) = new Vector2(x + glowAdd + (x < 0 ? -x : 0), glowImage.rectTransform.anchoredPosition.y);
-        (glowImage.rectTransform.sizeDelta) = new Vector2(cardsW * cardWidth - glowAdd * 2, glowImage.rectTransform.sizeDelta.y);
+        glowImage.rectTransform.anchoredPosition = new Vector2(x + glowAdd + (x < 0 ? -x : 0), glowImage.rectTransform.anchoredPosition.y);
+        glowImage.rectTransform.sizeDelta = new Vector2(cardsW * cardWidth - glowAdd * 2, glowImage.rectTransform.sizeDelta.y);
         CheckShopGlow();
         if (slideLockSide == -1) {
             cardPanelMask.sizeDelta = new Vector2(cardPanelMask.sizeDelta.x + 15f * 4, cardPanelMask.sizeDelta.y);

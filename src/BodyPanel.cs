@@ -50,8 +50,7 @@ public class BodyPanel : HatPanel
 
                     card.SetButtonView(true);
 
-                    SkinController.SkinPartInfo skinPart;
-                    skinPart = Singleton<SkinController>.Instance.GetSkinPart(card.skinID);
+                    SkinController.SkinPartInfo skinPart = Singleton<SkinController>.Instance.GetSkinPart(card.skinID);
                     // Price combines money at 35000 per unit, gems converted by gemsToSoul, and
                     // souls, so cards of different currencies can be sorted on one scale.
                     card.fixedPrice = (int)((IntEnc)(skinPart.shopInfo.money * 35000f) + (IntEnc)skinPart.shopInfo.gemsBoost * PlayerInfo.gemsToSoul + skinPart.shopInfo.souls);

@@ -330,12 +330,12 @@ public class CardPanel : MonoBehaviour {
     }
 
     public void SellectCard(bool forceUpd, params int[] skinIDs) {
-        int maxCards = 0;
+        int openedCards = 0;
         if (skinIDs.Length > 0) {
             // Every ID selects its own card and deselects all others, so only the last ID ends up
             // selected. The callback still fires once for each ID.
-            for (int a = 0; a < skinIDs.Length; a++) {
-                int skinID = skinIDs[a];
+            for (int i = 0; i < skinIDs.Length; i++) {
+                int skinID = skinIDs[i];
                 foreach (var item in cardsBySkinID) {
                     if (item.Key == skinID) {
                         item.Value.Sellect(forceUpd);
@@ -351,17 +351,17 @@ public class CardPanel : MonoBehaviour {
             }
             if (collectCounter != null) {
                 foreach (var item in cardsBySkinID) {
-                    if (item.Value.isOpened) maxCards++;
+                    if (item.Value.isOpened) openedCards++;
                 }
             }
         } else {
             foreach (var item in cardsBySkinID) {
                 item.Value.DeSellect();
-                if (item.Value.isOpened) maxCards++;
+                if (item.Value.isOpened) openedCards++;
             }
         }
         if (collectCounter != null)
-            collectCounter.text = "" + maxCards + "/" + cardsBySkinID.Count;
+            collectCounter.text = "" + openedCards + "/" + cardsBySkinID.Count;
     }
 
 

@@ -40,8 +40,8 @@ public class KillingStatusText : MonoBehaviour
 		float arrowIcoWidth = arrowIco.rectTransform.sizeDelta.x;
 		// Elements are laid out right to left from the victim name, each 5 units apart.
 		who.rectTransform.anchoredPosition = new Vector2(-15, who.rectTransform.anchoredPosition.y);
-		bool needSpacenot = false;
-		float whoW = Utils.GetWidth(who, out needSpacenot) - who.rectTransform.anchoredPosition.x;
+		bool measured = false;
+		float whoW = Utils.GetWidth(who, out measured) - who.rectTransform.anchoredPosition.x;
 		float killIcoW = killIco.rectTransform.sizeDelta.x * killIco.rectTransform.localScale.x;
 		arrowIco.rectTransform.anchoredPosition = new Vector2(-whoW - 5, arrowIco.rectTransform.anchoredPosition.y);
 		killIco.rectTransform.anchoredPosition = new Vector2(arrowIco.rectTransform.anchoredPosition.x - arrowIcoWidth - 5, killIco.rectTransform.anchoredPosition.y);

@@ -168,7 +168,6 @@ public class CustomScroller : MonoBehaviour, IPointerDownHandler,  IPointerUpHan
 			float minDistanceSq = int.MaxValue;
 			Vector2 touchPos = (Vector2)this.transform.InverseTransformPoint(Singleton<GUIController>.Instance.guiCamera.ScreenToWorldPoint(Input.mousePosition));
 			Transform childClosestTo = null;
-			RectTransform recttransform = GetComponent<RectTransform>();
 			foreach(RectTransform child in recttransform) {
 				Vector2 refPos = (Vector2)child.transform.localPosition;
 				// Measures to the vertical centre of each card, taking the local position as the

@@ -18,7 +18,7 @@ public class KillingStatusText : MonoBehaviour
 	public Image plane;
 	public Color[] statusColors;
 	private CanvasGroup canvasGroup;
-	private float t = 0;
+	private float lifeTime = 0;
 	public bool wasRemove;
 
 	void Awake()
@@ -40,8 +40,8 @@ public class KillingStatusText : MonoBehaviour
 		float arrowIcoWidth = arrowIco.rectTransform.sizeDelta.x;
 		// Elements are laid out right to left from the victim name, each 5 units apart.
 		who.rectTransform.anchoredPosition = new Vector2(-15, who.rectTransform.anchoredPosition.y);
-		bool needSpacenot = false;
-		float whoW = Utils.GetWidth(who, out needSpacenot) - who.rectTransform.anchoredPosition.x;
+		bool measured = false;
+		float whoW = Utils.GetWidth(who, out measured) - who.rectTransform.anchoredPosition.x;
 		float killIcoW = killIco.rectTransform.sizeDelta.x * killIco.rectTransform.localScale.x;
 		arrowIco.rectTransform.anchoredPosition = new Vector2(-whoW - 5, arrowIco.rectTransform.anchoredPosition.y);
 		killIco.rectTransform.anchoredPosition = new Vector2(arrowIco.rectTransform.anchoredPosition.x - arrowIcoWidth - 5, killIco.rectTransform.anchoredPosition.y);
@@ -49,18 +49,18 @@ public class KillingStatusText : MonoBehaviour
 
 		canvasGroup.alpha = 0;
 		myRectTransform.anchoredPosition = new Vector2(myRectTransform.anchoredPosition.x, startAt);
-		t = 0;
+		lifeTime = 0;
 		wasRemove = false;
 	}
 
 	void Update()
 	{
-		t += Time.deltaTime;
+		lifeTime += Time.deltaTime;
 		if (wasRemove)
 		{
 			// A line flagged on arrival at t 0 is removed after 5.55 s; an unflagged one flags
 			// itself at 4 s and its t keeps running, so it goes almost at once.
-			if (t > 5.55f)
+			if (lifeTime > 5.55f)
 			{
 				kPanel.Remove(this);
 				wasRemove = true;
@@ -71,7 +71,7 @@ public class KillingStatusText : MonoBehaviour
 		}
 		else
 		{
-			if (t > 4f)
+			if (lifeTime > 4f)
 			{
 				wasRemove = true;
 

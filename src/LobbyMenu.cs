@@ -377,7 +377,7 @@ public class LobbyMenu : AbstractMenu {
 
 		IMChallange challange = Singleton<MTaskController>.Instance.GetChallange (challangeCount ++);
 		if (challange != null) {
-			lastMess = Instantiate(messprefab) as TopPopChallangeMess;
+			lastMess = Instantiate(messprefab);
 			lastMess.willCached = false;
 			// The first two messages last 5 seconds, later ones 10.
 			challange.GenerateTopMess (lastMess, challangeCount <= 2 ? 5f : 10f);
@@ -532,7 +532,7 @@ public class LobbyMenu : AbstractMenu {
 		foreach(KeyValuePair<int, CharAvatar> kvp in Singleton<PhotonController>.Instance.players) {
 			LobbyInfoPanel panel = null;
 			if (!panels.TryGetValue (kvp.Value.photonID, out panel)) {
-				panel = Instantiate(lobbyInfoPanelPrefab) as LobbyInfoPanel;
+				panel = Instantiate(lobbyInfoPanelPrefab);
 
 				panels.Add(kvp.Value.photonID, panel);
 				panel.transform.SetParent( transform, false );
@@ -557,7 +557,7 @@ public class LobbyMenu : AbstractMenu {
 		for (; counter < roomSize; counter ++) {
 			LobbyInfoPanel panel = null;
 			if (!panels.TryGetValue (-counter, out panel)) {
-				panel = Instantiate(lobbyInfoPanelPrefab) as LobbyInfoPanel;
+				panel = Instantiate(lobbyInfoPanelPrefab);
 
 				panels.Add(-counter, panel);
 				panel.transform.SetParent( transform, false );

@@ -141,14 +141,14 @@ public class MChallange : IMChallange
             wasActivated = true;
             if (instantTaskRef)
             {
-                _taskRef = (MTask)GameObject.Instantiate((UnityEngine.Object)instantTaskRef);
+                _taskRef = GameObject.Instantiate(instantTaskRef);
                 _taskRef.transform.SetParent(holder);
                 _taskRef.SetSecParram(seccondParram);
                 _taskRef.name = _taskRef.name;
             }
             if (instantTsubTaskRef != null)
             {
-                _subTaskRef = (MSubTask)GameObject.Instantiate((UnityEngine.Object)instantTsubTaskRef);
+                _subTaskRef = GameObject.Instantiate(instantTsubTaskRef);
                 _subTaskRef.transform.SetParent(holder);
                 _subTaskRef.name = _subTaskRef.name;
             }

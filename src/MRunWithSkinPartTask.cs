@@ -33,9 +33,7 @@ public class MRunWithSkinPartTask : MTask
 	public override string GetMessage ()
 	{
 		CachedSecParram();
-		string ans = cachemess;
-		ans = message.Replace("{0}", ans);
-		return ans;
+		return message.Replace("{0}", cachemess);
 	}
 
 	/// <summary>
@@ -61,8 +59,6 @@ public class MRunWithSkinPartTask : MTask
 	public override string GetShortMessage ()
 	{
 		CachedSecParram();
-		string ans = cachemess;
-		ans = shortMessage.Replace("{0}", ans);
-		return ans;
+		return shortMessage.Replace("{0}", cachemess);
 	}
 }

@@ -418,8 +418,7 @@ public class MTaskController : Singleton<MTaskController>
         for (int i = 0; i < challangeCount; i++)
         {
             int type = SPlayerPrefs.GetInt(i + "type");
-            int type2 = type;
-            switch (type2)
+            switch (type)
             {
                 // Only type 0 is restored; other stored types are dropped.
                 case 0: //basic mtask

@@ -262,7 +262,7 @@ public class PlayerInfo : Singleton<PlayerInfo> {
                 skinParts.Clear();
                 for (int i = 0; i < skinPartsCount; i++) {
                     SkinController.SkinPartType type = (SkinController.SkinPartType)(int)IntEnc.DeSerializeFromStr("skin_t" + i, -1);
-                    int skin = (int)IntEnc.DeSerializeFromStr("skin" + i, -1);
+                    int skin = IntEnc.DeSerializeFromStr("skin" + i, -1);
                     // Entries with a negative skin ID are dropped. Add would throw on a repeated
                     // part type, but Serrialize writes each type once.
                     if (skin >= 0) {
@@ -405,7 +405,6 @@ public class PlayerInfo : Singleton<PlayerInfo> {
     /// </summary>
     public int[] GetSkinParts(params SkinController.SkinPartType[] skinPartMask) {
         List<int> skinsParts = new List<int>();
-        int counter = 0;
         foreach (var skin in skinParts) {
             bool apply = false;
             for (int i = 0; i < skinPartMask.Length; i++) {

@@ -51,8 +51,7 @@ public class PopUpController : Singleton<PopUpController>
 
     public BaseEventData BuildBaseEventData()
     {
-        var eventData = new BaseEventData(eventSystem);
-        return eventData;
+        return new BaseEventData(eventSystem);
     }
 
     public void ShowDefaultPopUp(PopUp.PopUpCallBack pOnOkPress, PopUp.PopUpCallBack pOnCancelPress, PopUp.PopUpCallBack pOnClosePress, string contentStr)

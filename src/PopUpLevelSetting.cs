@@ -122,7 +122,7 @@ public class PopUpLevelSetting : PopUp
 		levelNextText.text =  LocalizationController.Instance.GetStr("LVL_SHORT") + " " + ( cachedlevel +1 ).ToString();
 		levelProgressText.text = cachedStars+" / "+cachedTotal;
 		// Never below 0.005 so the bar stays visible at zero; a total of 0 shows full.
-		levelProgressBar.fillAmount = Mathf.Max(cachedTotal == 0 ? 1 : Mathf.Clamp01((float)cachedStarsF/ cachedTotal),0.005f);
+		levelProgressBar.fillAmount = Mathf.Max(cachedTotal == 0 ? 1 : Mathf.Clamp01(cachedStarsF/ cachedTotal),0.005f);
 		sparc.anchoredPosition = new Vector2(progressBarHolder.rect.width *  levelProgressBar.fillAmount, 0);
 	}
 

@@ -208,10 +208,10 @@ public class MTaskController : Singleton<MTaskController>
         {
             //predefine levelRewards
 
-            MReward SRwd31 = new MReward(MReward.Type.SOUL, 100 * 2);
-            MReward SRwd32 = new MReward(MReward.Type.TROPHY, 5);
-            MReward SRwd34 = new MReward(MReward.Type.GEMS, 1);
-            predefineRewards[2] = new MReward[] { SRwd31, SRwd32, SRwd34 };
+            MReward rewardSouls = new MReward(MReward.Type.SOUL, 100 * 2);
+            MReward rewardTrophy = new MReward(MReward.Type.TROPHY, 5);
+            MReward rewardGems = new MReward(MReward.Type.GEMS, 1);
+            predefineRewards[2] = new MReward[] { rewardSouls, rewardTrophy, rewardGems };
         }
 
         MReward[] output = null;
@@ -379,13 +379,13 @@ public class MTaskController : Singleton<MTaskController>
         {
             usedForTaskId.RemoveAt(0);
         }
-        MChallange output1 = new MChallange(viewLevel, cachedTasks[taskId], null, local, resultStar);
-        output1.Activate(taskHolder);
-        output1.GenSecParram();
+        MChallange newChallange = new MChallange(viewLevel, cachedTasks[taskId], null, local, resultStar);
+        newChallange.Activate(taskHolder);
+        newChallange.GenSecParram();
 
 
-        Debug.Log("new challange: v=" + output1.value + " l=" + output1.limmit + " txt=" + output1.GetMessage());
-        return output1;
+        Debug.Log("new challange: v=" + newChallange.value + " l=" + newChallange.limmit + " txt=" + newChallange.GetMessage());
+        return newChallange;
     }
 
     public void BeginRace()
@@ -427,9 +427,9 @@ public class MTaskController : Singleton<MTaskController>
             }
         }
 
-        int cls_c = PlayerPrefs.GetInt("clst_c");
-        challangeLinearStack = new List<int>(cls_c);
-        for (int i = 0; i < cls_c; i++)
+        int stackCount = PlayerPrefs.GetInt("clst_c");
+        challangeLinearStack = new List<int>(stackCount);
+        for (int i = 0; i < stackCount; i++)
         {
             challangeLinearStack.Add(PlayerPrefs.GetInt("clst" + i, -1));
         }
@@ -486,11 +486,11 @@ public class MTaskController : Singleton<MTaskController>
     {
         SPlayerPrefs.SetInt("rewardsTotal", rewardsTotal);
         SPlayerPrefs.SetString("nextDailyTime", nextUtcDailyTime.Ticks.ToString());
-        int i1 = 0;
+        int challangeId = 0;
         PlayerPrefs.SetInt("chall", currentChallanges.Count);
         foreach (var challange in currentChallanges)
         {
-            challange.Serialize(i1++);
+            challange.Serialize(challangeId++);
         }
 
         PlayerPrefs.SetInt("clst_c", challangeLinearStack.Count);
@@ -592,9 +592,9 @@ public class MTaskController : Singleton<MTaskController>
     {
         OnEndRound();
         ReplaceCompletedChallanges();
-        PopUpLevelSetting temppopup = (PopUpLevelSetting)Singleton<PopUpController>.Instance.ShowPopUp("LevelSetting");
-        temppopup.UpdateNoAnim();
-        temppopup.ForceClose();
+        PopUpLevelSetting levelSetting = (PopUpLevelSetting)Singleton<PopUpController>.Instance.ShowPopUp("LevelSetting");
+        levelSetting.UpdateNoAnim();
+        levelSetting.ForceClose();
 
 
     }

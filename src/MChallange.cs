@@ -191,11 +191,11 @@ public class MChallange : IMChallange
         starReward = SPlayerPrefs.GetInt(sID + "starReward");
         isCompleted = SPlayerPrefs.GetInt(sID + "isCompleted") == 1;
         isPerRound = SPlayerPrefs.GetInt(sID + "isPerRound") == 1;
-        int taskRef = SPlayerPrefs.GetInt(sID + "taskRef");
-        int subTaskRef = SPlayerPrefs.GetInt(sID + "subTaskRef");
+        int taskLoadID = SPlayerPrefs.GetInt(sID + "taskRef");
+        int subTaskLoadID = SPlayerPrefs.GetInt(sID + "subTaskRef");
         isFirstShow = PlayerPrefs.GetInt(sID + "ihs", 0) == 1;
         isSkipForeReward = PlayerPrefs.GetInt(sID + "isfr", 0) == 1;
-        Singleton<MTaskController>.Instance.AttachTaskSubTask(this, taskRef, subTaskRef);
+        Singleton<MTaskController>.Instance.AttachTaskSubTask(this, taskLoadID, subTaskLoadID);
     }
 
     public virtual IMChallange Copy()
@@ -274,17 +274,17 @@ public class MChallange : IMChallange
 
         // A negative stored value is reset to 0 before the addition.
         if (value < 0) value = 0;
-        bool fr = false;
+        bool showMess = false;
         if (!isFirstShow)
         {
-            fr = true;
+            showMess = true;
             isFirstShow = true;
         }
         if (!isFullShow)
         {
             if (value + v >= limmit)
             {
-                fr = true;
+                showMess = true;
                 isFullShow = true;
             }
         }
@@ -292,7 +292,7 @@ public class MChallange : IMChallange
         // A pop-up shows on the first change after each round starts, on the change that first
         // reaches the goal, and on every change while the goal is no more than forceShowLimmit and
         // not yet reached.
-        if (fr || (limmit <= _taskRef.forceShowLimmit && !isFullShow))
+        if (showMess || (limmit <= _taskRef.forceShowLimmit && !isFullShow))
             GenerateTopMess();
         // Progress is capped at the goal. Stars are paid only on the first completion, so later
         // additions and repeated Skip calls pay nothing.

@@ -56,7 +56,7 @@ public class LobbyMenu : AbstractMenu {
 	private bool isBotReloaded = false;
 	private bool cachedOfflineState = false;
 	private float reconnecting = 0;
-	private float cached = 0;
+	private float cachedWaitDuration = 0;
 
 	[SerializeField]
 	private Vector2 addBotTresholdRange = new Vector2(1f,4f);
@@ -70,7 +70,7 @@ public class LobbyMenu : AbstractMenu {
 	public override void OnAwake() {
 		base.OnAwake ();
 		// Keeps the inspector wait time so Show can restore it each time the lobby opens.
-		cached = waitDuration;
+		cachedWaitDuration = waitDuration;
 	}
 
 	private int showBanerEvery = 1;
@@ -96,7 +96,7 @@ public class LobbyMenu : AbstractMenu {
 		levelPreview.sprite = null;
 
 		SetOfflineModeMenuActive (false);
-		waitDuration = cached;
+		waitDuration = cachedWaitDuration;
 		base.Show ();
 
 		isBotReloaded = false;
@@ -146,8 +146,8 @@ public class LobbyMenu : AbstractMenu {
 		if( PhotonNetwork.connectionStateDetailed != ClientState.PeerCreated ) {
 			if( onlineModeMenu.gameObject.activeSelf && PhotonNetwork.isMasterClient ) {
 				if(!Singleton<PhotonController>.Instance.offlineMode || (Singleton<PhotonController>.Instance.ccuMode && Singleton<PhotonController>.Instance.networkTest.isNetworkAwailable ) ) {
-					int _rcount = Random.Range(1, 3);
-					for(int i = 0; i < _rcount; i ++) {
+					int botCount = Random.Range(1, 3);
+					for(int i = 0; i < botCount; i ++) {
 						AddVirtualRandomPlayer(false);
 					}
 				}

@@ -64,8 +64,8 @@ public class PopUp : MonoBehaviour
         {
             GUIController.Instance.OnPopUpPlay();
         }
-        var cached = !isShowed;
-        if (cached)
+        var willOpen = !isShowed;
+        if (willOpen)
         {
             gameObject.SetActive(true);
             if (myAnimation != null)
@@ -85,7 +85,7 @@ public class PopUp : MonoBehaviour
                 OnOpenEnd();
             }
         }
-        return cached;
+        return willOpen;
     }
 
     public virtual bool Close()
@@ -99,7 +99,7 @@ public class PopUp : MonoBehaviour
 
     public virtual bool ForceClose()
     {
-        var cached = isShowed;
+        var wasShowed = isShowed;
         if (isShowed)
         {
             if (myAnimation != null)
@@ -117,7 +117,7 @@ public class PopUp : MonoBehaviour
                 OnCloseEnd();
             }
         }
-        return cached;
+        return wasShowed;
     }
 
     /// <summary>

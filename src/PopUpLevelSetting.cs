@@ -88,12 +88,12 @@ public class PopUpLevelSetting : PopUp
 	{
 		transform.SetParent(holder);
 		transform.localScale = Vector3.one;
-		var rr = GetComponent<RectTransform>();
-		rr.sizeDelta = size;
-		rr.anchorMin = new Vector2(0.5f, 0.5f);
-		rr.anchorMax = new Vector2(0.5f, 0.5f);
-		rr.pivot = new Vector2(0.5f, 0.5f);
-		rr.anchoredPosition3D = Vector3.zero;
+		var rectTransform = GetComponent<RectTransform>();
+		rectTransform.sizeDelta = size;
+		rectTransform.anchorMin = new Vector2(0.5f, 0.5f);
+		rectTransform.anchorMax = new Vector2(0.5f, 0.5f);
+		rectTransform.pivot = new Vector2(0.5f, 0.5f);
+		rectTransform.anchoredPosition3D = Vector3.zero;
 	}
 
 	public void UpdateNoAnim()
@@ -270,10 +270,10 @@ public class PopUpLevelSetting : PopUp
 		}
 		// Panels are collected first because remove edits panels, which cannot change during its
 		// own enumeration.
-		foreach (var todes in toDestroyCache)
+		foreach (var toDestroy in toDestroyCache)
 		{
-			Destroy(panels[todes.Key].gameObject);
-			remove(todes.Key);
+			Destroy(panels[toDestroy.Key].gameObject);
+			remove(toDestroy.Key);
 		}
 
 		MTaskController.Instance.ReplaceCompletedChallanges();
@@ -306,9 +306,9 @@ public class PopUpLevelSetting : PopUp
 	void UpdateRebuild()
 	{
 		toDestroyCache.Clear();
-		foreach (var potoDes in panels)
+		foreach (var panel in panels)
 		{
-			toDestroyCache.Add(potoDes.Key, potoDes.Key);
+			toDestroyCache.Add(panel.Key, panel.Key);
 		}
 
 		for (int i = 0; i < activeChallanges.Count; i++)
@@ -332,14 +332,14 @@ public class PopUpLevelSetting : PopUp
 			toDestroyCache.Remove(chall);
 		}
 
-		foreach (var des in toDestroyCache)
+		foreach (var toDestroy in toDestroyCache)
 		{
 			ChallangePanel chalp = null;
-			if (panels.TryGetValue(des.Key, out chalp))
+			if (panels.TryGetValue(toDestroy.Key, out chalp))
 			{
 				Destroy(chalp.gameObject);
 			}
-			remove(des.Key);
+			remove(toDestroy.Key);
 		}
 	}
 
@@ -359,7 +359,7 @@ public class PopUpLevelSetting : PopUp
 		if (updateLevel)
 		{
 			var stars = (int)((int)(PlayerInfo.Instance.stars*10)/10f);
-			var cachelevel = PlayerInfo.Instance.level;
+			var playerLevel = PlayerInfo.Instance.level;
 			// Speed eases toward lerp and toward twice lerp near the end of the bar, so the last
 			// stars fill faster.
 			mylerp = Mathf.Lerp(mylerp, lerp, 0.05f);
@@ -367,7 +367,7 @@ public class PopUpLevelSetting : PopUp
 				mylerp = Mathf.Lerp(mylerp, 2 * lerp, 0.1f);
 
 
-			if (cachedlevel < cachelevel)
+			if (cachedlevel < playerLevel)
 			{
 				cachedTotal = PlayerInfo.Instance.GetlevelStarCost(cachedlevel);
 				// The +0.001 makes sure the lerp reaches the integer total rather than approaching

@@ -297,18 +297,18 @@ public class PlayerInfo : Singleton<PlayerInfo> {
 
         string userName = PhotonController.Instance.photonLobbyData.userNameText;
         // The {1} placeholder gets the next level, e.g. "8" for a level-7 player.
-        string level = (Singleton<PlayerInfo>.Instance.level + 1).ToString();
+        string nextLevel = (Singleton<PlayerInfo>.Instance.level + 1).ToString();
 
         string questMess = MTaskController.Instance.GetRndChallangeMess();
         string headTxt = LocalizationController.Instance.GetStr("NOTITY_HEADER");
         string[] notifycations = {
-            LocalizationController.Instance.GetStr("NOTIFY_1").Replace("{0}", userName).Replace("{1}", level),
-            LocalizationController.Instance.GetStr("NOTIFY_2").Replace("{0}", userName).Replace("{1}", level),
-            LocalizationController.Instance.GetStr("NOTIFY_3").Replace("{0}", userName).Replace("{1}", level),
-            LocalizationController.Instance.GetStr("NOTIFY_4").Replace("{0}", userName).Replace("{1}", level),
-            LocalizationController.Instance.GetStr("NOTIFY_5").Replace("{0}", userName).Replace("{1}", level),
-            LocalizationController.Instance.GetStr("NOTIFY_6").Replace("{0}", userName).Replace("{1}", level),
-            LocalizationController.Instance.GetStr("NOTIFY_7").Replace("{0}", userName).Replace("{1}", level),
+            LocalizationController.Instance.GetStr("NOTIFY_1").Replace("{0}", userName).Replace("{1}", nextLevel),
+            LocalizationController.Instance.GetStr("NOTIFY_2").Replace("{0}", userName).Replace("{1}", nextLevel),
+            LocalizationController.Instance.GetStr("NOTIFY_3").Replace("{0}", userName).Replace("{1}", nextLevel),
+            LocalizationController.Instance.GetStr("NOTIFY_4").Replace("{0}", userName).Replace("{1}", nextLevel),
+            LocalizationController.Instance.GetStr("NOTIFY_5").Replace("{0}", userName).Replace("{1}", nextLevel),
+            LocalizationController.Instance.GetStr("NOTIFY_6").Replace("{0}", userName).Replace("{1}", nextLevel),
+            LocalizationController.Instance.GetStr("NOTIFY_7").Replace("{0}", userName).Replace("{1}", nextLevel),
             LocalizationController.Instance.GetStr("NOTIFY_QUEST") + " " + questMess
         };
 
@@ -346,9 +346,9 @@ public class PlayerInfo : Singleton<PlayerInfo> {
 
         SPlayerPrefs.SetInt("openSkins", openCharacters.Count);
         int counter = 0;
-        foreach (var dict in openCharacters) {
-            SPlayerPrefs.SetInt("OpenSkinKey" + counter, dict.Key);
-            dict.Value.SerializeStr("OpenSkinValue" + counter);
+        foreach (var openCharacter in openCharacters) {
+            SPlayerPrefs.SetInt("OpenSkinKey" + counter, openCharacter.Key);
+            openCharacter.Value.SerializeStr("OpenSkinValue" + counter);
             counter++;
         }
 
@@ -360,10 +360,10 @@ public class PlayerInfo : Singleton<PlayerInfo> {
         // pairs under "skin_t<i>" and "skin<i>".
         UnityEngine.PlayerPrefs.SetInt("skins", skinParts.Count);
         counter = 0;
-        foreach (var dict in skinParts) {
-            IntEnc k = (int)dict.Key;
-            k.SerializeStr("skin_t" + counter);
-            dict.Value.SerializeStr("skin" + counter);
+        foreach (var skinPart in skinParts) {
+            IntEnc partType = (int)skinPart.Key;
+            partType.SerializeStr("skin_t" + counter);
+            skinPart.Value.SerializeStr("skin" + counter);
             counter++;
         }
 

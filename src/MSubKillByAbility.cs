@@ -19,10 +19,10 @@ public class MSubKillByAbility : MSubTask
 	{
 		base.Build();
 		vtoStrs.Clear();
-		foreach (var al in allowedAbility)
+		foreach (var abilityName in allowedAbility)
 		{
-			int id = Singleton<AbilitiesController>.Instance.GetAbilityID(al);
-			vtoStrs.Add(id, al);
+			int id = Singleton<AbilitiesController>.Instance.GetAbilityID(abilityName);
+			vtoStrs.Add(id, abilityName);
 		}
 	}
 

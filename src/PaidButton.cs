@@ -133,21 +133,21 @@ public class PaidButton : MonoBehaviour
 
         Vector3 namePos = paidName.transform.position;
         CharMesh liveChar = AbstractMenu.GetMainMenu().charMesh;
-        Bounds b = liveChar.skinedMeshRenderer.bounds;
-        float up = b.max.y;
+        Bounds bounds = liveChar.skinedMeshRenderer.bounds;
+        float up = bounds.max.y;
         // A hat raises the top of the character. Its own mesh bounds are used when it has a
         // MeshRenderer; otherwise the body bounds are grown by 0.3.
         if (liveChar.skinParts.ContainsKey(SkinController.SkinPartType.HAT) && liveChar.skinParts[SkinController.SkinPartType.HAT].Count > 0)
         {
             if (liveChar.skinParts[SkinController.SkinPartType.HAT][0].GetComponent<MeshRenderer>())
             {
-                b = liveChar.skinParts[SkinController.SkinPartType.HAT][0].GetComponent<MeshRenderer>().bounds;
+                bounds = liveChar.skinParts[SkinController.SkinPartType.HAT][0].GetComponent<MeshRenderer>().bounds;
             }
             else
             {
-                b.Expand(0.3f);
+                bounds.Expand(0.3f);
             }
-            up = b.max.y;
+            up = bounds.max.y;
         }
 		namePos.x = liveChar.transform.position.x;
 		// The height is capped at 4.4 so that a tall hat cannot push the name off the top.

@@ -169,7 +169,7 @@ public class LobbyMenu : AbstractMenu {
 			return;
 		}
 
-		bool addBotAttempt = false;
+		bool skipAddBot = false;
 		// Nothing happens once the room is full, but the timer below is still re-armed.
 		if (Singleton<PhotonController>.Instance.players.Count < Singleton<PhotonController>.Instance.roomSize) {
 			if(PhotonNetwork.connectionStateDetailed != ClientState.PeerCreated) {
@@ -180,27 +180,27 @@ public class LobbyMenu : AbstractMenu {
 							// random so the room does not fill too early.
 							if (Singleton<PhotonController>.Instance.players.Count >= Singleton<PhotonController>.Instance.roomSize - 1) {
 								if( waitDuration - time < 10 && !Singleton<PhotonController>.Instance.HaveBoot() ) {
-									addBotAttempt = true;
+									skipAddBot = true;
 								} else if (waitDuration - time < 5) {
 									if(Random.Range(0, 4) == 0) {
 										Singleton<PhotonController>.Instance.RemoveRndBot ();
 									} else if(Random.Range(0, Mathf.Max( 1, (int)( waitDuration - time ) ) ) != 0) {
-										addBotAttempt = false;
+										skipAddBot = false;
 									}
 								} else {
 									if(Random.Range(0, 3) == 0) {
 										Singleton<PhotonController>.Instance.RemoveRndBot ();
 									} else {
 										if(Random.Range(0, 6) != 0) {
-											addBotAttempt = true;
+											skipAddBot = true;
 										}
 									}
 								}
 							}
 
-							// The bot is added only when addBotAttempt stays false; the flag set
+							// The bot is added only when skipAddBot stays false; the flag set
 							// above blocks adding.
-							if( !addBotAttempt ) {
+							if( !skipAddBot ) {
 								PhotonLobbyData lobbyData = new PhotonLobbyData( true, false );
 								CharAvatar bot = Singleton<GameController>.Instance.LoadBot(lobbyData.characterID, false);
 								if( bot != null ) {

@@ -7,12 +7,12 @@ using System.Collections.Generic;
 /// </summary>
 public class MAboveEnemyTask : MTask {
 
-	List<int> collectedStats = new List<int>();
+	List<int> countedOpponents = new List<int>();
 
 	public override void Delete ()
 	{
 		base.Delete ();
-		collectedStats.Clear();
+		countedOpponents.Clear();
 	}
 	
 	public override void TaskUpdate()
@@ -35,10 +35,10 @@ public class MAboveEnemyTask : MTask {
 								{
 									// An opponent already counted in this jump is skipped, so
 									// other new opponents in the same frame are still counted.
-									if (collectedStats.Contains(opponent.Value.photonID))
+									if (countedOpponents.Contains(opponent.Value.photonID))
 										continue;
 									dataadded = true;
-									collectedStats.Add(opponent.Value.photonID);
+									countedOpponents.Add(opponent.Value.photonID);
 								}
 							}
 						}
@@ -49,6 +49,6 @@ public class MAboveEnemyTask : MTask {
 				Singleton<MTaskController>.Instance.AddMData(new MParameter(mparram, 1));
 		}
 		else
-			collectedStats.Clear();
+			countedOpponents.Clear();
 	}
 }

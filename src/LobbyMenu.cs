@@ -56,7 +56,7 @@ public class LobbyMenu : AbstractMenu {
 	private bool isBotReloaded = false;
 	private bool cachedOfflineState = false;
 	private float reconnecting = 0;
-	private float cached = 0;
+	private float cachedWaitDuration = 0;
 
 	[SerializeField]
 	private Vector2 addBotTresholdRange = new Vector2(1f,4f);
@@ -70,7 +70,7 @@ public class LobbyMenu : AbstractMenu {
 	public override void OnAwake() {
 		base.OnAwake ();
 		// Keeps the inspector wait time so Show can restore it each time the lobby opens.
-		cached = waitDuration;
+		cachedWaitDuration = waitDuration;
 	}
 
 	private int showBanerEvery = 1;
@@ -96,7 +96,7 @@ public class LobbyMenu : AbstractMenu {
 		levelPreview.sprite = null;
 
 		SetOfflineModeMenuActive (false);
-		waitDuration = cached;
+		waitDuration = cachedWaitDuration;
 		base.Show ();
 
 		isBotReloaded = false;
@@ -146,8 +146,8 @@ public class LobbyMenu : AbstractMenu {
 		if( PhotonNetwork.connectionStateDetailed != ClientState.PeerCreated ) {
 			if( onlineModeMenu.gameObject.activeSelf && PhotonNetwork.isMasterClient ) {
 				if(!Singleton<PhotonController>.Instance.offlineMode || (Singleton<PhotonController>.Instance.ccuMode && Singleton<PhotonController>.Instance.networkTest.isNetworkAwailable ) ) {
-					int _rcount = Random.Range(1, 3);
-					for(int i = 0; i < _rcount; i ++) {
+					int botCount = Random.Range(1, 3);
+					for(int i = 0; i < botCount; i ++) {
 						AddVirtualRandomPlayer(false);
 					}
 				}
@@ -169,7 +169,7 @@ public class LobbyMenu : AbstractMenu {
 			return;
 		}
 
-		bool addBotAttempt = false;
+		bool skipAddBot = false;
 		// Nothing happens once the room is full, but the timer below is still re-armed.
 		if (Singleton<PhotonController>.Instance.players.Count < Singleton<PhotonController>.Instance.roomSize) {
 			if(PhotonNetwork.connectionStateDetailed != ClientState.PeerCreated) {
@@ -180,27 +180,27 @@ public class LobbyMenu : AbstractMenu {
 							// random so the room does not fill too early.
 							if (Singleton<PhotonController>.Instance.players.Count >= Singleton<PhotonController>.Instance.roomSize - 1) {
 								if( waitDuration - time < 10 && !Singleton<PhotonController>.Instance.HaveBoot() ) {
-									addBotAttempt = true;
+									skipAddBot = true;
 								} else if (waitDuration - time < 5) {
 									if(Random.Range(0, 4) == 0) {
 										Singleton<PhotonController>.Instance.RemoveRndBot ();
 									} else if(Random.Range(0, Mathf.Max( 1, (int)( waitDuration - time ) ) ) != 0) {
-										addBotAttempt = false;
+										skipAddBot = false;
 									}
 								} else {
 									if(Random.Range(0, 3) == 0) {
 										Singleton<PhotonController>.Instance.RemoveRndBot ();
 									} else {
 										if(Random.Range(0, 6) != 0) {
-											addBotAttempt = true;
+											skipAddBot = true;
 										}
 									}
 								}
 							}
 
-							// The bot is added only when addBotAttempt stays false; the flag set
+							// The bot is added only when skipAddBot stays false; the flag set
 							// above blocks adding.
-							if( !addBotAttempt ) {
+							if( !skipAddBot ) {
 								PhotonLobbyData lobbyData = new PhotonLobbyData( true, false );
 								CharAvatar bot = Singleton<GameController>.Instance.LoadBot(lobbyData.characterID, false);
 								if( bot != null ) {
@@ -377,7 +377,7 @@ public class LobbyMenu : AbstractMenu {
 
 		IMChallange challange = Singleton<MTaskController>.Instance.GetChallange (challangeCount ++);
 		if (challange != null) {
-			lastMess = Instantiate(messprefab) as TopPopChallangeMess;
+			lastMess = Instantiate(messprefab);
 			lastMess.willCached = false;
 			// The first two messages last 5 seconds, later ones 10.
 			challange.GenerateTopMess (lastMess, challangeCount <= 2 ? 5f : 10f);
@@ -532,7 +532,7 @@ public class LobbyMenu : AbstractMenu {
 		foreach(KeyValuePair<int, CharAvatar> kvp in Singleton<PhotonController>.Instance.players) {
 			LobbyInfoPanel panel = null;
 			if (!panels.TryGetValue (kvp.Value.photonID, out panel)) {
-				panel = Instantiate(lobbyInfoPanelPrefab) as LobbyInfoPanel;
+				panel = Instantiate(lobbyInfoPanelPrefab);
 
 				panels.Add(kvp.Value.photonID, panel);
 				panel.transform.SetParent( transform, false );
@@ -557,7 +557,7 @@ public class LobbyMenu : AbstractMenu {
 		for (; counter < roomSize; counter ++) {
 			LobbyInfoPanel panel = null;
 			if (!panels.TryGetValue (-counter, out panel)) {
-				panel = Instantiate(lobbyInfoPanelPrefab) as LobbyInfoPanel;
+				panel = Instantiate(lobbyInfoPanelPrefab);
 
 				panels.Add(-counter, panel);
 				panel.transform.SetParent( transform, false );

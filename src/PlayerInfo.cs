@@ -262,7 +262,7 @@ public class PlayerInfo : Singleton<PlayerInfo> {
                 skinParts.Clear();
                 for (int i = 0; i < skinPartsCount; i++) {
                     SkinController.SkinPartType type = (SkinController.SkinPartType)(int)IntEnc.DeSerializeFromStr("skin_t" + i, -1);
-                    int skin = (int)IntEnc.DeSerializeFromStr("skin" + i, -1);
+                    int skin = IntEnc.DeSerializeFromStr("skin" + i, -1);
                     // Entries with a negative skin ID are dropped. Add would throw on a repeated
                     // part type, but Serrialize writes each type once.
                     if (skin >= 0) {
@@ -297,18 +297,18 @@ public class PlayerInfo : Singleton<PlayerInfo> {
 
         string userName = PhotonController.Instance.photonLobbyData.userNameText;
         // The {1} placeholder gets the next level, e.g. "8" for a level-7 player.
-        string level = (Singleton<PlayerInfo>.Instance.level + 1).ToString();
+        string nextLevel = (Singleton<PlayerInfo>.Instance.level + 1).ToString();
 
         string questMess = MTaskController.Instance.GetRndChallangeMess();
         string headTxt = LocalizationController.Instance.GetStr("NOTITY_HEADER");
         string[] notifycations = {
-            LocalizationController.Instance.GetStr("NOTIFY_1").Replace("{0}", userName).Replace("{1}", level),
-            LocalizationController.Instance.GetStr("NOTIFY_2").Replace("{0}", userName).Replace("{1}", level),
-            LocalizationController.Instance.GetStr("NOTIFY_3").Replace("{0}", userName).Replace("{1}", level),
-            LocalizationController.Instance.GetStr("NOTIFY_4").Replace("{0}", userName).Replace("{1}", level),
-            LocalizationController.Instance.GetStr("NOTIFY_5").Replace("{0}", userName).Replace("{1}", level),
-            LocalizationController.Instance.GetStr("NOTIFY_6").Replace("{0}", userName).Replace("{1}", level),
-            LocalizationController.Instance.GetStr("NOTIFY_7").Replace("{0}", userName).Replace("{1}", level),
+            LocalizationController.Instance.GetStr("NOTIFY_1").Replace("{0}", userName).Replace("{1}", nextLevel),
+            LocalizationController.Instance.GetStr("NOTIFY_2").Replace("{0}", userName).Replace("{1}", nextLevel),
+            LocalizationController.Instance.GetStr("NOTIFY_3").Replace("{0}", userName).Replace("{1}", nextLevel),
+            LocalizationController.Instance.GetStr("NOTIFY_4").Replace("{0}", userName).Replace("{1}", nextLevel),
+            LocalizationController.Instance.GetStr("NOTIFY_5").Replace("{0}", userName).Replace("{1}", nextLevel),
+            LocalizationController.Instance.GetStr("NOTIFY_6").Replace("{0}", userName).Replace("{1}", nextLevel),
+            LocalizationController.Instance.GetStr("NOTIFY_7").Replace("{0}", userName).Replace("{1}", nextLevel),
             LocalizationController.Instance.GetStr("NOTIFY_QUEST") + " " + questMess
         };
 
@@ -346,9 +346,9 @@ public class PlayerInfo : Singleton<PlayerInfo> {
 
         SPlayerPrefs.SetInt("openSkins", openCharacters.Count);
         int counter = 0;
-        foreach (var dict in openCharacters) {
-            SPlayerPrefs.SetInt("OpenSkinKey" + counter, dict.Key);
-            dict.Value.SerializeStr("OpenSkinValue" + counter);
+        foreach (var openCharacter in openCharacters) {
+            SPlayerPrefs.SetInt("OpenSkinKey" + counter, openCharacter.Key);
+            openCharacter.Value.SerializeStr("OpenSkinValue" + counter);
             counter++;
         }
 
@@ -360,10 +360,10 @@ public class PlayerInfo : Singleton<PlayerInfo> {
         // pairs under "skin_t<i>" and "skin<i>".
         UnityEngine.PlayerPrefs.SetInt("skins", skinParts.Count);
         counter = 0;
-        foreach (var dict in skinParts) {
-            IntEnc k = (int)dict.Key;
-            k.SerializeStr("skin_t" + counter);
-            dict.Value.SerializeStr("skin" + counter);
+        foreach (var skinPart in skinParts) {
+            IntEnc partType = (int)skinPart.Key;
+            partType.SerializeStr("skin_t" + counter);
+            skinPart.Value.SerializeStr("skin" + counter);
             counter++;
         }
 
@@ -405,7 +405,6 @@ public class PlayerInfo : Singleton<PlayerInfo> {
     /// </summary>
     public int[] GetSkinParts(params SkinController.SkinPartType[] skinPartMask) {
         List<int> skinsParts = new List<int>();
-        int counter = 0;
         foreach (var skin in skinParts) {
             bool apply = false;
             for (int i = 0; i < skinPartMask.Length; i++) {

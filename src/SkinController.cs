@@ -311,27 +311,27 @@ public class SkinController : Singleton<SkinController>
     /// </summary>
     public void Serialize()
     {
-        int val = 0;
+        int count = 0;
         foreach (var skin in skinPartInfos)
         {
             if (skin.shopInfo.isOpened)
             {
-                SPlayerPrefs.SetInt("spid" + val, skin.skinID);
-                val++;
+                SPlayerPrefs.SetInt("spid" + count, skin.skinID);
+                count++;
             }
         }
-        SPlayerPrefs.SetInt("spid_c", val);
+        SPlayerPrefs.SetInt("spid_c", count);
 
-        val = 0;
+        count = 0;
         foreach (var skin in skinsByID)
         {
             if (skin.shopInfo.isOpened)
             {
-                SPlayerPrefs.SetInt("sfid" + val, skin.skinID);
-                val++;
+                SPlayerPrefs.SetInt("sfid" + count, skin.skinID);
+                count++;
             }
         }
-        SPlayerPrefs.SetInt("sfid_c", val);
+        SPlayerPrefs.SetInt("sfid_c", count);
     }
 
     /// <summary>
@@ -351,8 +351,8 @@ public class SkinController : Singleton<SkinController>
         count = SPlayerPrefs.GetInt("sfid_c", 0);
         for (int i = 0; i < count; i++)
         {
-            int partID = SPlayerPrefs.GetInt("sfid" + i, -1);
-            skinsByID[partID].shopInfo.isOpened = true;
+            int skinID = SPlayerPrefs.GetInt("sfid" + i, -1);
+            skinsByID[skinID].shopInfo.isOpened = true;
         }
     }
 #endregion
@@ -365,11 +365,11 @@ public class SkinController : Singleton<SkinController>
     {
         foreach (var item in charMesh.skinParts)
         {
-            foreach (Renderer val in item.Value)
+            foreach (Renderer ren in item.Value)
             {
-                if (val != null)
+                if (ren != null)
                 {
-                    Destroy(val.gameObject);
+                    Destroy(ren.gameObject);
                 }
             }
         }
@@ -453,27 +453,27 @@ public class SkinController : Singleton<SkinController>
             for (int j = 0; j < chParts.parts.parts.Count; j++)
             {
                 string path = chParts.parts.parts[j];
-                SkinPartInfo.Parts.Links number2 = chParts.parts.links[j];
+                SkinPartInfo.Parts.Links childLinks = chParts.parts.links[j];
                 string name = Singleton<GameController>.Instance.avatarController.charAvatars[charMesh.skinCharacterID].name;
 
                 string resPath = "SkinParts/" + name + "/" + path;
                 GameObject part = (GameObject)Resources.Load(resPath) as GameObject;
 
-                GameObject gameObject2 = UnityEngine.Object.Instantiate<GameObject>(part);
+                GameObject partObject = UnityEngine.Object.Instantiate<GameObject>(part);
                 Transform transform = charMesh.transform;
-                Renderer ren = gameObject2.GetComponent<Renderer>();
+                Renderer ren = partObject.GetComponent<Renderer>();
                 renderers.Add(ren);
                 // The child indexes are stored leaf-first, so they are walked from the end,
                 // starting at the root. For example, links {2,0} means child 0 of the root, then
                 // its child 2.
-                for (int k = number2.links.Length - 1; k >= 0; k--)
+                for (int k = childLinks.links.Length - 1; k >= 0; k--)
                 {
-                    transform = transform.GetChild(number2.links[k]);
+                    transform = transform.GetChild(childLinks.links[k]);
                 }
                 links.Add(new TransLink
                 {
                     linkTo = transform,
-                    link = gameObject2.transform,
+                    link = partObject.transform,
                 });
             }
         }
@@ -584,10 +584,9 @@ public class SkinController : Singleton<SkinController>
     /// the bone array can be shorter than the source. Bindposes are written onto the shared mesh,
     /// which may be used by other renderers too.
     /// </summary>
-    private void CopySkin(SkinnedMeshRenderer smrFrom, SkinnedMeshRenderer smkTo, bool copySharedMesh = true)
+    private void CopySkin(SkinnedMeshRenderer smrFrom, SkinnedMeshRenderer smrTo, bool copySharedMesh = true)
     {
-        SkinnedMeshRenderer smrTo = smkTo;
-        smrTo.rootBone = Utils.FindDeepChild(smkTo.transform.parent, smrFrom.rootBone.name);
+        smrTo.rootBone = Utils.FindDeepChild(smrTo.transform.parent, smrFrom.rootBone.name);
         if (copySharedMesh)
         {
             smrTo.sharedMesh = smrFrom.sharedMesh;
@@ -597,12 +596,12 @@ public class SkinController : Singleton<SkinController>
         smrTo.localBounds = smrFrom.localBounds;
 
         List<Transform> tempTransforms = new List<Transform>();
-        foreach (Transform transform in smrFrom.bones)
+        foreach (Transform bone in smrFrom.bones)
         {
-            Transform transform2 = Utils.FindDeepChild(smkTo.transform.parent, transform.name);
-            if (transform2 != null)
+            Transform targetBone = Utils.FindDeepChild(smrTo.transform.parent, bone.name);
+            if (targetBone != null)
             {
-                tempTransforms.Add(transform2);
+                tempTransforms.Add(targetBone);
             }
         }
         smrTo.bones = tempTransforms.ToArray();
@@ -619,7 +618,7 @@ public class SkinController : Singleton<SkinController>
         SkinPartInfo skinpart = allParts[skinpartID];
         SkinPartType partType = skinpart.skinPartType;
 
-        string text = Singleton<GameController>.Instance.avatarController.GenAvatarName(charID);
+        string avatar = Singleton<GameController>.Instance.avatarController.GenAvatarName(charID);
         charMesh.skinedMeshRenderer.sharedMesh = charMesh.defaultSkinedMeshRenderer.sharedMesh;
         UndressSkinPartFromCharacter(charID, charMesh, partType);
 
@@ -640,7 +639,7 @@ public class SkinController : Singleton<SkinController>
                     GameObject hair = UnityEngine.Object.Instantiate<GameObject>(part);
                     renderers.Add(hair.GetComponent<Renderer>());
                     hair.transform.SetParent(charMesh.head, false);
-                    FixHair(text, part.name, hair.transform);
+                    FixHair(avatar, part.name, hair.transform);
 
                     if (material != null)
                     {
@@ -658,7 +657,7 @@ public class SkinController : Singleton<SkinController>
         else
         {
             SkinPartInfo.CharParts chParts = null;
-            skinpart.partsByCharacter.TryGetValue(text, out chParts);
+            skinpart.partsByCharacter.TryGetValue(avatar, out chParts);
             if (chParts == null)
             {
                 return;
@@ -699,7 +698,7 @@ public class SkinController : Singleton<SkinController>
                 try
                 {
                     string path = chParts.parts.parts[k];
-                    SkinPartInfo.Parts.Links number2 = chParts.parts.links[k];
+                    SkinPartInfo.Parts.Links childLinks = chParts.parts.links[k];
                     string name = Singleton<GameController>.Instance.avatarController.charAvatars[charMesh.skinCharacterID].name;
 
                     string resPath = "SkinParts/" + name + "/" + path;
@@ -707,9 +706,9 @@ public class SkinController : Singleton<SkinController>
                     Transform parent = charMesh.transform;
                     end = shirt.GetComponent<Renderer>();
                     renderers.Add(end);
-                    for (int m = number2.links.Length - 1; m >= 0; m--)
+                    for (int m = childLinks.links.Length - 1; m >= 0; m--)
                     {
-                        parent = parent.GetChild(number2.links[m]);
+                        parent = parent.GetChild(childLinks.links[m]);
                     }
                     shirt.transform.SetParent(parent, false);
                 }
@@ -737,7 +736,7 @@ public class SkinController : Singleton<SkinController>
         SkinPartInfo skinpart = allParts[skinpartID];
         SkinPartType partType = skinpart.skinPartType;
 
-        string text = Singleton<GameController>.Instance.avatarController.GenAvatarName(charID);
+        string avatar = Singleton<GameController>.Instance.avatarController.GenAvatarName(charID);
         charMesh.skinedMeshRenderer.sharedMesh = charMesh.defaultSkinedMeshRenderer.sharedMesh;
 
         if (partType == SkinPartType.HAIR)
@@ -753,7 +752,7 @@ public class SkinController : Singleton<SkinController>
                 GameObject hair = UnityEngine.Object.Instantiate<GameObject>(part);
                 renderers.Add(hair.GetComponent<Renderer>());
                 hair.transform.SetParent(charMesh.head, false);
-                FixHair(text, part.name, hair.transform);
+                FixHair(avatar, part.name, hair.transform);
 
                 if (material != null)
                 {
@@ -767,7 +766,7 @@ public class SkinController : Singleton<SkinController>
         else
         {
             SkinPartInfo.CharParts chParts = null;
-            skinpart.partsByCharacter.TryGetValue(text, out chParts);
+            skinpart.partsByCharacter.TryGetValue(avatar, out chParts);
             if (chParts == null)
             {
                 return;
@@ -800,7 +799,7 @@ public class SkinController : Singleton<SkinController>
             for (int k = 0; k < chParts.parts.parts.Count; k++)
             {
                 string path = chParts.parts.parts[k];
-                SkinPartInfo.Parts.Links number2 = chParts.parts.links[k];
+                SkinPartInfo.Parts.Links childLinks = chParts.parts.links[k];
                 string name = Singleton<GameController>.Instance.avatarController.charAvatars[charMesh.skinCharacterID].name;
 
                 string resPath = "SkinParts/" + name + "/" + path;
@@ -808,9 +807,9 @@ public class SkinController : Singleton<SkinController>
                 Transform parent = charMesh.transform;
                 end = shirt.GetComponent<Renderer>();
                 renderers.Add(end);
-                for (int m = number2.links.Length - 1; m >= 0; m--)
+                for (int m = childLinks.links.Length - 1; m >= 0; m--)
                 {
-                    parent = parent.GetChild(number2.links[m]);
+                    parent = parent.GetChild(childLinks.links[m]);
                 }
                 shirt.transform.SetParent(parent, false);
             }

@@ -457,7 +457,7 @@ public class SkinController : Singleton<SkinController>
                 string name = Singleton<GameController>.Instance.avatarController.charAvatars[charMesh.skinCharacterID].name;
 
                 string resPath = "SkinParts/" + name + "/" + path;
-                GameObject part = (GameObject)Resources.Load(resPath) as GameObject;
+                GameObject part = (GameObject)Resources.Load(resPath);
 
                 GameObject partObject = UnityEngine.Object.Instantiate<GameObject>(part);
                 Transform transform = charMesh.transform;
@@ -635,7 +635,7 @@ public class SkinController : Singleton<SkinController>
                 try
                 {
                     string path = "SkinParts/Hairs/" + skinpart.name;
-                    GameObject part = (GameObject)Resources.Load(path) as GameObject;
+                    GameObject part = (GameObject)Resources.Load(path);
                     GameObject hair = UnityEngine.Object.Instantiate<GameObject>(part);
                     renderers.Add(hair.GetComponent<Renderer>());
                     hair.transform.SetParent(charMesh.head, false);
@@ -702,7 +702,7 @@ public class SkinController : Singleton<SkinController>
                     string name = Singleton<GameController>.Instance.avatarController.charAvatars[charMesh.skinCharacterID].name;
 
                     string resPath = "SkinParts/" + name + "/" + path;
-                    GameObject shirt = UnityEngine.Object.Instantiate<GameObject>((GameObject)Resources.Load(resPath) as GameObject);
+                    GameObject shirt = UnityEngine.Object.Instantiate<GameObject>((GameObject)Resources.Load(resPath));
                     Transform parent = charMesh.transform;
                     end = shirt.GetComponent<Renderer>();
                     renderers.Add(end);
@@ -748,7 +748,7 @@ public class SkinController : Singleton<SkinController>
             if (skinpart.name != null)
             {
                 string path = "SkinParts/Hairs/" + skinpart.name;
-                GameObject part = (GameObject)Resources.Load(path) as GameObject;
+                GameObject part = (GameObject)Resources.Load(path);
                 GameObject hair = UnityEngine.Object.Instantiate<GameObject>(part);
                 renderers.Add(hair.GetComponent<Renderer>());
                 hair.transform.SetParent(charMesh.head, false);
@@ -803,7 +803,7 @@ public class SkinController : Singleton<SkinController>
                 string name = Singleton<GameController>.Instance.avatarController.charAvatars[charMesh.skinCharacterID].name;
 
                 string resPath = "SkinParts/" + name + "/" + path;
-                GameObject shirt = UnityEngine.Object.Instantiate<GameObject>((GameObject)Resources.Load(resPath) as GameObject);
+                GameObject shirt = UnityEngine.Object.Instantiate<GameObject>((GameObject)Resources.Load(resPath));
                 Transform parent = charMesh.transform;
                 end = shirt.GetComponent<Renderer>();
                 renderers.Add(end);

@@ -88,7 +88,7 @@ public class ShopRightMenu : SlideMainMenu
         {
             SkinController.SkinPartInfo skinPart = Singleton<SkinController>.Instance.GetSkinPart(cardID);
             // Panel 1 keeps HAT; panels 2 and 3 map to BODY and FOOT.
-            SkinController.SkinPartType skinPartType = (SkinController.SkinPartType)SkinController.SkinPartType.HAT;
+            SkinController.SkinPartType skinPartType = SkinController.SkinPartType.HAT;
             switch (activePanel.panelID)
             {
                 case 2: skinPartType = SkinController.SkinPartType.BODY; break;

@@ -76,13 +76,13 @@ public class ShopRightMenu : SlideMainMenu
         // slots the new outfit leaves empty.
         Dictionary<SkinController.SkinPartType, IntEnc> prevParts = null;
 
-        PaidButton.StatusType isSkinButton = PaidButton.StatusType.STATUS_NONE;
+        PaidButton.StatusType buttonStatus = PaidButton.StatusType.STATUS_NONE;
         if (activePanel.panelID == 0)
         {
             SkinController.SkinInfo skin = Singleton<SkinController>.Instance.GetSkin(cardID);
             isActive = skin.IsOnMe(avatarID);
             shopInfo = activePanel.GetFixShop(skin.skinID);
-            isSkinButton = PaidButton.StatusType.STATUS_SKIN;
+            buttonStatus = PaidButton.StatusType.STATUS_SKIN;
         }
         else if (activePanel.panelID >= 1)
         {
@@ -167,7 +167,7 @@ public class ShopRightMenu : SlideMainMenu
         }
         else
         {
-            paidButton.Set(isActive, isSkinButton, shopInfo, MainMenu.Unavailability.AVAILABLE, 0);
+            paidButton.Set(isActive, buttonStatus, shopInfo, MainMenu.Unavailability.AVAILABLE, 0);
             // Available card while the preview shows another character: restore the player's own
             // character and equipped parts first.
             if (activePanel.previewCharacterID != Singleton<PlayerInfo>.Instance.currentCharacter ||

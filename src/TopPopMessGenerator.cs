@@ -43,21 +43,21 @@ public class TopPopMessGenerator : Singleton<TopPopMessGenerator>
     // получить существующее сообщение с заданными данными
     public TopPopMess GetExist(TopPopMess.Type type, int value)
     {
-        TopPopMess b = null;
+        TopPopMess hiddenMess = null;
         foreach (TopPopMess m in messStack)
         {
             if (!m.gameObject.activeSelf)
             {
-                b = m;
+                hiddenMess = m;
                 continue;
             }
             if (m.type == type && m.value == value)
                 return m;
         }
 
-        if (b)
+        if (hiddenMess)
         {
-            Remove(b);
+            Remove(hiddenMess);
         }
 
         return null;
@@ -65,10 +65,10 @@ public class TopPopMessGenerator : Singleton<TopPopMessGenerator>
 
     public override void AfterInitInstance()
     {
-        foreach (TopPopMess b in messBases)
+        foreach (TopPopMess messBase in messBases)
         {
             // заполнить словарь для поиска соотв-х префабов
-            messByTypes[b.type] = b;
+            messByTypes[messBase.type] = messBase;
         }
 
         fillCache(TopPopMess.Type.CHALLANGE);

@@ -126,7 +126,7 @@ public class TopPopMessGenerator : Singleton<TopPopMessGenerator>
             else
             {
                 // иначе создаем новое
-                mess = (TopPopMess)Instantiate(messByTypes[type]);
+                mess = Instantiate(messByTypes[type]);
             }
             mess.showTime = showTime;
             // назначить параметры

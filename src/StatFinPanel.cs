@@ -35,8 +35,7 @@ public class StatFinPanel : MonoBehaviour
             default: placeSufix.text = string.Empty; break;
         }
         // Shown with two decimals.
-        string time_str = string.Format("{0:0.00}", timeMilis);
-        time.text = time_str.ToString();
+        time.text = string.Format("{0:0.00}", timeMilis);
         if (isLocal)
         {
             // Multiplies current scale, so repeated calls on the same row grow it each time.

@@ -25,7 +25,7 @@ public class PopUpLvlCompleted : PopUp
 		var count = rewards.Length;
 		var ci = 0;
 		// Centers the rewards on the holder: 3 rewards use -1,0,1 steps; 4 use -1.5,-0.5,0.5,1.5.
-		var mid = count % 2 == 0 ? -count / 2 + 0.5f : (int)(-count / 2);
+		var mid = count % 2 == 0 ? -count / 2 + 0.5f : -count / 2;
 		foreach (var r in rewards)
 		{
 			var rp = Instantiate(MReward.GetRewardPrefab(r.type));

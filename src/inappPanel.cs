@@ -151,15 +151,15 @@ public class inappPanel : MonoBehaviour {
             MyPurchaseInfo info;
 
             // душа
-            info = (Instantiate(inappGetText) as MyPurchaseInfo);
+            info = Instantiate(inappGetText);
             info.Set(colors[0], transform, new Vector3(0, 0, 0), temp[0], temp[1]);
 
             // драгоценный камень
-            info = (Instantiate(inappGetText) as MyPurchaseInfo);
+            info = Instantiate(inappGetText);
             info.Set(colors[1], transform, new Vector3(110, 0, 0), temp[2], temp[3]);
 
             // герой
-            info = (Instantiate(inappGetText) as MyPurchaseInfo);
+            info = Instantiate(inappGetText);
             info.Set(colors[2], transform, new Vector3(220, 0, 0), charName, "Character");
         }
 

@@ -13,8 +13,8 @@ public class PopUpSettings : PopUp {
     [SerializeField]
     private Sprite off;
 
-    private bool cachedM;
-    private bool cachedS;
+    private bool cachedMusic;
+    private bool cachedSound;
 
     private bool isMusicOn = true;
     private bool isSoundOn = true;
@@ -26,8 +26,8 @@ public class PopUpSettings : PopUp {
         isSoundOn = !isSoundOn;
         SetMusic();
         SetSound();
-        cachedM = isMusicOn;
-        cachedS = isSoundOn;
+        cachedMusic = isMusicOn;
+        cachedSound = isSoundOn;
         return base.Open();
     }
 
@@ -53,8 +53,8 @@ public class PopUpSettings : PopUp {
     }
 
     public void onCancell() {
-        Singleton<SoundController>.Instance.SetMusic(cachedM);
-        Singleton<SoundController>.Instance.SetSounds(cachedS);
+        Singleton<SoundController>.Instance.SetMusic(cachedMusic);
+        Singleton<SoundController>.Instance.SetSounds(cachedSound);
         base.Close();
     }
 

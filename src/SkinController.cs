@@ -105,24 +105,24 @@ public class SkinController : Singleton<SkinController>
         return legs.Count;
     }
 
-    public int FullHairCount(int val)
+    public int FullHairCount(int costLvl)
     {
-        return hairsCosts[val].Count;
+        return hairsCosts[costLvl].Count;
     }
 
-    public int FullHatsCount(int val)
+    public int FullHatsCount(int costLvl)
     {
-        return hatsCosts[val].Count;
+        return hatsCosts[costLvl].Count;
     }
 
-    public int FullBodyCount(int val)
+    public int FullBodyCount(int costLvl)
     {
-        return bodiesCosts[val].Count;
+        return bodiesCosts[costLvl].Count;
     }
 
-    public int FullLegsCount(int val)
+    public int FullLegsCount(int costLvl)
     {
-        return legsCosts[val].Count;
+        return legsCosts[costLvl].Count;
     }
 
     /// <summary>
@@ -253,10 +253,10 @@ public class SkinController : Singleton<SkinController>
     }
 
     /// <summary>
-    /// Returns true only if every id in parts matches some part of skin1. An empty dictionary is
+    /// Returns true only if every id in parts matches some part of skin. An empty dictionary is
     /// never a match. Extra parts on the skin are ignored.
     /// </summary>
-    public bool IsSkinEqualPart(SkinInfo skin1, Dictionary<SkinPartType, IntEnc> parts)
+    public bool IsSkinEqualPart(SkinInfo skin, Dictionary<SkinPartType, IntEnc> parts)
     {
         if (parts.Count == 0)
         {
@@ -266,9 +266,9 @@ public class SkinController : Singleton<SkinController>
         foreach (var item in parts)
         {
             bool isTheSame = false;
-            for (int i = 0; i < skin1.skinParts.Count; i++)
+            for (int i = 0; i < skin.skinParts.Count; i++)
             {
-                if ((IntEnc)skin1.skinParts[i].skinID == item.Value)
+                if ((IntEnc)skin.skinParts[i].skinID == item.Value)
                 {
                     isTheSame = true;
                     break;
@@ -290,11 +290,11 @@ public class SkinController : Singleton<SkinController>
     private void FixHair(string charName, string hairName, Transform hair)
     {
         charName = charName.Replace("(Clone)", string.Empty);
-        Dictionary<string, HairData> val = null;
-        if (hairDataMap.TryGetValue(charName, out val))
+        Dictionary<string, HairData> hairsByName = null;
+        if (hairDataMap.TryGetValue(charName, out hairsByName))
         {
             HairData hairData = null;
-            if (val.TryGetValue(hairName, out hairData))
+            if (hairsByName.TryGetValue(hairName, out hairData))
             {
                 hair.localPosition = hairData.pos;
                 hair.localRotation = hairData.rot;
@@ -1309,14 +1309,14 @@ public class SkinController : Singleton<SkinController>
     {
         foreach (var item in hairDatas)
         {
-            Dictionary<string, HairData> val = null;
-            if (!hairDataMap.TryGetValue(item.avatarName, out val))
+            Dictionary<string, HairData> hairsByName = null;
+            if (!hairDataMap.TryGetValue(item.avatarName, out hairsByName))
             {
-                val = new Dictionary<string, HairData>();
-                hairDataMap[item.avatarName] = val;
+                hairsByName = new Dictionary<string, HairData>();
+                hairDataMap[item.avatarName] = hairsByName;
             }
 
-            val[item.hairName] = item;
+            hairsByName[item.hairName] = item;
         }
     }
 

@@ -109,8 +109,7 @@ public class TopPopChallangeMess : TopPopMess
         else
         {
             // A zero limit shows an empty bar rather than dividing by zero.
-            float value = challange.GetLimmit() == 0 ? 0f : ((float)challange.GetValue() / (float)challange.GetLimmit());
-            fillProgress.fillAmount = value;
+            fillProgress.fillAmount = challange.GetLimmit() == 0 ? 0f : ((float)challange.GetValue() / (float)challange.GetLimmit());
             if (challange.GetValue() > 0)
             {
                 // Any progress shows at least 5.5% fill so it is visibly started.

@@ -504,7 +504,7 @@ public class ShopCard : MonoBehaviour
             {
                 downPlane.gameObject.SetActive(true);
 
-                Color color = Utils.ToColor(Convert.ToInt32(0xFFE000));
+                Color color = Utils.ToColor(0xFFE000);
                 color.a = 180.0f / 255.0f;
                 downPlane.color = color;
 

@@ -39,9 +39,9 @@ public class ShopRightMenu : SlideMainMenu
 
     void buildActivePanel()
     {
-        RectTransform canvas = this.canvas.GetComponent<RectTransform>();
+        RectTransform canvasRect = this.canvas.GetComponent<RectTransform>();
         // Cards are laid out across half the canvas width.
-        float width = canvas.sizeDelta.x / 2;
+        float width = canvasRect.sizeDelta.x / 2;
         if (activePanel != null)
         {
             activePanel.BuildPanel(width, onCardSellected);

@@ -39,9 +39,9 @@ public class ShopRightMenu : SlideMainMenu
 
     void buildActivePanel()
     {
-        RectTransform canvas = this.canvas.GetComponent<RectTransform>();
+        RectTransform canvasRect = this.canvas.GetComponent<RectTransform>();
         // Cards are laid out across half the canvas width.
-        float width = canvas.sizeDelta.x / 2;
+        float width = canvasRect.sizeDelta.x / 2;
         if (activePanel != null)
         {
             activePanel.BuildPanel(width, onCardSellected);
@@ -76,19 +76,19 @@ public class ShopRightMenu : SlideMainMenu
         // slots the new outfit leaves empty.
         Dictionary<SkinController.SkinPartType, IntEnc> prevParts = null;
 
-        PaidButton.StatusType isSkinButton = PaidButton.StatusType.STATUS_NONE;
+        PaidButton.StatusType buttonStatus = PaidButton.StatusType.STATUS_NONE;
         if (activePanel.panelID == 0)
         {
             SkinController.SkinInfo skin = Singleton<SkinController>.Instance.GetSkin(cardID);
             isActive = skin.IsOnMe(avatarID);
             shopInfo = activePanel.GetFixShop(skin.skinID);
-            isSkinButton = PaidButton.StatusType.STATUS_SKIN;
+            buttonStatus = PaidButton.StatusType.STATUS_SKIN;
         }
         else if (activePanel.panelID >= 1)
         {
             SkinController.SkinPartInfo skinPart = Singleton<SkinController>.Instance.GetSkinPart(cardID);
             // Panel 1 keeps HAT; panels 2 and 3 map to BODY and FOOT.
-            SkinController.SkinPartType skinPartType = (SkinController.SkinPartType)SkinController.SkinPartType.HAT;
+            SkinController.SkinPartType skinPartType = SkinController.SkinPartType.HAT;
             switch (activePanel.panelID)
             {
                 case 2: skinPartType = SkinController.SkinPartType.BODY; break;
@@ -167,7 +167,7 @@ public class ShopRightMenu : SlideMainMenu
         }
         else
         {
-            paidButton.Set(isActive, isSkinButton, shopInfo, MainMenu.Unavailability.AVAILABLE, 0);
+            paidButton.Set(isActive, buttonStatus, shopInfo, MainMenu.Unavailability.AVAILABLE, 0);
             // Available card while the preview shows another character: restore the player's own
             // character and equipped parts first.
             if (activePanel.previewCharacterID != Singleton<PlayerInfo>.Instance.currentCharacter ||
